@@ -1,0 +1,216 @@
+using UnityEngine;
+using System;
+
+public class ResourcePanel : MonoBehaviour
+{
+	private static int mStamina = 0;
+	private static ulong mCoin;
+	private static ulong mIngot;
+	private static ushort mLevel;
+	private static ulong mExp;
+	private static ushort mHuntPoint;
+	private static ushort mBossStamina;
+
+	private bool mCoinTweening;
+	private bool mIngotTweening;
+	private bool mStaminaTweening;
+	private double mTempCoin;
+	private double mTempIngot;
+	private double mTempStamina;
+	private float mCoinTweeningRate = 10000;
+	private float mIngotTweeningRate = 100;
+
+	private static bool mDirty;
+
+	public UILabel Stamina;
+	public UILabel StaminaCountdown;
+	public UILabel Coin;
+	public UILabel Ingot;
+	public UILabel Level;
+	public UISprite Exp;
+	public UILabel HuntPoint;
+	public UILabel BossStamina;
+
+	public bool Dynamic;
+	private bool mInitialized;
+
+	private void Update()
+	{
+		if (mDirty)
+		{
+			Refresh();
+		}
+
+		ushort stamina = SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mStamina;
+		long countdown = 0L;
+		if (stamina < 10)
+		{
+			int defeciency = 10 - stamina;
+			long staminaConsumeTime = SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mStaminaConsumeTime;
+			long currentServerTime = SingletonMonoBehavior<NetworkManager>.Instance
+				.GetServerProxyManager(NetDefines.ServerType.Forward).GetServerRealTime();
+			long sinceConsumed = currentServerTime - staminaConsumeTime;
+			long divsor = sinceConsumed / 300L;
+			if (divsor > 0L)
+			{
+				//Calculate stamina
+				int addStamina = divsor > 10L ? 10 : (int)divsor;
+				if (addStamina >= defeciency)
+					stamina = 10;
+				else
+					stamina += (ushort)addStamina;
+			}
+
+			//Calculate stamina countdown
+			if (stamina != 10)
+				countdown = 300L - sinceConsumed % 300L;
+		}
+		if (StaminaCountdown != null)
+		{
+			if (stamina >= 10)
+				StaminaCountdown.text = string.Empty;
+			else
+				StaminaCountdown.text = ((int)(countdown / 60L)).ToString() + ":" + ((int)(countdown % 60L)).ToString("D2");
+		}
+
+		if (mStamina != stamina)
+			SetStamina(stamina);
+
+		if (Dynamic)
+		{
+			if (mCoinTweening)
+				mCoinTweening = TweenNumber(Coin, (long)mCoin, mCoinTweeningRate, ref mTempCoin);
+
+			if (mIngotTweening)
+				mIngotTweening = TweenNumber(Ingot, (long)mIngot, mIngotTweeningRate, ref mTempIngot);
+
+			if (mStaminaTweening && Stamina != null)
+			{
+				mStaminaTweening = TweenNumber(Stamina, (int)mStamina, 10, ref mTempStamina);
+				Stamina.text += "/" + 10;
+			}
+		}
+	}
+
+	private void Refresh()
+	{
+		if (!Dynamic || !mInitialized)
+		{
+			if (Stamina != null)
+				Stamina.text = mStamina + "/" + 10;
+			if (Coin != null)
+				Coin.text = mCoin.ToString();
+			if (Ingot != null)
+				Ingot.text = mIngot.ToString();
+			mInitialized = true;
+		}
+		else
+		{
+			if (Coin != null)
+			{
+				mTempCoin = float.Parse(Coin.text);
+				mCoinTweeningRate = Mathf.Abs((float)mTempCoin - (float)mCoin) * 0.5f;
+				if (mCoinTweeningRate < 2000)
+					mCoinTweeningRate = 2000;
+				mCoinTweening = true;
+			}
+			
+			if (Ingot != null)
+			{
+				mTempIngot = float.Parse(Ingot.text);
+				mIngotTweeningRate = Mathf.Abs((float)mTempIngot - (float)mIngot) * 0.5f;
+				if (mIngotTweeningRate < 10)
+					mIngotTweeningRate = 10;
+				mIngotTweening = true;
+			}
+
+			if (Stamina != null)
+			{
+				mTempStamina = float.Parse(Stamina.text.Split('/')[0]);
+				mStaminaTweening = true;
+			}
+		}
+
+		if (Level != null)
+			Level.text = ("lv." + mLevel);
+
+		if (Exp != null)
+		{
+			uint levelUpExperience = AccountLevelUpDataManager.GetExperience(mLevel);
+			if (levelUpExperience == 0)
+				Exp.fillAmount = 1;
+			else
+				Exp.fillAmount = Mathf.Clamp01((float)mExp / (float)levelUpExperience);
+		}
+
+		if (HuntPoint != null)
+			HuntPoint.text = mHuntPoint.ToString();
+
+		if (BossStamina != null)
+			BossStamina.text = mBossStamina + "/" + 20;
+
+		mDirty = false;
+	}
+
+	private bool TweenNumber(UILabel label, long to, float rate, ref double tempNumber)
+	{
+		if (label == null)
+			return false;
+
+		float delta = Mathf.Sign((float)(to - tempNumber)) * rate * Time.deltaTime;
+		if (Mathf.Abs(delta) > Mathf.Abs((float)(to - tempNumber)))
+		{
+			label.text = to.ToString();
+			return false;
+		}
+		else
+		{
+			tempNumber = tempNumber + delta;
+			label.text = ((long)tempNumber).ToString();
+		}
+
+		return true;
+	}
+
+	public static void SetDirty()
+	{
+		mDirty = true;
+	}
+
+	public static void SetStamina(int stamina)
+	{
+		mStamina = stamina;
+		mDirty = true;
+	}
+
+	public static void SetCoin(ulong coin)
+	{
+		mCoin = coin;
+		mDirty = true;
+	}
+
+	public static void SetIngot(ulong ingot)
+	{
+		mIngot = ingot;
+		mDirty = true;
+	}
+
+	public static void SetExp(uint exp, ushort level)
+	{
+		mExp = exp;
+		mLevel = level;
+		mDirty = true;
+	}
+
+	public static void SetHuntPoint(ushort huntPoint)
+	{
+		mHuntPoint = huntPoint;
+		mDirty = true;
+	}
+
+	public static void SetBossStamina(ushort bossStamina)
+	{
+		mBossStamina = bossStamina;
+		mDirty = true;
+	}
+}

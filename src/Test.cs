@@ -1,0 +1,26 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+/// <summary>
+/// Debug helper: T adds key 5, G logs the count.
+/// </summary>
+public class Test : MonoBehaviour
+{
+	[SerializeField]
+	int mData = 0;
+	[SerializeField]
+	Dictionary<int, int> mDictionary = new Dictionary<int,int>();
+
+	void Update ()
+	{
+		if (Input.GetKeyDown(KeyCode.T))
+		{
+			// Add throws when the key exists, so a second press of T throws.
+			mDictionary.Add(5,5);
+		}
+        if (Input.GetKeyDown(KeyCode.G))
+        {
+			Debug.Log(mDictionary.Count);
+        }
+	}
+}
