@@ -197,7 +197,7 @@ public class AccountDetails : MonoBehaviour
 
   private void Deinitialize()
   {
-    GetComponent<WindowDropIn>().DropOut();
+    GetComponent<WindowDropIn>().DropOut(null);
   }
 
   private void OnDisplayAvatar(object data)
@@ -238,7 +238,7 @@ public class AccountDetails : MonoBehaviour
   {
     if(mForwardServer.Connected){
       NetPacket np = new NetPacket();
-      np.Push((ushort)UserMessage.StatsGetFriend);
+      np.Push((ushort)UserMessage.StatsGet);
       np.Push(mAccountInfo.mAccountID);
 
       np.UpdateHeader();
@@ -281,7 +281,7 @@ public class AccountDetails : MonoBehaviour
     if(stamina > 0){
       if(mForwardServer.Connected){
         NetPacket np = new NetPacket();
-        np.Push((ushort)UserMessage.WarInvite);
+        np.Push((ushort)UserMessage.ContactChallenge);
         np.Push(mAccountInfo.mAccountID);
 
         np.UpdateHeader();
@@ -308,7 +308,7 @@ public class AccountDetails : MonoBehaviour
   {
     if(mForwardServer.Connected){
       NetPacket np = new NetPacket();
-      np.Push((ushort)UserMessage.ContactAccept);
+      np.Push((ushort)UserMessage.ContactApprove);
       np.Push(mAccountInfo.mAccountID);
 
       np.UpdateHeader();
@@ -332,7 +332,7 @@ public class AccountDetails : MonoBehaviour
   {
     if(mForwardServer.Connected){
       NetPacket np = new NetPacket();
-      np.Push((ushort)UserMessage.ContactCancel);
+      np.Push((ushort)UserMessage.ContactRetrieve);
       np.Push(mAccountInfo.mAccountID);
 
       np.UpdateHeader();
@@ -427,8 +427,8 @@ public class AccountDetails : MonoBehaviour
     // Cancel challenge
     if(mForwardServer.Connected){
       NetPacket np = new NetPacket();
-      np.Push((ushort)UserMessage.WarInvite);
-      // Account ID 0 in a war invite is the cancel form.
+      np.Push((ushort)UserMessage.ContactChallenge);
+      // Account ID 0 in a challenge is the cancel form.
       np.Push((uint)0);
 
       np.UpdateHeader();
@@ -441,7 +441,7 @@ public class AccountDetails : MonoBehaviour
     // Add friend request
     if(mForwardServer.Connected){
       NetPacket np = new NetPacket();
-      np.Push((ushort)UserMessage.ContactRequest);
+      np.Push((ushort)UserMessage.ContactAddByID);
       np.Push(mAccountInfo.mAccountID);
 
       np.UpdateHeader();

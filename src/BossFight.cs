@@ -98,7 +98,7 @@ public class BossFight : MonoBehaviour
 	public void OnSquadAssignGame()
 	{
 		NetPacket packet = new NetPacket();
-		packet.Push((UInt16)(UserMessage.AssignGame));
+		packet.Push((UInt16)(UserMessage.SquadAssignToGame));
 		packet.UpdateHeader();
 		mForwardServer.Send(packet);
 	}
@@ -154,7 +154,7 @@ public class BossFight : MonoBehaviour
 	{
 		// Save data
 		ErrorCode code = (ErrorCode)br.ReadUInt16();
-		if (code == ErrorCode.NoError)
+		if (code == ErrorCode.Succeeded)
 		{
 			// A join reply carries no member list here; members arrive through SquadNewMember
 			// messages.
@@ -204,7 +204,7 @@ public class BossFight : MonoBehaviour
 
 		// Tell server I'm ready for load and in-playing
 		NetPacket packet = new NetPacket();
-		packet.Push((UInt16)(UserMessage.Ready));
+		packet.Push((UInt16)(UserMessage.GameReady));
 		packet.UpdateHeader();
 		mForwardServer.Send(packet);
 		

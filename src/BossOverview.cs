@@ -89,18 +89,18 @@ public class BossOverview : MonoBehaviour
 					Sales[saleIndex].mSalePairKind = calcKey;
 
 					// Check the item type and set sprite
-					if (saleData.mType == (int)SaleData.eType.Costume)
+					if (saleData.mType == (int)SaleDataManager.Type.Costume)
 					{
 						DataStructure.CostumeData costumeData = CostumeDataManager.GetData(saleData.mSubKind);
-						if (costumeData.mType == (int)CostumeData.eType.Character)
+						if (costumeData.mType == (int)CostumeDataManager.Type.Character)
 						{
 							GameUtility.SetIconSpriteName(Sales[saleIndex].Icon, "Icon_Char_" + costumeData.mResourceName);
 						}
-						else if (costumeData.mType == (int)CostumeData.eType.Mount)
+						else if (costumeData.mType == (int)CostumeDataManager.Type.Mount)
 						{
 							GameUtility.SetIconSpriteName(Sales[saleIndex].Icon, "Icon_Mount_" + costumeData.mResourceName);
 						}
-						else if (costumeData.mType == (int)CostumeData.eType.Weapon)
+						else if (costumeData.mType == (int)CostumeDataManager.Type.Weapon)
 						{
 							GameUtility.SetIconSpriteName(Sales[saleIndex].Icon, "Icon_Weapon_" + costumeData.mResourceName);
 						}
@@ -142,7 +142,7 @@ public class BossOverview : MonoBehaviour
 			{
 				UInt16 itemType = (UInt16)(sale.mSalePairKind >> 16);
 				UInt16 itemSubKind = (UInt16)(sale.mSalePairKind);
-				if (itemType == (int)SaleData.eType.Costume)
+				if (itemType == (int)SaleDataManager.Type.Costume)
 				{
 					Store.Show(Store.Category.Costume, itemSubKind);
 				}

@@ -65,7 +65,7 @@ public class CharacterSelectController : MonoBehaviour {
 	{
 		if(mCharacterSelect.ValitateName())
 		{
-			// Male sends AccountAdd, female AccountAddB; if both toggles were on, two requests
+			// Each sends its initial character kind; if both toggles were on, two requests
 			// would go.
 			if(mCharacterSelect.MaleSelect())
 			{
@@ -74,8 +74,8 @@ public class CharacterSelectController : MonoBehaviour {
 				if(spManager.Connected)
 				{
 					NetPacket packet = new NetPacket();
-			        packet.Push((ushort)MessageId.InitCharacterSelect);
-			        packet.Push((ushort)MessageId.AccountAdd);
+			        packet.Push((ushort)UserMessage.InitCharacterSelect);
+			        packet.Push((ushort)Defines.InitialCharacterMaleKind);
 			        packet.Push(mCharacterSelect.GetName());
 			        packet.UpdateHeader();
 			        spManager.Send(packet);
@@ -88,8 +88,8 @@ public class CharacterSelectController : MonoBehaviour {
 				if(spManager.Connected)
 				{
 					NetPacket packet = new NetPacket();
-			        packet.Push((ushort)MessageId.InitCharacterSelect);
-			        packet.Push((ushort)MessageId.AccountAddB);
+			        packet.Push((ushort)UserMessage.InitCharacterSelect);
+			        packet.Push((ushort)Defines.InitialCharacterFemaleKind);
 			        packet.Push(mCharacterSelect.GetName());
 			        packet.UpdateHeader();
 			        spManager.Send(packet);
@@ -125,16 +125,16 @@ public class CharacterSelectController : MonoBehaviour {
 
 	protected void OnMsgInitCharacterSelect( BinaryReader br )
 	{
-		// The reply starts with a ushort error code; the account data follows only on Ok.
+		// The reply starts with a ushort error code; the account data follows only on Succeeded.
 		ErrorCode code = (ErrorCode)br.ReadUInt16();
-		if(code == ErrorCode.Ok)
+		if(code == ErrorCode.Succeeded)
 		{
 			SingletonMonoBehavior<LocalUser>.Instance.LoadAccount( br );
 			
 			// The mall list is requested before switching to the guide scene.
 			ServerProxyManager spManager = SingletonMonoBehavior<NetworkManager>.Instance.GetServerProxyManager(NetDefines.ServerType.Forward);
 			NetPacket packet = new NetPacket();
-			packet.Push((ushort)MessageId.InitMallList);
+			packet.Push((ushort)UserMessage.InitMallList);
 			packet.UpdateHeader();
 			spManager.Send(packet);
 	        GameSwitch.SwitchTo(GameSwitch.Type.Guide);

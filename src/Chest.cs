@@ -34,7 +34,7 @@ public class Chest : MonoBehaviour
     {
         // The wallet starts at the balance before this reward, since the account coin total
         // already includes rewards and bonus; the count-up later adds them back.
-        Wallet.text = (SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mCoin - rewards - bonus).ToString();
+        Wallet.text = (SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mCoin - (uint)rewards - (uint)bonus).ToString();
 
         gameObject.SetActive(true);
 

@@ -29,6 +29,17 @@ public class Defines
     };
 
     /// <summary>
+    /// ZiYa's collision layers (ZiYa.EnterPhase): phase 0 enables only the tent (0); phases 1, 3 and 4
+    /// enable the body (1) and the head (2).
+    /// </summary>
+    public enum ZiYaLayer
+    {
+        Tent,
+        Body,
+        Head,
+    };
+
+    /// <summary>
     /// Count is the number of avatar parts before it (five) and sizes
     /// CharacterAvatarData.mAvatarNames. FaceInjury comes after Count, so it has no slot in that
     /// array. A new part placed before Count grows the array.

@@ -14,7 +14,7 @@ public class Flow : SingletonMonoBehavior<Flow>{
 	/// <summary>
 	/// The LevelLoader scene loads first and reads NextLevel to load the real target.
 	/// </summary>
-	public void LoadLevel(string name, LevelIntro levelTweener){
+	public void LoadLevel(string name, LevelIntro levelTweener = null){
 		Blackboard.Instance.LastLevel = Blackboard.Instance.NextLevel;
 		Blackboard.Instance.NextLevel = name;
 		mAsync = Application.LoadLevelAsync("LevelLoader");

@@ -102,7 +102,7 @@ public class FriendPanel : MonoBehaviour
 
     var forward = NetworkManager.Instance.GetServerProxyManager(NetDefines.ServerType.Forward);
     NetPacket np = new NetPacket();
-    np.Push((ushort)UserMessage.ContactRequestByName);
+    np.Push((ushort)UserMessage.ContactAddByName);
     np.Push(InputField.value);
 
     np.UpdateHeader();

@@ -1,5 +1,4 @@
 using UnityEngine;
-using ForwardNetDefines = C2SDefines.Forward;
 
 /// <summary>
 /// One row in the friend panel for a pending request, either received (approve or reject) or sent
@@ -27,7 +26,7 @@ public class FriendRequestItem : MonoBehaviour
 
 		GameUtility.SetAccountAvatarIcon(Avatar, contact.mDetails.mCharacter, contact.mDetails.mCharacterLevel);
 
-		// Requestee shows approve and reject; Request shows only retrieve. Any other status leaves
+		// Requestee shows approve and reject; Requester shows only retrieve. Any other status leaves
 		// the buttons as they are in the prefab.
 		if (contact.mStatus == Defines.ContactStatus.Requestee)
 		{
@@ -35,7 +34,7 @@ public class FriendRequestItem : MonoBehaviour
 			ButtonReject.SetActive(true);
 			ButtonRetrieve.SetActive(false);
 		}
-		else if (contact.mStatus == Defines.ContactStatus.Request)
+		else if (contact.mStatus == Defines.ContactStatus.Requester)
 		{
 			ButtonApprove.SetActive(false);
 			ButtonReject.SetActive(false);
@@ -61,7 +60,7 @@ public class FriendRequestItem : MonoBehaviour
 			NetPacket packet = new NetPacket();
 			// Packet layout: the ushort command, then the other account's ID, then the header is
 			// updated to cover the pushed payload.
-			packet.Push((ushort)ForwardNetDefines.C2S.RequestApprove);
+			packet.Push((ushort)UserMessage.ContactApprove);
 			packet.Push(mContact.mDetails.mAccountID);
 			packet.UpdateHeader();
 			proxy.Send(packet);
@@ -76,7 +75,7 @@ public class FriendRequestItem : MonoBehaviour
 		if (proxy.Connected)
 		{
 			NetPacket packet = new NetPacket();
-			packet.Push((ushort)ForwardNetDefines.C2S.RequestReject);
+			packet.Push((ushort)UserMessage.ContactReject);
 			packet.Push(mContact.mDetails.mAccountID);
 			packet.UpdateHeader();
 			proxy.Send(packet);
@@ -93,7 +92,7 @@ public class FriendRequestItem : MonoBehaviour
 		if (proxy.Connected)
 		{
 			NetPacket packet = new NetPacket();
-			packet.Push((ushort)ForwardNetDefines.C2S.RequestCancel);
+			packet.Push((ushort)UserMessage.ContactRetrieve);
 			packet.Push(mContact.mDetails.mAccountID);
 			packet.UpdateHeader();
 			proxy.Send(packet);

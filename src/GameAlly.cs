@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using DataStructure;
-using Protocol;
 
 /// <summary>
 /// Only the life values are kept here; Initialize ignores the id.

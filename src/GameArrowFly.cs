@@ -147,7 +147,7 @@ public class GameArrowFly : MonoBehaviour
             }
         }
 
-        if (mShootInfo.mArrow == (uint)CombineObjs.EAR_HEADHUNTER_ARROW)
+        if (mShootInfo.mArrow == (uint)Defines.HuntSkill.HS_SPLASH_ARROW)
         {
             SingletonMonoBehavior<Game>.Instance.Effect.PlayerArrowSplash();
         }
@@ -171,22 +171,22 @@ public class GameArrowFly : MonoBehaviour
                 {
                     SingletonMonoBehavior<Game>.Instance.GamePlayer.ShowDamage(mHitInfo, mDamage);
                     bool isHead = false;
-                    // Arrow 0 skips the skill lookup; a skill with the HURT_TYPE_MODEL subtype
+                    // Arrow 0 skips the skill lookup; a skill with the ShakeArrow subtype
                     // forces head-injury feedback.
                     if (mShootInfo.mArrow != 0)
                     {
                         DataStructure.SkillData skill = SkillDataManager.GetData(mShootInfo.mArrow);
-                        if (skill.mSubTypes == (uint)ArrowType.HURT_TYPE_MODEL)
+                        if (skill.mSubTypes == (uint)SkillDataManager.SubType.ShakeArrow)
                         {
                             isHead = true;
                         }
                     }
 
-                    if (mHitInfo.mHitLayer == (uint)ClientHit.HIT_HEAD || isHead)
+                    if (mHitInfo.mHitLayer == (uint)Defines.PlayerLayer.CHARACTER_HEAD || isHead)
                     {
                         SingletonMonoBehavior<Game>.Instance.Camera.HeadInjury();
                     }
-                    else if (mHitInfo.mHitLayer == (uint)ClientHit.HIT_HORSE)
+                    else if (mHitInfo.mHitLayer == (uint)Defines.PlayerLayer.MOUNT_HEAD)
                     {
                         // These values equal GameCamera's horse defaults: 1.5 s, about 1.667 Hz,
                         // -100.
@@ -197,8 +197,8 @@ public class GameArrowFly : MonoBehaviour
                         SingletonMonoBehavior<Game>.Instance.Camera.Injury();
                     }
                     // Uses the same head test as the camera choice above.
-                    SingletonMonoBehavior<Game>.Instance.Effect.PlayInjuryEffect(mHitInfo.mHitLayer == (uint)ClientHit.HIT_HEAD || isHead);
-                    if (mHitInfo.mHitLayer == (uint)ClientHit.HIT_BODY_COMBO)
+                    SingletonMonoBehavior<Game>.Instance.Effect.PlayInjuryEffect(mHitInfo.mHitLayer == (uint)Defines.PlayerLayer.CHARACTER_HEAD || isHead);
+                    if (mHitInfo.mHitLayer == (uint)Defines.PlayerLayer.CHARACTER_BODY)
                     {
                         SingletonMonoBehavior<Game>.Instance.Effect.PlayComboInjuryEffect();
                     }

@@ -94,22 +94,22 @@ public class GameChargeBar : MonoBehaviour
             Color color = Color.white;
             // A shake arrow gets a colour but no aim sound, so mArrowOnSoundName keeps its
             // previous value.
-            if (skill.mSubTypes == (Byte)State.EnumStateSubType.IceArrow)
+            if (skill.mSubTypes == (Byte)SkillDataManager.SubType.IceArrow)
             {
                 color = ColorIceArrow;
                 mArrowOnSoundName = "Sounds/wav/ice_aim";
             }
-            else if (skill.mSubTypes == (Byte)State.EnumStateSubType.PoisonArrow)
+            else if (skill.mSubTypes == (Byte)SkillDataManager.SubType.PoisonArrow)
             {
                 color = ColorPoisonArrow;
                 mArrowOnSoundName = "Sounds/wav/poison_aim";
             }
-            else if (skill.mSubTypes == (Byte)State.EnumStateSubType.FireArrow)
+            else if (skill.mSubTypes == (Byte)SkillDataManager.SubType.FIreArrow)
             {
                 color = ColorFireArrow;
                 mArrowOnSoundName = "Sounds/wav/fire_aim";
             }
-            else if (skill.mSubTypes == (Byte)State.EnumStateSubType.ShakeArrow)
+            else if (skill.mSubTypes == (Byte)SkillDataManager.SubType.ShakeArrow)
             {
                 color = ColorShakeArrow;
             }

@@ -129,7 +129,7 @@ public class GameDrop : MonoBehaviour
 
         mPicked = true;
         NetPacket packet = new NetPacket();
-        packet.Push((ushort)Protocol.Game.GameProtocol.GAME_PICK_DROP);
+        packet.Push((ushort)UserMessage.Pick);
         packet.Push(mDropID);
         packet.UpdateHeader();
 

@@ -160,13 +160,13 @@ public class GameEffect : MonoBehaviour
 				SkillData skillData = SkillDataManager.GetData(shootInfo.mArrow);
 				if (skillData != null)
 				{
-					if (skillData.mSubTypes == SkillDataManager.SkillType.FreezingArrow)
+					if (skillData.mSubTypes == (ushort)SkillDataManager.SubType.IceArrow)
 						color = ColorIceArrow;
-					else if (skillData.mSubTypes == SkillDataManager.SkillType.PoisonArrow)
+					else if (skillData.mSubTypes == (ushort)SkillDataManager.SubType.PoisonArrow)
 						color = ColorPoisonArrow;
-					else if (skillData.mSubTypes == SkillDataManager.SkillType.FireArrow)
+					else if (skillData.mSubTypes == (ushort)SkillDataManager.SubType.FIreArrow)
 						color = ColorFireArrow;
-					else if (skillData.mSubTypes == SkillDataManager.SkillType.ShakeArrow)
+					else if (skillData.mSubTypes == (ushort)SkillDataManager.SubType.ShakeArrow)
 						color = ColorShakeArrow;
 				}
 			}
@@ -309,7 +309,7 @@ public class GameEffect : MonoBehaviour
 
 		SkillData skillData = SkillDataManager.GetData(arrow);
 
-		if (skillData.mSubTypes == SkillDataManager.SkillType.FreezingArrow)
+		if (skillData.mSubTypes == (ushort)SkillDataManager.SubType.IceArrow)
 		{
 			screen = Instantiate(Resources.Load("Objects/Game/Screen/ScreenIce")) as GameObject;
 			GameUtility.SetParent(screen.transform, transform);
@@ -317,7 +317,7 @@ public class GameEffect : MonoBehaviour
 			screen.GetComponent<UISpriteAnimation>().length = (float)skillData.mCustomData[1];
 			screen.GetComponent<UISpriteAnimation>().onFinished.Add(new EventDelegate(SpriteAnimationColonedFinished));
 		}
-		else if (skillData.mSubTypes == SkillDataManager.SkillType.PoisonArrow)
+		else if (skillData.mSubTypes == (ushort)SkillDataManager.SubType.PoisonArrow)
 		{
 			screen = Instantiate(Resources.Load("Objects/Game/Screen/ScreenPoison")) as GameObject;
 			GameUtility.SetParent(screen.transform, transform);
@@ -332,7 +332,7 @@ public class GameEffect : MonoBehaviour
 			mStateMachines[(int)EffectType.EFFECT_POISON].Clear();
 			mStateMachines[(int)EffectType.EFFECT_POISON].PushState(Poison((float)skillData.mCustomData[1]));
 		}
-		else if (skillData.mSubTypes == SkillDataManager.SkillType.FireArrow)
+		else if (skillData.mSubTypes == (ushort)SkillDataManager.SubType.FIreArrow)
 		{
 			screen = Instantiate(Resources.Load("Objects/Game/Screen/ScreenFire")) as GameObject;
 			GameUtility.SetParent(screen.transform, transform);
@@ -366,7 +366,7 @@ public class GameEffect : MonoBehaviour
 		if (skillData == null)
 			return;
 
-		if (skillData.mSubTypes == SkillDataManager.SkillType.Shower)
+		if (skillData.mSubTypes == (ushort)SkillDataManager.SubType.Shower)
 		{
 			GameObject screen = Instantiate(Resources.Load("Objects/Game/Screen/ScreenShower")) as GameObject;
 			GameUtility.SetParent(screen.transform, transform);

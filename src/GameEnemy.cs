@@ -77,7 +77,7 @@ public class PlayerDamageShow :MonoBehaviour
             if( shootInfo.mArrow != 0 )
             {
                 DataStructure.SkillData skillData = SkillDataManager.GetData( shootInfo.mArrow );
-                if( skillData.mSubTypes == (int)Defines.ArrowSubType.EST_SHAKE )
+                if( skillData.mSubTypes == (int)SkillDataManager.SubType.ShakeArrow )
                 {
                     isShake = true;
                 }
@@ -234,23 +234,23 @@ public class GameEnemy :MonoBehaviour
                     Resources.Load( "Sounds/wav/female_die" ) as AudioClip :
                     Resources.Load( "Sounds/wav/male_die" ) as AudioClip;
             LayerSound hitLauncher = new LayerSound();
-            hitLauncher.mLayer = (int)Defines.PlayerHitLayer.PHL_LAUNCHER;
+            hitLauncher.mLayer = (int)Defines.PlayerLayer.MOUNT_BODY;
             // Both branches load the same clip, so mBeastCollision does not change this sound.
             hitLauncher.mAudio = (mountData.mBeastCollision == true) ? 
                 Resources.Load( "Sounds/wav/horse_hit_head" ) as AudioClip :
                 Resources.Load( "Sounds/wav/horse_hit_head" ) as AudioClip;
             LayerSound hitBow = new LayerSound();
-            hitBow.mLayer = (int)Defines.PlayerHitLayer.PHL_BOW;
+            hitBow.mLayer = (int)Defines.PlayerLayer.MOUNT_HEAD;
             hitBow.mAudio = (mountData.mBeastCollision == true) ? 
                 Resources.Load( "Sounds/wav/horse_hit_head" ) as AudioClip :
                 Resources.Load( "Sounds/wav/horse_hit_head" ) as AudioClip;
             LayerSound hitBody = new LayerSound();
-            hitBody.mLayer = (int)Defines.PlayerHitLayer.PHL_BODY;
+            hitBody.mLayer = (int)Defines.PlayerLayer.CHARACTER_BODY;
             hitBody.mAudio = (mIsFemale == true) ? 
                     Resources.Load( "Sounds/wav/female_hit_body" ) as AudioClip :
                     Resources.Load( "Sounds/wav/male_hit_body" ) as AudioClip;
             LayerSound hitHead = new LayerSound();
-            hitHead.mLayer = (int)Defines.PlayerHitLayer.PHL_HEAD;
+            hitHead.mLayer = (int)Defines.PlayerLayer.CHARACTER_HEAD;
             hitHead.mAudio = (mIsFemale == true) ? 
                     Resources.Load( "Sounds/wav/female_hit_head" ) as AudioClip :
                     Resources.Load( "Sounds/wav/male_hit_head" ) as AudioClip;
@@ -468,19 +468,19 @@ public class GameEnemy :MonoBehaviour
         if( arrow != 0 )
         {
             DataStructure.SkillData skillData = SkillDataManager.GetData( arrow );
-            if( skillData.mSubTypes == (int)Defines.ArrowSubType.EST_ICE )
+            if( skillData.mSubTypes == (int)SkillDataManager.SubType.IceArrow )
             {
                 arrowColor = GameEffect.ColorIceArrow;
             }
-            else if( skillData.mSubTypes == (int)Defines.ArrowSubType.EST_POISON )
+            else if( skillData.mSubTypes == (int)SkillDataManager.SubType.PoisonArrow )
             {
                 arrowColor = GameEffect.ColorPoisonArrow;
             }
-            else if( skillData.mSubTypes == (int)Defines.ArrowSubType.EST_FIRE )
+            else if( skillData.mSubTypes == (int)SkillDataManager.SubType.FIreArrow )
             {
                 arrowColor = GameEffect.ColorFireArrow;
             }
-            else if( skillData.mSubTypes == (int)Defines.ArrowSubType.EST_SHAKE )
+            else if( skillData.mSubTypes == (int)SkillDataManager.SubType.ShakeArrow )
             {
                 arrowColor = GameEffect.ColorShakeArrow;
             }
@@ -802,7 +802,7 @@ public class GameEnemy :MonoBehaviour
         }
         
         // depend on skill
-        if( skillData.mSubTypes == (int)Defines.SkillSubType.SST_HP )
+        if( skillData.mSubTypes == (int)SkillDataManager.SubType.Food )
         {
             // The heal is capped at mMaxLife; for example life 80, heal 50 and max 100 gives 100.
             if( mLife + skillData.mCustomData[ 0 ] < mMaxLife )
@@ -820,7 +820,7 @@ public class GameEnemy :MonoBehaviour
                 enemyObj.HitPointIndicator.SetLife( mLife );
             }
         }
-        else if( skillData.mSubTypes == (int)Defines.SkillSubType.SST_SPEEDING )
+        else if( skillData.mSubTypes == (int)SkillDataManager.SubType.Ship )
         {
             foreach( EnemyObject enemyObj in mObjects )
             {
@@ -832,7 +832,7 @@ public class GameEnemy :MonoBehaviour
             // Custom data 0 is the duration and custom data 1 is the speed passed to SetSpeeding.
             mStateMachines[ (int)StateMachineType.SMT_SPEEDING ].PushState( Speeding( (float)skillData.mCustomData[ 0 ], (float)skillData.mCustomData[ 1 ] ) );
         }
-        else if( skillData.mSubTypes == (int)Defines.SkillSubType.SST_MIRROR )
+        else if( skillData.mSubTypes == (int)SkillDataManager.SubType.Mirror )
         {
             foreach( EnemyObject enemyObj in mObjects )
             {
@@ -842,7 +842,7 @@ public class GameEnemy :MonoBehaviour
             // Custom data 0 is the duration and custom data 1 is how many copies to make.
             mStateMachines[ (int)StateMachineType.SMT_MIRROR ].PushState( Mirror( (float)skillData.mCustomData[ 0 ], (int)skillData.mCustomData[ 1 ] ) );
         }
-        else if( skillData.mSubTypes == (int)Defines.SkillSubType.SST_BLIND )
+        else if( skillData.mSubTypes == (int)SkillDataManager.SubType.Shower )
         {
             // screen effect
             Game.Instance.Effect.PlayItemScreen( itemKind );
@@ -877,7 +877,7 @@ public class GameEnemy :MonoBehaviour
     public void EffectByUseItem( ushort itemKind )
     {
         DataStructure.SkillData skillData = SkillDataManager.GetData( itemKind );
-        if( skillData != null && skillData.mSubTypes == (int)Defines.SkillSubType.SST_BLIND )
+        if( skillData != null && skillData.mSubTypes == (int)SkillDataManager.SubType.Shower )
         {
             foreach( EnemyObject enemyObj in mObjects )
             {
@@ -957,19 +957,19 @@ public class GameEnemy :MonoBehaviour
         if( arrow != 0 )
         {
             DataStructure.SkillData skillData = SkillDataManager.GetData( arrow );
-            if( skillData.mSubTypes == (int)Defines.ArrowSubType.EST_ICE )
+            if( skillData.mSubTypes == (int)SkillDataManager.SubType.IceArrow )
             {
                 // Only ice, poison and fire arrows have an impact sound, played from the real
                 // object's "Effect" child.
                 GameUtility.PlaySound( Resources.Load( "Sounds/wav/ice_hit" ) as AudioClip, false,
                             mObjects[ 0 ].transform.Find( "Effect" ).gameObject );
             }
-            else if( skillData.mSubTypes == (int)Defines.ArrowSubType.EST_POISON )
+            else if( skillData.mSubTypes == (int)SkillDataManager.SubType.PoisonArrow )
             {
                 GameUtility.PlaySound( Resources.Load( "Sounds/wav/poison_hit" ) as AudioClip, false,
                             mObjects[ 0 ].transform.Find( "Effect" ).gameObject );
             }
-            else if( skillData.mSubTypes == (int)Defines.ArrowSubType.EST_FIRE )
+            else if( skillData.mSubTypes == (int)SkillDataManager.SubType.FIreArrow )
             {
                 GameUtility.PlaySound( Resources.Load( "Sounds/wav/fire_hit" ) as AudioClip, false,
                             mObjects[ 0 ].transform.Find( "Effect" ).gameObject );

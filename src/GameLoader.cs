@@ -30,7 +30,7 @@ public class GameLoader
 	{
 		mGame = game;
 
-		GamePlayer gamePlayer = LocalUser.GameRoom.GetLocalGamePlayer();
+		DataStructure.GamePlayer gamePlayer = LocalUser.GameRoom.GetLocalGamePlayer();
 		if (gamePlayer != null)
 			mSelfTeam = gamePlayer.mTeam;
 
@@ -40,7 +40,7 @@ public class GameLoader
 		AssetLoader.ReserveAsset("Scene" + sceneData.mResourceName, typeof(GameObject));
 
 		// Player
-		foreach (KeyValuePair<short, GamePlayer> pair in LocalUser.GameRoom.GetMembers())
+		foreach (KeyValuePair<short, DataStructure.GamePlayer> pair in LocalUser.GameRoom.GetMembers())
 		{
 			// Only opposing players get avatar assets; allies are added in LoadGame without any
 			// avatar.
@@ -128,7 +128,7 @@ public class GameLoader
 		GameObject weapon = Object.Instantiate(AssetLoader.Load("Weapon" + weaponData.mResourceName, "Weapon" + weaponData.mResourceName + Defines.AvatarAnim.Hold.ToString())) as GameObject;
 		mGame.SetWeaponObject(weapon);
 
-		foreach (KeyValuePair<short, GamePlayer> pair in LocalUser.GameRoom.GetMembers())
+		foreach (KeyValuePair<short, DataStructure.GamePlayer> pair in LocalUser.GameRoom.GetMembers())
 		{
 			if (pair.Value.mTeam != mSelfTeam)
 			{

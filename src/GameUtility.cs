@@ -145,7 +145,7 @@ public class GameUtility
 		if(cData != null)
 		{
 			int level = SingletonMonoBehavior<LocalUser>.Instance.GetCharacterLevel(characterKind);
-			for(int i = 0; i < (int)DataStructure.AttributeData.AttributeType.End; ++i)
+			for(int i = 0; i < (int)Defines.MaxAttributeCount; ++i)
 			{
 				// Stats grow linearly from level 1, e.g. base 50, growth 5, level 10 gives 50 + 9
 				// * 5 = 95.
@@ -160,7 +160,7 @@ public class GameUtility
 			Mount mount = inventory.GetItem(Item.ItemType.IT_MOUNT, mountKind) as Mount;
 			// A mount that is not in the inventory is rated at level 1, so only base values count.
 			int level = (mount == null) ? 1 : mount.GetInstance().mLevel;
-			for(int i = 0; i < (int)DataStructure.AttributeData.AttributeType.End; ++i)
+			for(int i = 0; i < (int)Defines.MaxAttributeCount; ++i)
 			{
 				uint attrValue = mData.mAttributes[i].mBase + (uint)(level - 1) * mData.mAttributes[i].mGrowth;
 				CalcAttrubuteStats(mData.mAttributes[i].mKind, attrValue, ref hp, ref hpPct, ref minAttack, ref maxAttack, ref attack, ref attackPct);
@@ -176,7 +176,7 @@ public class GameUtility
 				// Example: mastery 12, required 10 gives grade 2, i.e. base + 2 * growth.
 				weaponGrade = Mathf.Clamp(SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mMastery - wData.mRequestLevel, 0, 3);
 			}
-			for(int i = 0; i < (int)DataStructure.AttributeData.AttributeType.End; ++i)
+			for(int i = 0; i < (int)Defines.MaxAttributeCount; ++i)
 			{
 				uint attrValue = wData.mAttributes[i].mBase + (uint)weaponGrade * wData.mAttributes[i].mGrowth;
 				CalcAttrubuteStats(wData.mAttributes[i].mKind, attrValue, ref hp, ref hpPct, ref minAttack, ref maxAttack, ref attack, ref attackPct);
@@ -223,27 +223,27 @@ public class GameUtility
 	/// </summary>
 	private static void CalcAttrubuteStats(ushort attributeKind, uint attributeData, ref int hp, ref int hpPct, ref int minAttack, ref int maxAttack, ref int attack, ref int attackPct)
 	{
-		if(attributeKind == (int)DataStructure.AttributeData.AttributeType.DamageMin)
+		if(attributeKind == (int)Defines.AttributeType.AT_MIN_ATTACK)
 		{
 			minAttack += (int)attributeData;
 		}
-		else if(attributeKind == (int)DataStructure.AttributeData.AttributeType.DamageMax)
+		else if(attributeKind == (int)Defines.AttributeType.AT_MAX_ATTACK)
 		{
 			maxAttack += (int)attributeData;
 		}
-		else if(attributeKind == (int)DataStructure.AttributeData.AttributeType.AddUpPlayerLife)
+		else if(attributeKind == (int)Defines.AttributeType.AT_HP)
 		{
 			hp += (int)attributeData;
 		}
-		else if(attributeKind == (int)DataStructure.AttributeData.AttributeType.AddUpPlayerLifePct)
+		else if(attributeKind == (int)Defines.AttributeType.AT_HP_PCT)
 		{
 			hpPct += (int)attributeData;
 		}
-		else if(attributeKind == (int)DataStructure.AttributeData.AttributeType.AddUpAttack)
+		else if(attributeKind == (int)Defines.AttributeType.AT_ATTACK)
 		{
 			attack += (int)attributeData;
 		}
-		else if(attributeKind == (int)DataStructure.AttributeData.AttributeType.AddUpAttackPct)
+		else if(attributeKind == (int)Defines.AttributeType.AT_ATTACK_PCT)
 		{
 			attackPct += (int)attributeData;
 		}
@@ -284,7 +284,7 @@ public class GameUtility
 	public static void CharacterAssetLoad(ushort character, ushort characterLevel, ushort costumeCharacter, Defines.AvatarAnim anim = Defines.AvatarAnim.Idle)
 	{
 		string bundleName, assetName;
-		if(costumeCharacter != (ushort)Defines.Constant.null_id)
+		if(costumeCharacter != (ushort)Defines.InvalidIDUInt16)
 		{
 			DataStructure.CostumeData costumeData = CostumeDataManager.GetData(costumeCharacter);
 			//Load Bundle
@@ -312,7 +312,7 @@ public class GameUtility
 				AssetLoader.ReserveAsset(assetName, typeof(GameObject));
 			}
 		}
-		else if(character != (ushort)Defines.Constant.null_id)
+		else if(character != (ushort)Defines.InvalidIDUInt16)
 		{
 			DataStructure.CharacterData charData = CharacterDataManager.GetData(character);
 			DataStructure.CharacterAvatarData charAvatarData = CharacterDataManager.GetAvatarData(character, characterLevel);
@@ -348,7 +348,7 @@ public class GameUtility
 	public static void MountAssetLoad(ushort mount, ushort costumeMount, Defines.AvatarAnim anim = Defines.AvatarAnim.Idle)
 	{
 		string bundleName, assetName;
-		if(costumeMount != (ushort)Defines.Constant.null_id)
+		if(costumeMount != (ushort)Defines.InvalidIDUInt16)
 		{
 			DataStructure.CostumeData costumeData = CostumeDataManager.GetData(costumeMount);
 			//Load Bundle
@@ -366,7 +366,7 @@ public class GameUtility
 				AssetLoader.ReserveAsset(assetName, typeof(GameObject));
 			}
 		}
-		else if(mount != (ushort)Defines.Constant.null_id)
+		else if(mount != (ushort)Defines.InvalidIDUInt16)
 		{
 			DataStructure.MountData mountData = MountDataManager.GetData(mount);
 			//Load Bundle
@@ -393,7 +393,7 @@ public class GameUtility
 	public static void WeaponAssetLoad(ushort weapon, ushort costumeWeapon, Defines.AvatarAnim anim = Defines.AvatarAnim.Idle)
 	{
 		string bundleName, assetName;
-		if(costumeWeapon != (ushort)Defines.Constant.null_id)
+		if(costumeWeapon != (ushort)Defines.InvalidIDUInt16)
 		{
 			DataStructure.CostumeData costumeData = CostumeDataManager.GetData(costumeWeapon);
 			//Load Bundle
@@ -411,7 +411,7 @@ public class GameUtility
 				AssetLoader.ReserveAsset(assetName, typeof(GameObject));
 			}
 		}
-		else if(weapon != (ushort)Defines.Constant.null_id)
+		else if(weapon != (ushort)Defines.InvalidIDUInt16)
 		{
 			DataStructure.WeaponData weaponData = WeaponDataManager.GetData(weapon);
 			//Load Bundle
@@ -438,7 +438,7 @@ public class GameUtility
 	/// </summary>
 	public static void PetAssetLoad(ushort pet)
 	{
-		if(pet != (ushort)Defines.Constant.null_id)
+		if(pet != (ushort)Defines.InvalidIDUInt16)
 		{
 			string bundleName, assetName;
 			DataStructure.PetData petData = PetDataManager.GetData(pet);
@@ -456,7 +456,7 @@ public class GameUtility
 	/// </summary>
 	public static void MonsterAssetLoad(ushort monster)
 	{
-		if(monster != (ushort)Defines.Constant.null_id)
+		if(monster != (ushort)Defines.InvalidIDUInt16)
 		{
 			string bundleName, assetName;
 			DataStructure.MonsterData monsterData = MonsterDataManager.GetData(monster);
@@ -493,13 +493,13 @@ public class GameUtility
 	}
 	
 	/// <summary>
-	/// Returns null when both ids are null_id, when anim is neither Idle nor Attack, when part is
+	/// Returns null when both ids are InvalidIDUInt16, when anim is neither Idle nor Attack, when part is
 	/// not an attack part for Attack, or when loading fails. For Idle, part is ignored.
 	/// </summary>
 	public static GameObject CharacterAssetInstantiate(ushort character, ushort characterLevel, ushort costumeCharacter, Defines.AvatarAnim anim = Defines.AvatarAnim.Idle, Defines.AvatarPart part = Defines.AvatarPart.Idle)
 	{
 		string bundleName = string.Empty, assetName = string.Empty;
-		if(costumeCharacter != (ushort)Defines.Constant.null_id)
+		if(costumeCharacter != (ushort)Defines.InvalidIDUInt16)
 		{
 			DataStructure.CostumeData costumeData = CostumeDataManager.GetData(costumeCharacter);
 			bundleName = "Char" + costumeData.mResourceName;
@@ -531,7 +531,7 @@ public class GameUtility
 				}
 			}
 		}
-		else if(character != (ushort)Defines.Constant.null_id)
+		else if(character != (ushort)Defines.InvalidIDUInt16)
 		{
 			DataStructure.CharacterData charData = CharacterDataManager.GetData(character);
 			DataStructure.CharacterAvatarData charAvatarData = CharacterDataManager.GetAvatarData(character, characterLevel);
@@ -580,7 +580,7 @@ public class GameUtility
 	public static GameObject MountAssetInstantiate(ushort mount, ushort costumeMount, Defines.AvatarAnim anim = Defines.AvatarAnim.Idle)
 	{
 		string bundleName = string.Empty, assetName = string.Empty;
-		if(costumeMount != (ushort)Defines.Constant.null_id)
+		if(costumeMount != (ushort)Defines.InvalidIDUInt16)
 		{
 			DataStructure.CostumeData costumeData = CostumeDataManager.GetData(costumeMount);
 			bundleName = "Mount" + costumeData.mResourceName;
@@ -593,7 +593,7 @@ public class GameUtility
 				assetName = "Mount" + costumeData.mResourceName + Defines.AvatarAnim.Attack.ToString();
 			}
 		}
-		else if(mount != (ushort)Defines.Constant.null_id)
+		else if(mount != (ushort)Defines.InvalidIDUInt16)
 		{
 			DataStructure.MountData mountData = MountDataManager.GetData(mount);
 			bundleName = "Mount" + mountData.mResourceName;
@@ -621,7 +621,7 @@ public class GameUtility
 	public static GameObject WeaponAssetInstantiate(ushort weapon, ushort costumeWeapon, Defines.AvatarAnim anim = Defines.AvatarAnim.Idle)
 	{
 		string bundleName = string.Empty, assetName = string.Empty;
-		if(costumeWeapon != (ushort)Defines.Constant.null_id)
+		if(costumeWeapon != (ushort)Defines.InvalidIDUInt16)
 		{
 			DataStructure.CostumeData costumeData = CostumeDataManager.GetData(costumeWeapon);
 			bundleName = "Weapon" + costumeData.mResourceName;
@@ -634,7 +634,7 @@ public class GameUtility
 				assetName = "Weapon" + costumeData.mResourceName + Defines.AvatarAnim.Attack.ToString();
 			}
 		}
-		else if(weapon != (ushort)Defines.Constant.null_id)
+		else if(weapon != (ushort)Defines.InvalidIDUInt16)
 		{
 			DataStructure.WeaponData weaponData = WeaponDataManager.GetData(weapon);
 			bundleName = "Weapon" + weaponData.mResourceName;
@@ -661,7 +661,7 @@ public class GameUtility
 	
 	public static GameObject PetAssetInstantiate(ushort pet)
 	{
-		if(pet != (ushort)Defines.Constant.null_id)
+		if(pet != (ushort)Defines.InvalidIDUInt16)
 		{
 			string bundleName, assetName;
 			DataStructure.PetData petData = PetDataManager.GetData(pet);
@@ -679,13 +679,13 @@ public class GameUtility
 	
 	/// <summary>
 	/// Returns one object per resource that loaded, in the order character, mount, weapon, monster.
-	/// Missing or failed parts are skipped, so positions in the array are not fixed. A null_id
+	/// Missing or failed parts are skipped, so positions in the array are not fixed. An InvalidIDUInt16
 	/// monster gives an empty array.
 	/// </summary>
 	public static GameObject[] MonsterAssetInstantiate(ushort monster)
 	{
 		List<GameObject> goList = new List<GameObject>();
-		if(monster != (ushort)Defines.Constant.null_id)
+		if(monster != (ushort)Defines.InvalidIDUInt16)
 		{
 			string bundleName, assetName;
 			DataStructure.MonsterData monsterData = MonsterDataManager.GetData(monster);
@@ -772,15 +772,15 @@ public class GameUtility
 	/// </summary>
 	public static string GetPeroidTypeString(ushort peroidType)
 	{
-		if(peroidType == (ushort)Defines.PeroidType.PT_PERMANENT)
+		if(peroidType == (ushort)SaleDataManager.PeroidType.Forever)
 		{
 			return "永久";
 		}
-		else if(peroidType == (ushort)Defines.PeroidType.PT_WEEK)
+		else if(peroidType == (ushort)SaleDataManager.PeroidType.SevenDay)
 		{
 			return "7 天";
 		}
-		else if(peroidType == (ushort)Defines.PeroidType.PT_MONTH)
+		else if(peroidType == (ushort)SaleDataManager.PeroidType.ThirtyDay)
 		{
 			return "30 天";
 		}

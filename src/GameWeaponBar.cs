@@ -36,22 +36,22 @@ public class GameWeaponBar : MonoBehaviour
         if (arrow != 0)
         {
             DataStructure.SkillData skill = SkillDataManager.GetData(arrow);
-            if (skill.mSubTypes == (Byte)State.EnumStateSubType.IceArrow)
+            if (skill.mSubTypes == (Byte)SkillDataManager.SubType.IceArrow)
             {
                 mEffect.spriteName = "UIBattle_IceAimEffect_0";
                 mEffect.GetComponent<UISpriteAnimation>().namePrefix = "UIBattle_IceAimEffect_";
             }
-            else if (skill.mSubTypes == (Byte)State.EnumStateSubType.PoisonArrow)
+            else if (skill.mSubTypes == (Byte)SkillDataManager.SubType.PoisonArrow)
             {
                 mEffect.spriteName = "UIBattle_PoisonAimEffect_0";
                 mEffect.GetComponent<UISpriteAnimation>().namePrefix = "UIBattle_PoisonAimEffect_";
             }
-            else if (skill.mSubTypes == (Byte)State.EnumStateSubType.FireArrow)
+            else if (skill.mSubTypes == (Byte)SkillDataManager.SubType.FIreArrow)
             {
                 mEffect.spriteName = "UIBattle_FireAimEffect_0";
                 mEffect.GetComponent<UISpriteAnimation>().namePrefix = "UIBattle_FireAimEffect_";
             }
-            else if (skill.mSubTypes == (Byte)State.EnumStateSubType.ShakeArrow)
+            else if (skill.mSubTypes == (Byte)SkillDataManager.SubType.ShakeArrow)
             {
                 mEffect.spriteName = "UIBattle_ShakeAimEffect_0";
                 mEffect.GetComponent<UISpriteAnimation>().namePrefix = "UIBattle_ShakeAimEffect_";

@@ -100,19 +100,19 @@ public class GuideEnemy : MonoBehaviour
 		}
 		else
 		{
-			if (layer == (Int16)Defines.HitLayer.Head)
+			if (layer == (Int16)Defines.PlayerLayer.CHARACTER_HEAD)
 			{
 				GameUtility.PlaySound(Resources.Load("Sounds/wav/male_hit_head") as AudioClip, false, gameObject);
 			}
-			else if (layer == (Int16)Defines.HitLayer.Body)
+			else if (layer == (Int16)Defines.PlayerLayer.CHARACTER_BODY)
 			{
 				GameUtility.PlaySound(Resources.Load("Sounds/wav/male_hit_body") as AudioClip, false, gameObject);
 			}
-			else if (layer == (Int16)Defines.HitLayer.Foot)
+			else if (layer == (Int16)Defines.PlayerLayer.MOUNT_HEAD)
 			{
 				GameUtility.PlaySound(Resources.Load("Sounds/wav/horse_hit_head") as AudioClip, false, gameObject);
 			}
-			else if (layer == (Int16)Defines.HitLayer.Terrain)
+			else if (layer == (Int16)Defines.PlayerLayer.MOUNT_BODY)
 			{
 				GameUtility.PlaySound(Resources.Load("Sounds/wav/horse_hit_body") as AudioClip, false, gameObject);
 			}

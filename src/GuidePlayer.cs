@@ -90,7 +90,7 @@ public class GuidePlayer : MonoBehaviour
 
     DataStructure.GameDamage sharedDamage = new DataStructure.GameDamage();
 
-    Collider[] collider = Guide.Instance.Camera.GetOverlapColliders();
+    Collider[] collider = Guide.Instance.Camera.GetOverlapColliders(0.0f);
 
     if(collider.Length > 0)
     {
@@ -123,7 +123,7 @@ public class GuidePlayer : MonoBehaviour
       }
     }
 
-    mArrowOut = SingletonMonoBehavior<Guide>.Instance.Effect.PlayArrowOut(info, info1, sharedDamage);
+    mArrowOut = SingletonMonoBehavior<Guide>.Instance.Effect.PlayArrowOut(info, info1, sharedDamage, false);
     
     SingletonMonoBehavior<Guide>.Instance.Effect.PlaySpeedLine();
   }

@@ -128,7 +128,7 @@ public class HuntFight : MonoBehaviour
 
 		// Tell server I'm ready for load and in-playing
 		NetPacket packet = new NetPacket();
-		packet.Push((UInt16)(UserMessage.Ready));
+		packet.Push((UInt16)(UserMessage.GameReady));
 		packet.UpdateHeader();
 		mForwardServer.Send(packet);
 			
@@ -145,7 +145,7 @@ public class HuntFight : MonoBehaviour
 		}
 
 		NetPacket sendPacket = new NetPacket();
-		sendPacket.Push((UInt16)(UserMessage.ChallengePVECreate));
+		sendPacket.Push((UInt16)(UserMessage.QueueUpPvE));
 		sendPacket.Push(levelsData.mKind);
 		sendPacket.UpdateHeader();
         mForwardServer.Send(sendPacket);
@@ -168,7 +168,7 @@ public class HuntFight : MonoBehaviour
 		else
 		{
 			NetPacket sendPacket = new NetPacket();
-			sendPacket.Push((UInt16)(UserMessage.ChallengePVEReset));
+			sendPacket.Push((UInt16)(UserMessage.ResetPVERecord));
 			sendPacket.Push(levelsData.mKind);
 			sendPacket.UpdateHeader();
 			mForwardServer.Send(sendPacket);

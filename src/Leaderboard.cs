@@ -255,7 +255,7 @@ public class Leaderboard : MonoBehaviour
             if (contact.mStatus == Defines.ContactStatus.Friended)
                 mPlayers.Add(contact.mDetails);
             else if (contact.mStatus == Defines.ContactStatus.Requestee ||
-				contact.mStatus == Defines.ContactStatus.Request)
+				contact.mStatus == Defines.ContactStatus.Requester)
                 mFriendRequests.Add(contact);
         }
 
@@ -309,7 +309,7 @@ public class Leaderboard : MonoBehaviour
 			// friend panel.
 			IncreaseFriendRequest();
 		}
-		else if (contact.mStatus == Defines.ContactStatus.Request)
+		else if (contact.mStatus == Defines.ContactStatus.Requester)
 		{
             mFriendRequests.Add(contact);
             FriendPanel.AddContact(contact);

@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using RequestNetDefines = C2SDefines.Request;
-using ForwardNetDefines = C2SDefines.Forward;
 
 /// <summary>
 /// Lobby scene controller. Static helpers act on the live instance and do nothing when no lobby
@@ -117,7 +115,7 @@ public class Lobby : MonoBehaviour
         {
             // The cost is 2 ingots per lost game in the negative streak. For example, a streak of
             // -4 costs 8.
-            if (LocalUser.Instance.GetAccount().mPlayerInfo.mIngot < Mathf.Abs(streak) * 2)
+            if (LocalUser.Instance.GetAccount().mPlayerInfo.mIngot < (uint)(Mathf.Abs(streak) * 2))
             {
                 MessageBox.ShowLayout1("元宝不足。", null, null);
             }
@@ -137,7 +135,7 @@ public class Lobby : MonoBehaviour
         if (mForwardServer != null)
         {
             NetPacket packet = new NetPacket();
-            packet.Push((ushort)ForwardNetDefines.C2S.RequestResumeConsStreak);
+            packet.Push((ushort)UserMessage.ResumeStreak);
             packet.UpdateHeader();
             mForwardServer.Send(packet);
         }
@@ -197,8 +195,8 @@ public class Lobby : MonoBehaviour
         if (mForwardServer != null)
         {
             NetPacket packet = new NetPacket();
-            packet.Push((ushort)ForwardNetDefines.C2S.RequestRespondChallenge);
-            packet.Push((ushort)RequestNetDefines.ChallengeResponse.No);
+            packet.Push((ushort)UserMessage.ContactChallengeReply);
+            packet.Push((ushort)ErrorCode.ContactChallengeReject);
             packet.Push(contact.mDetails.mAccountID);
             packet.UpdateHeader();
             mForwardServer.Send(packet);
@@ -214,8 +212,8 @@ public class Lobby : MonoBehaviour
             if (mForwardServer != null)
             {
                 NetPacket packet = new NetPacket();
-                packet.Push((ushort)ForwardNetDefines.C2S.RequestRespondChallenge);
-                packet.Push((ushort)RequestNetDefines.ChallengeResponse.Yes);
+                packet.Push((ushort)UserMessage.ContactChallengeReply);
+                packet.Push((ushort)ErrorCode.Succeeded);
                 packet.Push(mChallenging.mDetails.mAccountID);
                 packet.UpdateHeader();
                 mForwardServer.Send(packet);
@@ -228,8 +226,8 @@ public class Lobby : MonoBehaviour
             if (mForwardServer != null)
             {
                 NetPacket packet = new NetPacket();
-                packet.Push((ushort)ForwardNetDefines.C2S.RequestRespondChallenge);
-                packet.Push((ushort)RequestNetDefines.ChallengeResponse.No);
+                packet.Push((ushort)UserMessage.ContactChallengeReply);
+                packet.Push((ushort)ErrorCode.ContactChallengeReject);
                 packet.Push(mChallenging.mDetails.mAccountID);
                 packet.UpdateHeader();
                 mForwardServer.Send(packet);

@@ -315,7 +315,7 @@ public class LoginController : MonoBehaviour {
         if (SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mLevel != 0)
         {
             NetPacket pack = new NetPacket();
-            pack.Push((ushort)UserMessage.AccountLoadCompleted);
+            pack.Push((ushort)UserMessage.AccountLoad);
             pack.UpdateHeader();
             forwardProxyMngr.Send(pack);
 

@@ -72,7 +72,7 @@ public class AccountList : MonoBehaviour
   {
     var forward = NetworkManager.Instance.GetServerProxyManager(NetDefines.ServerType.Forward);
     NetPacket np = new NetPacket();
-    np.Push((ushort)UserMessage.LeaderboardDistrictRewardClaim);
+    np.Push((ushort)UserMessage.DistrictRewardReceive);
     np.UpdateHeader();
 
     forward.Send(np);

@@ -119,7 +119,7 @@ public class RemoteData : SingletonMonoBehavior<RemoteData>
 		mLoginServer.OnConnect -= RequestVersion;
 
 		NetPacket packet = new NetPacket();
-		packet.Push((ushort)UserMessage.RequestVersion);
+		packet.Push((ushort)UserMessage.VersionVerification);
 		packet.Push(ExecutableVersion);
 		packet.UpdateHeader();
 		mLoginServer.Send(packet);
@@ -129,7 +129,7 @@ public class RemoteData : SingletonMonoBehavior<RemoteData>
 	void RequestDataHash()
 	{
 		NetPacket packet = new NetPacket();
-		packet.Push((ushort)UserMessage.RequestHash);
+		packet.Push((ushort)UserMessage.DataHash);
 		packet.Push((ushort)Application.platform);
 		packet.UpdateHeader();
 		mLoginServer.Send(packet);

@@ -359,7 +359,7 @@ public class Result : MonoBehaviour {
     if (mgr != null) {
       NetPacket packet = new NetPacket();
       // The packet carries only the packet type.
-      packet.Push((ushort)NetDefines.ClientPacketType.ResumeStreak);
+      packet.Push((ushort)UserMessage.ResumeStreak);
       packet.UpdateHeader();
       mgr.Send(packet);
     }

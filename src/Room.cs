@@ -1,13 +1,11 @@
 using UnityEngine;
-using Packet;
 using DataStructure;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Parameter;
 
 /// <summary>
-/// Waiting-room scene. Builds its own UI references in Start, asks the server for owned skills, and
+/// Waiting-room scene. Builds its own UI references in Start, queues up with the server, and
 /// swaps to the game scene when the server sends GameStart.
 /// </summary>
 public class Room : MonoBehaviour
@@ -144,9 +142,9 @@ public class Room : MonoBehaviour
         ServerProxyManager proxyManager = NetworkManager.Instance.GetServerProxyManager(NetDefines.ServerType.Forward);
         if (proxyManager != null)
         {
-            // 소유 스킬 요청
+            // 대기열 등록 요청 (QueueUp)
             NetPacket packet = new NetPacket();
-            packet.Push((UInt16)UserMessage.SkillList);
+            packet.Push((UInt16)UserMessage.QueueUp);
             packet.UpdateHeader();
             proxyManager.Send(packet);
 
@@ -174,7 +172,7 @@ public class Room : MonoBehaviour
     private Boolean IsAllReady()
     {
         Boolean isAllReady = true;
-        foreach (KeyValuePair<short, GamePlayer> member in LocalUser.GameRoom.GetMembers())
+        foreach (KeyValuePair<short, DataStructure.GamePlayer> member in LocalUser.GameRoom.GetMembers())
         {            
             if (member.Value.mAccountID == 0)
             {
@@ -201,7 +199,7 @@ public class Room : MonoBehaviour
         Character character = item as Character;
         
         // 내 플레이어 정보
-        GamePlayer self = new GamePlayer();
+        DataStructure.GamePlayer self = new DataStructure.GamePlayer();
 
         self.mAccountID = LocalUser.Instance.GetAccount().mAccountID;
         self.mName = LocalUser.Instance.GetAccount().mPlayerInfo.mName;
@@ -227,7 +225,7 @@ public class Room : MonoBehaviour
     /// remote player gets a pending slot here so that a load which arrives after GameEnd can be
     /// dropped.
     /// </summary>
-    private void AddPlayer(GamePlayer player)
+    private void AddPlayer(DataStructure.GamePlayer player)
     {
         GameUtility.CharacterAssetLoad(player.mCharacter, player.mCharacterLevel, player.mCostumeCharacter, Defines.AvatarAnim.Idle);
         GameUtility.MountAssetLoad(player.mMount, player.mCostumeMount, Defines.AvatarAnim.Idle);
@@ -259,7 +257,7 @@ public class Room : MonoBehaviour
     {
         object[] param = o as object[];
         ushort uniq = (ushort)param[0];
-        GamePlayer player = (GamePlayer)param[1];
+        DataStructure.GamePlayer player = (DataStructure.GamePlayer)param[1];
         bool bLocal = (player.mAccountID == LocalUser.Instance.GetAccount().mAccountID);
 
         // When the key is missing, GameEnd cleared the room during the load, so this avatar is not
@@ -497,7 +495,7 @@ public class Room : MonoBehaviour
     }
 
     /// <summary>
-    /// Returns the room to the waiting state and asks for the skill list again. The local avatar is
+    /// Returns the room to the waiting state and queues up again. The local avatar is
     /// kept, and remote avatars, including loads still pending, are discarded.
     /// </summary>
     void OnMsgGameEnd(BinaryReader br)
@@ -518,9 +516,9 @@ public class Room : MonoBehaviour
         ServerProxyManager proxyManager = NetworkManager.Instance.GetServerProxyManager(NetDefines.ServerType.Forward);
         if (proxyManager != null)
         {
-            // 소유 스킬 요청
+            // 대기열 등록 요청 (QueueUp)
             NetPacket packet = new NetPacket();
-            packet.Push((UInt16)UserMessage.SkillList);
+            packet.Push((UInt16)UserMessage.QueueUp);
             packet.UpdateHeader();
             proxyManager.Send(packet);
         }

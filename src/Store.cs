@@ -720,7 +720,7 @@ public class Store : MonoBehaviour
             float value1 = (float)attributeInfo.mBase + (float)attributeInfo.mGrowth * (float)(level - 1);
             float value2 = (float)attributeInfo.mBase + (float)attributeInfo.mGrowth * (float)(characterData.mMaxLevel - characterData.mInitialLevel - 1);
             // Life also adds the character's flat base life to both figures.
-            if (attributeInfo.mKind == (int)DataStructure.Attribute.LIFE)
+            if (attributeInfo.mKind == (int)Defines.AttributeType.AT_HP)
             {
                 value1 += characterData.mBaseLife;
                 value2 += characterData.mBaseLife;
@@ -778,7 +778,7 @@ public class Store : MonoBehaviour
             float value1 = (float)attributeInfo.mBase + (float)attributeInfo.mGrowth * (float)(level - 1);
             float value2 = (float)attributeInfo.mBase + (float)attributeInfo.mGrowth * (float)(mountData.mMaxLevel - mountData.mInitialLevel - 1);
             // Dodge also adds the mount's flat dodge to both figures.
-            if (attributeInfo.mKind == (int)DataStructure.Attribute.DODGE)
+            if (attributeInfo.mKind == (int)Defines.AttributeType.AT_DODGE)
             {
                 value1 += mountData.mDodge;
                 value2 += mountData.mDodge;
@@ -821,7 +821,7 @@ public class Store : MonoBehaviour
                 // are left out.
                 int value1 = (int)((int)attributeInfo.mBase + (int)attributeInfo.mGrowth * (level - 1));
                 int value2 = (int)((int)attributeInfo.mBase + (int)attributeInfo.mGrowth * level);
-                if (attributeInfo.mKind == (int)DataStructure.Attribute.DODGE)
+                if (attributeInfo.mKind == (int)Defines.AttributeType.AT_DODGE)
                 {
                     value1 += (int)mountData.mDodge;
                     value2 += (int)mountData.mDodge;
@@ -913,12 +913,12 @@ public class Store : MonoBehaviour
             float value1 = (float)attributeInfo.mBase + (float)attributeInfo.mGrowth * masteryLevel;
             float value2 = attributeInfo.mBase + attributeInfo.mGrowth * 3;
             // Damage min and max add the weapon's flat damage to both figures.
-            if (attributeInfo.mKind == (int)DataStructure.Attribute.DAMAGE_MIN)
+            if (attributeInfo.mKind == (int)Defines.AttributeType.AT_MIN_ATTACK)
             {
                 value1 += weaponData.mDamageMin;
                 value2 += weaponData.mDamageMin;
             }
-            if (attributeInfo.mKind == (int)DataStructure.Attribute.DAMAGE_MAX)
+            if (attributeInfo.mKind == (int)Defines.AttributeType.AT_MAX_ATTACK)
             {
                 value1 += weaponData.mDamageMax;
                 value2 += weaponData.mDamageMax;
@@ -1135,7 +1135,7 @@ public class Store : MonoBehaviour
         if (proxy.Connected)
         {
             NetPacket packet = new NetPacket();
-            packet.Push((ushort)UserMessage.WalletPurchase);
+            packet.Push((ushort)UserMessage.GoodsPurchase);
             packet.Push(saleKind);
             packet.UpdateHeader();
             proxy.Send(packet);
@@ -1695,7 +1695,7 @@ public class Store : MonoBehaviour
 
                 float value1 = (float)attributeInfo.mBase + (float)attributeInfo.mGrowth * (float)(level - 1);
                 float value2 = (float)attributeInfo.mBase + (float)attributeInfo.mGrowth * (float)(mountData.mMaxLevel - mountData.mInitialLevel - 1);
-                if (attributeInfo.mKind == (int)DataStructure.Attribute.DODGE)
+                if (attributeInfo.mKind == (int)Defines.AttributeType.AT_DODGE)
                 {
                     value1 += mountData.mDodge;
                     value2 += mountData.mDodge;
@@ -1730,7 +1730,7 @@ public class Store : MonoBehaviour
 
                 int value1 = (int)((int)attributeInfo.mBase + (int)attributeInfo.mGrowth * (level - 1));
                 int value2 = (int)((int)attributeInfo.mBase + (int)attributeInfo.mGrowth * level);
-                if (attributeInfo.mKind == (int)DataStructure.Attribute.DODGE)
+                if (attributeInfo.mKind == (int)Defines.AttributeType.AT_DODGE)
                 {
                     value1 += (int)mountData.mDodge;
                     value2 += (int)mountData.mDodge;

@@ -99,6 +99,7 @@ public enum UserMessage
     Died,
     GameEnd,
     GameReport,
+    InitMallList,
     /// <summary>
     /// Number of real ids plus one, since ids start at 1; a table indexed by id needs Count entries
     /// and leaves slot 0 unused.

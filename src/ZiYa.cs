@@ -230,7 +230,7 @@ public class ZiYa : MonoBehaviour
 		
 		NetPacket packet = new NetPacket();
 		
-		packet.Push((ushort)Network.PACKET_TYPE.GRAVEYARD_GOURD_FLOWAY);
+		packet.Push((ushort)UserMessage.Slice);
 		packet.Push(projectileID);
 		
 		packet.UpdateHeader();
@@ -295,7 +295,7 @@ public class ZiYa : MonoBehaviour
 		
 		// 發送封包
 		NetPacket packet = new NetPacket();
-		packet.Push((ushort)Network.PACKET_TYPE.GRAVEYARD_SCROLL_CTF);
+		packet.Push((ushort)UserMessage.Wipe);
 		packet.Push(screenID); 
 		
 		packet.UpdateHeader();

@@ -28,13 +28,13 @@ public class ZiYaDamageShow : MonoBehaviour
 			if(shootInfo.mArrow != 0)
 			{
 				SkillData skillData = SkillDataManager.GetData((ushort)shootInfo.mArrow);
-				if(skillData.mSubTypes == (int)Defines.SkillSubType.SUBTYPE_MAGIC)
+				if(skillData.mSubTypes == (int)SkillDataManager.SubType.ShakeArrow)
 				{
 					isMagic = true;
 				}
 			}
 			
-			if(hitInfo.mHitLayer == (int)Defines.AnimationType.AT_HEAD_INJURY || hitInfo.mHitLayer == (int)HitBoxData.HITBOXFLAG.EMY_GROUND || hitInfo.mHitLayer == (int)HitBoxData.HITBOXFLAG.EMY_HEADBLOCK)
+			if(hitInfo.mHitLayer == (int)Defines.ZiYaLayer.Head || hitInfo.mHitLayer == (int)Defines.ZiYaLayer.Tent)
 			{
 				mOwner.Effect.HeadShot((Vector3)hitInfo.mPoint);
 			}
@@ -43,14 +43,14 @@ public class ZiYaDamageShow : MonoBehaviour
 				mOwner.Effect.Hit((Vector3)hitInfo.mPoint);
 			}
 			
-			if(hitInfo.mHitLayer == (int)Defines.AnimationType.AT_INJURY || isMagic == true)
+			if(hitInfo.mHitLayer == (int)Defines.ZiYaLayer.Head || isMagic == true)
 			{
 				mOwner.Effect.Stun(new Vector3(12, 220, 0));
 			}
 
-			if(hitInfo.mHitLayer == (int)HitBoxData.HITBOXFLAG.EMY_BODY || hitInfo.mHitLayer == (int)Defines.AnimationType.AT_INJURY)
+			if(hitInfo.mHitLayer == (int)Defines.ZiYaLayer.Body || hitInfo.mHitLayer == (int)Defines.ZiYaLayer.Head)
 			{
-				// Only body or injury-layer hits make the boss flinch; head hits play a headshot
+				// Body and head hits make the boss flinch; tent hits play a headshot
 				// effect only.
 				mOwner.GetComponentInChildren<ZiYa>().Injury();
 			}

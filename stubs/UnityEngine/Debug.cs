@@ -1,0 +1,28 @@
+// Stand-in for the Unity engine's Debug: log lines go to standard output, errors to standard error.
+using System;
+
+namespace UnityEngine
+{
+    public static class Debug
+    {
+        public static void Log(object message)
+        {
+            Console.WriteLine(message);
+        }
+
+        public static void LogWarning(object message)
+        {
+            Console.WriteLine("Warning: " + message);
+        }
+
+        public static void LogWarning(object message, Object context)
+        {
+            LogWarning(message);
+        }
+
+        public static void LogError(object message)
+        {
+            Console.Error.WriteLine("Error: " + message);
+        }
+    }
+}
