@@ -50,7 +50,7 @@ public class GoodsDataManager : DataManager {
 					ptr.mDesc 	= TextDataManager.GetData(key);
 					
 					ptr.mResourceName  = array[idx++];
-					// Four custom values always follow the type column, so a row needs 10 fields.
+					// Four custom values always follow the type column, so a row needs 9 fields.
 					ptr.mTypes  = ushort.Parse(array[idx++]);
 					ptr.mCustomData[0]  = uint.Parse(array[idx++]);
 					ptr.mCustomData[1]  = uint.Parse(array[idx++]);

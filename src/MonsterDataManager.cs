@@ -49,7 +49,7 @@ public class MonsterDataManager : DataManager {
 					ptr.mWeaponResName  = array[idx++];
 					ptr.mMonsterResName  = array[idx++];
 					// The last column is read as a short but not stored, so a row still needs all
-					// 10 fields to parse.
+					// 9 fields to parse.
 					short ext  = short.Parse(array[idx++]);
 					
 					AddData(ptr);

@@ -16,7 +16,7 @@ public class SkillLevelUpDataManager : DataManager
 	protected override void Load()
 	{
 		mDataList.Clear();
-		TextAsset ta = AssetLoader.Load("CharacterLevelUpData", "CharacterLevelUpData") as TextAsset;
+		TextAsset ta = AssetLoader.Load("SkillLevelUpData", "SkillLevelUpData") as TextAsset;
 		SerializeData(ta.text);
 	}
 	
