@@ -162,6 +162,7 @@ public class BossFight : MonoBehaviour
 			UInt32 squadID = br.ReadUInt32();
 			Squad.LevelsKind = levelsKind;
 			Squad.SquadID = squadID;
+			Squad.SetBossAvatar(levelsKind);
 
 			// Set UI active
 			BossList.gameObject.SetActive(false);

@@ -114,8 +114,8 @@ public class AccountList : MonoBehaviour
     var friends = Leaderboard.GetDistrictPlayers();
     int index = 0;
 
-    // Rows reused from the pool are re-initialized, but rows beyond the new count are not hidden
-    // here.
+    // Every row goes back to the pool first, so the rows shown are the new list's.
+    foreach(AccountListItem item in mItems) item.gameObject.SetActive(false);
     foreach(var account in friends){
       var newOne = Grab();
       newOne.Initialize(account, index + 1);

@@ -43,7 +43,7 @@ public class Squad : MonoBehaviour
 		Align();
 	}
 
-	private void SetBossAvatar(UInt16 levelsKind)
+	public void SetBossAvatar(UInt16 levelsKind)
 	{
 		// Uses the static LevelsKind rather than the parameter, so the caller must set LevelsKind
 		// first.

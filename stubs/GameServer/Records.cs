@@ -52,6 +52,23 @@ namespace GameServer
             packet.Push(a.Points);
         }
 
+        // GamePlayer (44 bytes): u32 id, name18, i16 team, 10 × u16 (hidden costumes as 0, as in
+        // AccountGeneralInfo), i16 streak.
+        static void PushGamePlayer(NetPacket packet, Account a, short team)
+        {
+            packet.Push(a.Id);
+            PushName(packet, a.Name);
+            packet.Push(team);
+            foreach (ushort value in new ushort[] { a.Level, a.Character, a.CharacterLevel, a.Mount, a.Weapon, a.Pet,
+                a.CostumeCharacterHidden > 0 ? (ushort)0 : a.CostumeCharacter,
+                a.CostumeMountHidden > 0 ? (ushort)0 : a.CostumeMount,
+                a.CostumeWeaponHidden > 0 ? (ushort)0 : a.CostumeWeapon })
+            {
+                packet.Push(value);
+            }
+            packet.Push(a.Streak);
+        }
+
         // Character/WeaponInstance: u16 kind, u32 slot; MountInstance adds u16 level;
         // Pet/CostumeInstance add i64 expiredTime.
         static void PushItem(NetPacket packet, ItemRecord item)
