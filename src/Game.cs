@@ -122,7 +122,7 @@ public class Game : SingletonMonoBehavior<Game>
 		
 		mChargeBar.IntializeEvent(	new EventDelegate(OnChargeRelease),
 									new EventDelegate(OnChargeValueChange));
-		mCombatItemBar.InitializeEvent(new EventDelegate(OnCombatItemClick));
+		mCombatItemBar.GetComponent<UIButtonRumble>().onClick.Add(new EventDelegate(OnCombatItemClick));
 
 		mHealthBar.gameObject.SetActive(false);
 		mHuntBar.gameObject.SetActive(false);
@@ -508,7 +508,7 @@ public class Game : SingletonMonoBehavior<Game>
 				if(enemy != null)
 				{
 					enemy.SetMaxLife(maxLife);
-					EnemyShift	shift = enemy.GetOnlyObject().GetComponent<EnemyShift>();
+					EnemyShift	shift = enemy.GetOnlyObject().GetComponentInChildren<EnemyShift>();
 					
 					if(shift != null)
 						shift.DodgeValue = dodgeValue;
@@ -526,7 +526,7 @@ public class Game : SingletonMonoBehavior<Game>
 		// enemy no matter where the local record sits in the list.
 		foreach(GameEnemy enemy in mEnemies.Values)
 		{
-			EnemyShift	shift = enemy.GetOnlyObject().GetComponent<EnemyShift>();
+			EnemyShift	shift = enemy.GetOnlyObject().GetComponentInChildren<EnemyShift>();
 			
 			if(shift != null)
 				shift.DodgeValue -= waveLife;
@@ -829,13 +829,13 @@ public class Game : SingletonMonoBehavior<Game>
 		short targetID = br.ReadInt16();
 		ushort dotValue = br.ReadUInt16();
 		
-		if(spellerID == LocalUser.GameRoom.GetLocalPlayerID())
+		if(targetID == LocalUser.GameRoom.GetLocalPlayerID())
 		{
 			mPlayer.ShowDamage(dotValue);
 		}
 		else
 		{
-			GameEnemy enemy = GetEnemy(spellerID);
+			GameEnemy enemy = GetEnemy(targetID);
 			
 			if(enemy != null)
 				enemy.ShowDamage(dotValue);

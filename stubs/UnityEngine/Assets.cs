@@ -48,7 +48,8 @@ namespace UnityEngine
             mText = text ?? "";
         }
 
-        // A TextAsset with the bundle's text, or a blank placeholder GameObject (art) named after the asset.
+        // A TextAsset with the bundle's text, or a blank placeholder GameObject (art) named after the asset
+        // (built by the prefab builder registered under that name, for art carrying game components).
         public Object Load(string name, Type type)
         {
             if (mText == null)
@@ -67,7 +68,7 @@ namespace UnityEngine
                 Engine.sAssetDepth++;
                 try
                 {
-                    return new GameObject(name);
+                    return Engine.sPrefabs.ContainsKey(name) ? Engine.sPrefabs[name]() : new GameObject(name);
                 }
                 finally
                 {

@@ -1,0 +1,282 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using UnityEngine;
+using Xunit;
+
+// Issue 10, the Room and the PvP match to the result screen, through the real screens and the
+// stand-in server's bot; then the rules the match rests on.
+public class MatchTests
+{
+    const string Room = "UIRoot/Room/";
+    const string Charge = "UIRoot/Game/ChargeBar/Charge/Foreground";
+
+    // A player "hero" with the male character, made through the protocol, logged in through the
+    // login screen, in the lobby, then Play to the room.
+    static void ToRoom(Play play, Action<GameServer.Account> change = null)
+    {
+        uint id;
+        int port;
+        using (Socket login = Connect(play.LoginPort))
+        {
+            BinaryReader transmit = Ask(login, UserMessage.AccountCreate, UserMessage.AccountTransmit, "hero", "pw");
+            id = transmit.ReadUInt32();
+            transmit.ReadBytes(transmit.ReadUInt16());
+            port = transmit.ReadInt32();
+        }
+        using (Socket forward = Connect(port))
+        {
+            Ask(forward, UserMessage.AccountLoadBasics, UserMessage.AccountLoadBasics, id);
+            Ask(forward, UserMessage.InitCharacterSelect, UserMessage.InitCharacterSelect, Defines.InitialCharacterMaleKind, "Hero");
+        }
+        play.Server.Change("hero", change ?? (a => { }));
+        Assert.True(play.Until(() => Boot.Scene == "StarterLevel"));
+        play.Run("type UIRoot/Scroll/Login/InputAccount hero");
+        play.Run("type UIRoot/Scroll/Login/InputPassword pw");
+        play.Run("click UIRoot/Scroll/Login/ButtonLogin");
+        Assert.True(play.Until(() => Boot.Scene == "Lobby" && Commands.Find("UIRoot/Lobby/Buttons/ButtonPlay") != null));
+        play.Run("click UIRoot/Lobby/Buttons/ButtonPlay");
+        Assert.True(play.Until(() => Boot.Scene == "Room"));
+    }
+
+    // From the lobby through the room into a loaded match (LoadGame applied).
+    static void ToMatch(Play play, Action<GameServer.Account> change = null)
+    {
+        ToRoom(play, change);
+        Assert.True(play.Until(() => Shows(play, Room + "PanelRoom/RemoteName", "Huntress")));
+        play.Run("click " + Room + "PanelRoom/Ready");
+        Assert.True(play.Until(() => Boot.Scene == "Game" && Game.Instance != null && Game.Instance.GamePlayer != null && Game.Instance.GamePlayer.GetMaxLife() > 0));
+    }
+
+    // Draws the bow (the arrow slider pulled first for the special arrow), holds it until the cross
+    // turns red on the bot, and lets go.
+    static void Shoot(Play play, bool skill = false)
+    {
+        Assert.True(play.Until(() => Commands.Find(Charge) != null && Game.Instance.GamePlayer.GetState() == GamePlayer.PlayerState.PS_IDLE));
+        Assert.Equal("", play.Run(skill ? "hold UIRoot/Game/ChargeBar/ArrowBar/ArrowFrame" : "hold " + Charge));
+        if (skill)
+        {
+            play.Run("slide 1");
+        }
+        play.Run("slide 1");
+        float end = Time.time + 1.2f;
+        Assert.True(play.Until(() => Time.time > end && Commands.Find("UIRoot/Game/AimBar/Cross").GetComponent<UISprite>().color == Color.red));
+        Assert.Equal("", play.Run("release"));
+    }
+
+    static GameServer.Match Match(Play play)
+    {
+        GameServer.Match match = null;
+        play.Server.Change("hero", a => match = a.Match);
+        return match;
+    }
+
+    static Socket Connect(int port)
+    {
+        Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp) { ReceiveTimeout = 10000 };
+        socket.Connect("127.0.0.1", port);
+        return socket;
+    }
+
+    // Sends one message and returns the body of the first reply with that id.
+    static BinaryReader Ask(Socket socket, UserMessage id, UserMessage reply, params object[] values)
+    {
+        NetPacket packet = new NetPacket();
+        packet.Push((ushort)id);
+        foreach (object value in values)
+        {
+            if (value is ushort) packet.Push((ushort)value);
+            else if (value is uint) packet.Push((uint)value);
+            else packet.Push((string)value);
+        }
+        packet.UpdateHeader();
+        socket.Send(packet.Base, 0, packet.Size, SocketFlags.None);
+        BinaryReader reader = new BinaryReader(new NetworkStream(socket));
+        while (true)
+        {
+            BinaryReader body = new BinaryReader(new MemoryStream(reader.ReadBytes(reader.ReadUInt16() - 2)));
+            if (body.ReadUInt16() == (ushort)reply)
+            {
+                return body;
+            }
+        }
+    }
+
+    static string[] Look(Play play)
+    {
+        return play.Run("look").Split('\n');
+    }
+
+    static bool Shows(Play play, string path, string text)
+    {
+        return Look(play).Contains(path + ": " + text);
+    }
+
+    [Fact]
+    public void TheRoomShowsTheBotCountsDownTakesTheSkillsAndStartsTheMatch()
+    {
+        using (Play play = new Play("room=1"))
+        {
+            ToRoom(play, a => a.SkillLevel = 1);
+            Assert.True(play.Until(() => Shows(play, Room + "PanelRoom/RemoteName", "Huntress")));
+            Assert.True(Shows(play, Room + "PanelRoom/LocalName", "Hero"));
+            Assert.True(play.Until(() => Shows(play, Room + "PanelRoom/TimeLeft", "28")));
+            // Not readied in time: GameEnd returns the room to waiting, and it queues up again.
+            Assert.True(play.Until(() => Look(play).Any(l => l.StartsWith(Room + "PanelRoom/Waitting: Waiting"))));
+            Assert.True(play.Until(() => Commands.Find(Room + "PanelRoom/Ready") != null));
+            play.Run("click " + Room + "PanelRoom/ItemSelects/Arrow");
+            Assert.True(Shows(play, Room + "ItemListPanel/ItemList/Item(Clone)#3/Name", "PoisonArrow"));
+            play.Run("click " + Room + "ItemListPanel/ItemList/Item(Clone)#3");
+            play.Run("click " + Room + "PanelRoom/ItemSelects/CombatItem");
+            play.Run("click " + Room + "ItemListPanel/ItemList/Item(Clone)#2");
+            Assert.True(play.Until(() => play.Run("look " + Room + "PanelRoom/ItemSelects").Contains("CombatItem/Icon: [Icon_Food]")));
+            Assert.Contains("Arrow/Icon: [Icon_PoisonArrow]", play.Run("look " + Room + "PanelRoom/ItemSelects"));
+            play.Run("click " + Room + "PanelRoom/Ready");
+            Assert.True(play.Until(() => Boot.Scene == "Game"));
+            Assert.Equal((1, 201), (SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mCombatItem, SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mArrow));
+        }
+    }
+
+    [Fact]
+    public void TheMatchLoadsTheArtBuildsTheBotAndAppliesTheServersStats()
+    {
+        using (Play play = new Play("bot=0"))
+        {
+            ToMatch(play);
+            GameEnemy bot = Game.Instance.GetEnemy(1);
+            Assert.Equal(650u, Game.Instance.GamePlayer.GetMaxLife());
+            Assert.Equal(590u, bot.GetLife());
+            Assert.Equal(11f, bot.GetOnlyObject().GetComponentInChildren<EnemyShift>().DodgeValue);
+            Assert.NotNull(Commands.Find("UIRoot/Game/CameraWorld/Enemy1/EnemyObject(Clone)/Player(Clone)"));
+            Assert.True(Shows(play, "UIRoot/Game/CameraWorld/Enemy1/EnemyObject(Clone)/HP/Name", "Huntress"));
+        }
+    }
+
+    [Fact]
+    public void AShotAtTheBotIsAnsweredWithItsDamageAndTheSpecialArrowsUsesAndAKillWins()
+    {
+        using (Play play = new Play("bot=0"))
+        {
+            ToMatch(play, a => { a.SkillLevel = 1; a.Arrow = 201; });
+            GameEnemy bot = Game.Instance.GetEnemy(1);
+            GameServer.Fighter me = Match(play).Sides[0], other = Match(play).Sides[1];
+            Shoot(play, true);
+            Assert.True(play.Until(() => bot.GetLife() < 590));
+            Assert.InRange(590 - (int)bot.GetLife(), me.MinAttack / 2, me.MaxAttack * 2);
+            Assert.True(play.Until(() => Shows(play, "UIRoot/Game/ChargeBar/ArrowBar/ArrowFrame/Amount", "2")));
+            // Armed again within its cooldown: the server lets it fly plain and keeps its uses.
+            Shoot(play, true);
+            Assert.True(play.Until(() => me.Shots == 2));
+            Assert.Equal(1, me.Used[201]);
+            // The poison's Dot ticks land on the bot, not on the shooter.
+            Assert.True(play.Until(() => Match(play).Dots == 0 && bot.GetLife() == other.Life));
+            Assert.Equal(650u, Game.Instance.GamePlayer.GetLife());
+            Assert.True(play.Until(() => Shows(play, "UIRoot/Game/ChargeBar/ArrowBar/ArrowFrame/Amount", "2")));
+            play.Server.Change("hero", a => a.Match.Sides[1].Life = 1);
+            Shoot(play);
+            Assert.True(play.Until(() => bot.GetLife() == 0));
+            Assert.True(Match(play).Over);
+            Assert.True(play.Until(() => Boot.Scene == "Result"));
+            Assert.True(play.Until(() => play.Run("look UIRoot/Result/Window/TitleOutcome").Contains("[UIBattle_Win]")));
+            Assert.True(Shows(play, "UIRoot/Result/Window/PortraitLeft/Streak", "1连胜"));
+        }
+    }
+
+    [Fact]
+    public void TheBotShootsBackTheHealthBarFallsAndItsKillLoses()
+    {
+        using (Play play = new Play("bot=0.2"))
+        {
+            ToMatch(play);
+            GamePlayer me = Game.Instance.GamePlayer;
+            Assert.True(play.Until(() => me.GetLife() < 650));
+            Assert.Equal(me.GetLife() / 650f, Commands.Find("UIRoot/Game/HealthBar/Yellow").GetComponent<UISprite>().fillAmount, 3);
+            play.Server.Change("hero", a => a.Match.Sides[0].Life = 1);
+            Assert.True(play.Until(() => me.GetState() == GamePlayer.PlayerState.PS_ENDING && Commands.Find("UIRoot/Game/HealthBar") == null));
+            Assert.True(play.Until(() => Boot.Scene == "Result"));
+            Assert.True(play.Until(() => play.Run("look UIRoot/Result/Window/TitleOutcome").Contains("[UIBattle_Lose]")));
+        }
+    }
+
+    [Fact]
+    public void TheCombatItemHealsOnceAndAPickedDropHeals()
+    {
+        using (Play play = new Play("bot=0.2"))
+        {
+            ToMatch(play, a => a.CombatItem = 1);
+            GamePlayer me = Game.Instance.GamePlayer;
+            GameServer.Fighter side = Match(play).Sides[0];
+            Assert.True(play.Until(() => me.GetLife() < 500));
+            play.Server.Change("hero", a => a.Match.NextBot = DateTime.MaxValue);
+            Assert.True(play.Until(() => me.GetLife() == side.Life, 5));
+            uint life = me.GetLife();
+            play.Run("click UIRoot/Game/CombatItemBar");
+            Assert.True(play.Until(() => me.GetLife() == life + 100 && side.Life == life + 100));
+            Assert.True(play.Until(() => Commands.Find("UIRoot/Game/CombatItemBar") == null));
+            Shoot(play);
+            Assert.True(play.Until(() => Commands.Find("UIRoot/Game/Drop(Clone)") != null));
+            play.Run("press UIRoot/Game/Drop(Clone)");
+            Assert.True(play.Until(() => me.GetLife() > life + 100 && me.GetLife() == side.Life));
+            Assert.True(play.Until(() => Commands.Find("UIRoot/Game/Drop(Clone)") == null));
+        }
+    }
+
+    [Fact]
+    public void TheEndWaitsForTheDeathAndTheReportAppliesItsRewardsAndTheButtonsLeadOn()
+    {
+        using (Play play = new Play("bot=0.2"))
+        {
+            ToMatch(play, a => { a.Exp = 90; a.Streak = 2; });
+            play.Server.Change("hero", a => a.Match.Sides[0].Life = 1);
+            Assert.True(play.Until(() => Match(play).Over));
+            // The report is in (its rewards applied), and the death sequence still plays.
+            DataStructure.Account.PlayerInfo info = SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo;
+            Assert.True(play.Until(() => info.mCoin == 1030));
+            float end = Time.time + 3f;
+            play.Until(() => Time.time > end);
+            Assert.Equal("Game", Boot.Scene);
+            Assert.True(play.Until(() => Commands.Find("UIRoot/LevelUpEffect(Clone)") != null));
+            Assert.True(play.Until(() => Boot.Scene == "Result"));
+            GameServer.Account server = null;
+            play.Server.Change("hero", a => server = a);
+            Assert.Equal((1030ul, (ushort)2, 10u), (info.mCoin, info.mLevel, info.mExp));
+            Assert.Equal((server.Coin, server.Level, server.Exp), (info.mCoin, info.mLevel, info.mExp));
+            Assert.True(play.Until(() => Shows(play, "UIRoot/Result/Window/LootInfo/Total/Column2", "30")));
+            Assert.True(Shows(play, "UIRoot/Result/Window/PortraitLeft/Streak", "2连胜终结"));
+            play.Run("click UIRoot/Result/Buttons/ButtonResumeStreak");
+            Assert.True(Shows(play, "MessageBox(Clone)/Frame/Content", "消耗 4 元宝来恢复连胜纪录？"));
+            play.Run("click MessageBox(Clone)/Frame/ButtonOK");
+            Assert.True(play.Until(() => server.Streak == 2 && info.mIngot == 6));
+            play.Run("click UIRoot/Result/Buttons/ButtonContinue");
+            Assert.True(play.Until(() => Boot.Scene == "Room"));
+        }
+    }
+
+    [Fact]
+    public void WhenTheClockRunsOutTheLowerLifeDiesByDied()
+    {
+        using (Play play = new Play("bot=0", "clock=3"))
+        {
+            ToMatch(play, a => a.Streak = 1);
+            play.Server.Change("hero", a => a.Match.Sides[1].Life = 100);
+            Assert.True(play.Until(() => Boot.Scene == "Result"));
+            Assert.True(play.Until(() => play.Run("look UIRoot/Result/Window/TitleOutcome").Contains("[UIBattle_Win]")));
+            Assert.True(Shows(play, "UIRoot/Result/Window/PortraitLeft/Streak", "2连胜"));
+        }
+    }
+
+    [Fact]
+    public void TheAxesPanTheCamera()
+    {
+        using (Play play = new Play("bot=0"))
+        {
+            ToMatch(play);
+            play.Run("axis Horizontal -1");
+            Assert.True(play.Until(() => Game.Instance.Camera.GetOffsetPercent().x >= .99f));
+            play.Run("axis Horizontal 1");
+            Assert.True(play.Until(() => Game.Instance.Camera.GetOffsetPercent().x <= -.99f));
+            play.Run("axis Horizontal 0");
+        }
+    }
+}
