@@ -178,8 +178,8 @@ public class AccountDetails : MonoBehaviour
       default:
         ButtonFriend.gameObject.SetActive(false);
         ButtonUnfriend.gameObject.SetActive(false);
-        RequesteeControl.gameObject.SetActive(false);
-        ButtonRetrieve.gameObject.SetActive(false);
+        RequesteeControl.gameObject.SetActive(mContactStatus == Defines.ContactStatus.Requestee);
+        ButtonRetrieve.gameObject.SetActive(mContactStatus == Defines.ContactStatus.Requester);
 
         break;
     }

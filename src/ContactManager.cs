@@ -179,6 +179,7 @@ public class ContactManager : MonoBehaviour
         {
             MessageQueue.EnqueueLayout0(5.0f, info.mDetails.mName + "拒绝了你的好友请求。");
             RemoveContact(accountID);
+            Leaderboard.SetDirty(Leaderboard.DisplayType.Friends);
         }
         
     }
@@ -188,6 +189,7 @@ public class ContactManager : MonoBehaviour
         uint accountID = br.ReadUInt32();
         RemoveContact(accountID);
         Leaderboard.SetDirty(Leaderboard.DisplayType.Friends);
+        AccountDetails.SetContactStatus(accountID, Defines.ContactStatus.Undefined);
     }
 
     /// <summary>

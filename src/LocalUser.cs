@@ -523,7 +523,7 @@ public class LocalUser : SingletonMonoBehavior<LocalUser>
     #region Remote
     /// <summary>
     /// When no Lobby is present, the client answers the challenge on its own with message 76,
-    /// sending Succeeded and the challenger's id.
+    /// sending ContactChallengeBusy ("not in the lobby") and the challenger's id.
     /// </summary>
     private void OnMsgContactChallengeReply(BinaryReader br)
     {
@@ -536,7 +536,7 @@ public class LocalUser : SingletonMonoBehavior<LocalUser>
         {
             NetPacket outPkt = new NetPacket();
             outPkt.Push((ushort)76);
-            outPkt.Push((ushort)ErrorCode.Succeeded);
+            outPkt.Push((ushort)ErrorCode.ContactChallengeBusy);
             outPkt.Push(accountID);
 
             outPkt.UpdateHeader();

@@ -216,6 +216,7 @@ namespace GameServer
                 contacts.Push(id);
             }
             link.Send(contacts);
+            ContactsLoaded(a);
         }
 
         // The rows of a data table, <data>/<name>.unity3d (the bundle holds the table's text), split

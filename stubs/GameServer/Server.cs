@@ -186,6 +186,7 @@ namespace GameServer
                 if (link.Account != null && link.Account.Link == link)
                 {
                     link.Account.Link = null;
+                    ContactsLeft(link.Account);
                 }
             }
         }
