@@ -1,4 +1,3 @@
-// The project's own code for a class the game uses but lacks (gaps.md A6): the store's avatar preview.
 using UnityEngine;
 
 /// <summary>

@@ -1,4 +1,3 @@
-// The game's own tween of a UIPanel's clip region (not a stand-in): the unrolling windows call it and neither src nor NGUI had it.
 using UnityEngine;
 
 /// <summary>

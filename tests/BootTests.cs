@@ -12,11 +12,7 @@ using Xunit;
 public class BootTests
 {
     const string OK = "click MessageBox(Clone)/Frame/ButtonOK";
-
-    static bool Shows(string content)
-    {
-        return Commands.Run("look").Split('\n').Contains("MessageBox(Clone)/Frame/Content: " + content);
-    }
+    const string Content = "MessageBox(Clone)/Frame/Content";
 
     static bool Loaded()
     {
@@ -67,7 +63,7 @@ public class BootTests
     {
         using (Play play = new Play("version=2", "url=http://127.0.0.1/newer"))
         {
-            Assert.True(play.Until(() => Shows("可执行程序已过期，请下载最新版本。")));
+            Assert.True(play.Until(() => play.Shows(Content, "可执行程序已过期，请下载最新版本。")));
             StringWriter output = new StringWriter();
             TextWriter before = Console.Out;
             Console.SetOut(output);
@@ -89,11 +85,11 @@ public class BootTests
     {
         using (Play play = new Play(false))
         {
-            Assert.True(play.Until(() => Shows("无法连接上服务器, 重试？")));
+            Assert.True(play.Until(() => play.Shows(Content, "无法连接上服务器, 重试？")));
             play.StartServer();
             play.Run(OK);
             Assert.True(play.Until(Loaded));
-            Assert.False(Shows("无法连接上服务器, 重试？"));
+            Assert.False(play.Shows(Content, "无法连接上服务器, 重试？"));
         }
     }
 
@@ -113,7 +109,7 @@ public class BootTests
         using (Play play = new Play())
         {
             play.Run("key Escape");
-            Assert.True(play.Until(() => Shows("是否确定退出游戏?")));
+            Assert.True(play.Until(() => play.Shows(Content, "是否确定退出游戏?")));
             Assert.True(Engine.Running);
             play.Run(OK);
             Assert.False(Engine.Running);

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net.Sockets;
 using UnityEngine;
 using Xunit;
 
@@ -10,90 +9,11 @@ using Xunit;
 // remove, online notices, challenges; then the refusals of add-by-name and each challenge answer.
 public class FriendsTests
 {
-    // A second player: a plain connection speaking the protocol with the game's NetPacket. Created
-    // (with a character) or logged in, and in the game (its ContactLoad read).
-    sealed class Peer : IDisposable
-    {
-        readonly Socket mSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp) { ReceiveTimeout = 10000, NoDelay = true };
-        public uint Id;
-        public BinaryReader Loaded;
-
-        public Peer(int port)
-        {
-            mSocket.Connect("127.0.0.1", port);
-        }
-
-        public Peer(Play play, string name, bool create = true) : this(play.LoginPort)
-        {
-            Send(create ? UserMessage.AccountCreate : UserMessage.AccountLogin, name.ToLower(), "pw");
-            BinaryReader transmit = Read(UserMessage.AccountTransmit);
-            Id = transmit.ReadUInt32();
-            transmit.ReadBytes(transmit.ReadUInt16());
-            mSocket.Close();
-            mSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp) { ReceiveTimeout = 10000, NoDelay = true };
-            mSocket.Connect("127.0.0.1", transmit.ReadInt32());
-            Send(UserMessage.AccountLoadBasics, Id);
-            if (create) Send(UserMessage.InitCharacterSelect, Defines.InitialCharacterMaleKind, name);
-            else Send(UserMessage.AccountLoad);
-            Loaded = Read(UserMessage.ContactLoad);
-        }
-
-        public void Send(UserMessage id, params object[] values)
-        {
-            NetPacket packet = new NetPacket();
-            packet.Push((ushort)id);
-            foreach (object value in values)
-            {
-                if (value is ushort) packet.Push((ushort)value);
-                else if (value is uint) packet.Push((uint)value);
-                else packet.Push((string)value);
-            }
-            packet.UpdateHeader();
-            mSocket.Send(packet.Base, 0, packet.Size, SocketFlags.None);
-        }
-
-        // The body of the next message with this id (others skipped); with a play, the game runs
-        // frames while nothing has come.
-        public BinaryReader Read(UserMessage id, Play play = null)
-        {
-            BinaryReader reader = new BinaryReader(new NetworkStream(mSocket));
-            while (true)
-            {
-                Assert.True(play == null || play.Until(() => mSocket.Available > 0));
-                BinaryReader body = new BinaryReader(new MemoryStream(reader.ReadBytes(reader.ReadUInt16() - 2)));
-                if (body.ReadUInt16() == (ushort)id)
-                {
-                    return body;
-                }
-            }
-        }
-
-        public ushort Code(UserMessage id, Play play)
-        {
-            return Read(id, play).ReadUInt16();
-        }
-
-        public void Dispose()
-        {
-            mSocket.Close();
-        }
-    }
-
     const string Board = "UIRoot/Leaderboard/";
     const string Panel = Board + "FriendPanel/";
     const string Details = "UIRoot/AccountDetails/";
     const string Box = "MessageBox(Clone)/Frame/";
     const string Toast = "UIRoot/MessageQueue/";
-
-    // Logs in through the login screen and waits for the lobby with its board.
-    static void Lobby(Play play, string account)
-    {
-        Assert.True(play.Until(() => Boot.Scene == "StarterLevel"));
-        Do(play, "type UIRoot/Scroll/Login/InputAccount " + account);
-        Do(play, "type UIRoot/Scroll/Login/InputPassword pw");
-        Do(play, "click UIRoot/Scroll/Login/ButtonLogin");
-        Assert.True(play.Until(() => Commands.Find(Board + "Scroll/Grid/PlayerAtom(Clone)") != null));
-    }
 
     // A command on an object that is on screen.
     static void Do(Play play, string line)
@@ -101,15 +21,10 @@ public class FriendsTests
         Assert.Equal("", play.Run(line));
     }
 
-    static bool Shows(Play play, string path, string text)
-    {
-        return play.Run("look").Split('\n').Contains(path + ": " + text);
-    }
-
     // Waits for the box with this text and closes it with OK.
     static void Boxed(Play play, string text)
     {
-        Assert.True(play.Until(() => Shows(play, Box + "Content", text)));
+        Assert.True(play.Until(() => play.Shows(Box + "Content", text)));
         Do(play, "click " + Box + "ButtonOK");
     }
 
@@ -132,24 +47,21 @@ public class FriendsTests
     {
         string card = PathOf<PlayerOnDisplay>(play, name);
         Assert.Equal("", Commands.Run("click " + card));
-        Assert.True(play.Until(() => Shows(play, Details + "Name", name)));
+        Assert.True(play.Until(() => play.Shows(Details + "Name", name)));
     }
 
-    // The game's player, created by a plain connection (then closed); its id.
-    static uint Hero(Play play)
+    // The player logged in again on a plain connection, in the game (AccountLoad sent).
+    static Link Again(Play play, string name)
     {
-        using (Peer hero = new Peer(play, "Hero"))
-        {
-            return hero.Id;
-        }
+        Link peer = Link.Enter(play, UserMessage.AccountLogin, name.ToLower(), "pw");
+        peer.Send(UserMessage.AccountLoad);
+        return peer;
     }
 
     // a holds b with this status, b holds a with the matching one (Requester and Requestee).
     static void Friends(Play play, string a, string b, Defines.ContactStatus status = Defines.ContactStatus.Friended)
     {
-        uint idA = 0, idB = 0;
-        play.Server.Change(a, x => idA = x.Id);
-        play.Server.Change(b, x => idB = x.Id);
+        uint idA = play.Account(a).Id, idB = play.Account(b).Id;
         play.Server.Change(a, x => x.Contacts[idB] = status);
         play.Server.Change(b, x => x.Contacts[idA] = status == Defines.ContactStatus.Friended ? status : 1 - status);
     }
@@ -166,11 +78,11 @@ public class FriendsTests
     {
         using (Play play = new Play())
         {
-            Hero(play);
-            using (Peer pal = new Peer(play, "Pal"))
-            using (Peer fan = new Peer(play, "Fan"))
+            Link.Create(play, "Hero");
+            using (Link pal = Link.Player(play, "Pal"))
+            using (Link fan = Link.Player(play, "Fan"))
             {
-                Lobby(play, "hero");
+                play.Lobby("hero");
                 Profile(play, "Fan");
                 Do(play, "click " + Details + "ButtonFriend");
                 Boxed(play, "向Fan发出好友请求？");
@@ -216,8 +128,8 @@ public class FriendsTests
         };
         using (Play play = new Play())
         {
-            uint hero = Hero(play);
-            Peer[] peers = cases.Select(c => new Peer(play, c.Item1)).ToArray();
+            uint hero = Link.Create(play, "Hero");
+            Link[] peers = cases.Select(c => Link.Player(play, c.Item1)).ToArray();
             foreach (var c in cases)
             {
                 Friends(play, "hero", c.Item1.ToLower(), c.Item2);
@@ -225,9 +137,9 @@ public class FriendsTests
             // Bob is away when his request is rejected.
             peers[4].Dispose();
             peers[4] = null;
-            Lobby(play, "hero");
+            play.Lobby("hero");
             Do(play, "click " + Board + "ToggleFriends");
-            Assert.True(play.Until(() => Shows(play, Board + "ButtonAddFriends/NewFriendRequest", "5")));
+            Assert.True(play.Until(() => play.Shows(Board + "ButtonAddFriends/NewFriendRequest", "5")));
             Do(play, "click " + Board + "ButtonAddFriends");
             for (int i = 0; i < cases.Length; ++i)
             {
@@ -245,14 +157,14 @@ public class FriendsTests
                 else
                 {
                     Do(play, "click " + path);
-                    Assert.True(play.Until(() => Shows(play, Details + "Name", name)));
+                    Assert.True(play.Until(() => play.Shows(Details + "Name", name)));
                     Do(play, "click " + Details + profile);
                 }
                 Assert.True(peers[i] == null || peers[i].Read(told, play).ReadUInt32() == hero);
             }
             // The profile follows the pushes: Bob's (rejected) offers the friend button again.
             Assert.True(play.Until(() => Commands.Find(Details + "ButtonFriend") != null && Commands.Find(Details + "RequesteeControl") == null));
-            Assert.True(play.Until(() => Shows(play, Toast + "Content", "Eve拒绝了你的好友请求。")));
+            Assert.True(play.Until(() => play.Shows(Toast + "Content", "Eve拒绝了你的好友请求。")));
             Assert.True(play.Until(() => Names<PlayerOnDisplay>().SequenceEqual(new[] { "Ace", "Dan", "Hero", "Pal" })));
             Assert.Null(Commands.Find(Board + "ButtonAddFriends/NewFriendRequest"));
             Do(play, "click " + Panel + "ButtonClose");
@@ -262,18 +174,19 @@ public class FriendsTests
             Assert.Equal(new[] { Defines.ContactStatus.Friended, Defines.ContactStatus.Friended, Defines.ContactStatus.Friended }, Contacts(play, "hero"));
             Assert.Equal(new[] { Defines.ContactStatus.Friended }, Contacts(play, "ace").Concat(Contacts(play, "dan")).Distinct());
             Assert.Empty(new[] { "cat", "fan", "idol", "eve", "fay" }.SelectMany(p => Contacts(play, p)));
-            foreach (Peer peer in peers)
+            foreach (Link peer in peers)
             {
                 peer?.Dispose();
             }
             // He is told once, in the ContactLoad of his next login (one contact, Rejected).
-            using (Peer bob = new Peer(play, "Bob", false))
+            using (Link bob = Again(play, "Bob"))
             {
-                Assert.Equal(new[] { 1, (int)Defines.ContactStatus.Rejected }, new int[] { bob.Loaded.ReadUInt16(), bob.Loaded.ReadUInt16() });
+                BinaryReader loaded = bob.Read(UserMessage.ContactLoad);
+                Assert.Equal(new[] { 1, (int)Defines.ContactStatus.Rejected }, new int[] { loaded.ReadUInt16(), loaded.ReadUInt16() });
             }
-            using (Peer bob = new Peer(play, "Bob", false))
+            using (Link bob = Again(play, "Bob"))
             {
-                Assert.Equal(0, bob.Loaded.ReadUInt16());
+                Assert.Equal(0, bob.Read(UserMessage.ContactLoad).ReadUInt16());
             }
         }
     }
@@ -283,11 +196,11 @@ public class FriendsTests
     {
         using (Play play = new Play())
         {
-            uint hero = Hero(play);
-            using (Peer pal = new Peer(play, "Pal"))
+            uint hero = Link.Create(play, "Hero");
+            using (Link pal = Link.Player(play, "Pal"))
             {
                 Friends(play, "hero", "pal");
-                Lobby(play, "hero");
+                play.Lobby("hero");
                 Do(play, "click " + Board + "ToggleFriends");
                 Profile(play, "Pal");
                 Do(play, "click " + Details + "ButtonUnfriend");
@@ -305,10 +218,10 @@ public class FriendsTests
     {
         using (Play play = new Play())
         {
-            uint hero = Hero(play);
-            Peer pal = new Peer(play, "Pal");
+            uint hero = Link.Create(play, "Hero");
+            Link pal = Link.Player(play, "Pal");
             Friends(play, "hero", "pal");
-            Lobby(play, "hero");
+            play.Lobby("hero");
             Assert.Equal(hero, pal.Read(UserMessage.ContactLogin, play).ReadUInt32());
             Do(play, "click " + Board + "ToggleFriends");
             Profile(play, "Pal");
@@ -317,7 +230,7 @@ public class FriendsTests
             pal.Dispose();
             Assert.True(play.Until(() => !challenge.isEnabled));
             Assert.False(LocalUser.ContactMgr.GetContact(pal.Id).mOnline);
-            using (new Peer(play, "Pal", false))
+            using (Again(play, "Pal"))
             {
                 Assert.True(play.Until(() => challenge.isEnabled));
                 Assert.True(LocalUser.ContactMgr.GetContact(pal.Id).mOnline);
@@ -330,12 +243,12 @@ public class FriendsTests
     {
         using (Play play = new Play())
         {
-            uint hero = Hero(play);
-            using (Peer pal = new Peer(play, "Pal"))
+            uint hero = Link.Create(play, "Hero");
+            using (Link pal = Link.Player(play, "Pal"))
             {
                 Friends(play, "hero", "pal");
                 play.Server.Change("hero", a => { a.Stamina = 0; a.StaminaConsumeTime = DateTimeOffset.UtcNow.ToUnixTimeSeconds(); });
-                Lobby(play, "hero");
+                play.Lobby("hero");
                 Do(play, "click " + Board + "ToggleFriends");
                 Profile(play, "Pal");
                 Do(play, "click " + Details + "ButtonChallenge");
@@ -353,12 +266,12 @@ public class FriendsTests
                 {
                     pal.Send(UserMessage.ContactChallenge, hero);
                     Assert.True(play.Until(() => toast.localPosition == queue.OnScreen));
-                    Assert.True(Shows(play, Toast + "Content", "Pal邀请你对战。") && Shows(play, Toast + "ButtonConfirm", "接受") && Shows(play, Toast + "ButtonCancel", "拒绝"));
+                    Assert.True(play.Shows(Toast + "Content", "Pal邀请你对战。") && play.Shows(Toast + "ButtonConfirm", "接受") && play.Shows(Toast + "ButtonCancel", "拒绝"));
                     Do(play, "click " + Toast + button);
                     Assert.True(play.Until(() => toast.localPosition == queue.OffScreen || Blackboard.Instance.NextLevel == "Room"));
                 }
-                Assert.Equal((ushort)ErrorCode.ContactChallengeReject, pal.Code(UserMessage.ContactChallenge, play));
-                Assert.Equal((ushort)ErrorCode.Succeeded, pal.Code(UserMessage.ContactChallenge, play));
+                Assert.Equal((ushort)ErrorCode.ContactChallengeReject, pal.Read(UserMessage.ContactChallenge, play).ReadUInt16());
+                Assert.Equal((ushort)ErrorCode.Succeeded, pal.Read(UserMessage.ContactChallenge, play).ReadUInt16());
                 Assert.True(play.Until(() => Blackboard.Instance.NextLevel == "Room"));
             }
         }
@@ -369,15 +282,15 @@ public class FriendsTests
     {
         using (Play play = new Play())
         {
-            Hero(play);
-            using (Peer pal = new Peer(play, "Pal"))
-            using (Peer fan = new Peer(play, "Fan"))
-            using (Peer idol = new Peer(play, "Idol"))
+            Link.Create(play, "Hero");
+            using (Link pal = Link.Player(play, "Pal"))
+            using (Link fan = Link.Player(play, "Fan"))
+            using (Link idol = Link.Player(play, "Idol"))
             {
                 Friends(play, "hero", "pal");
                 Friends(play, "hero", "fan", Defines.ContactStatus.Requester);
                 Friends(play, "hero", "idol", Defines.ContactStatus.Requestee);
-                Lobby(play, "hero");
+                play.Lobby("hero");
                 Do(play, "click " + Board + "ToggleFriends");
                 Do(play, "click " + Board + "ButtonAddFriends");
                 foreach (var (name, text) in new[] { ("Pal", "Pal已经是你的好友。"), ("Fan", "不能重复请求。"), ("Idol", "Idol已经对你提出了请求。"), ("Hero", "不可添加自己为好友。"), ("Nobody", "向Nobody发出好友请求？") })
@@ -399,21 +312,21 @@ public class FriendsTests
                 foreach (var (peer, name, code) in asks)
                 {
                     peer.Send(UserMessage.ContactAddByName, name);
-                    Assert.Equal((ushort)code, peer.Code(UserMessage.ContactAddByName, null));
+                    Assert.Equal((ushort)code, peer.Read(UserMessage.ContactAddByName, null).ReadUInt16());
                 }
                 for (int i = 0; i < 97; ++i)
                 {
-                    using (Peer other = new Peer(play.LoginPort))
+                    using (Link other = new Link(play.LoginPort))
                     {
                         other.Send(UserMessage.AccountCreate, "x" + i, "pw");
                         uint id = other.Read(UserMessage.AccountTransmit).ReadUInt32();
                         play.Server.Change("hero", a => a.Contacts[id] = Defines.ContactStatus.Requester);
                     }
                 }
-                using (Peer zed = new Peer(play, "Zed"))
+                using (Link zed = Link.Player(play, "Zed"))
                 {
                     zed.Send(UserMessage.ContactAddByName, "Hero");
-                    Assert.Equal((ushort)ErrorCode.UndefinedError, zed.Code(UserMessage.ContactAddByName, null));
+                    Assert.Equal((ushort)ErrorCode.UndefinedError, zed.Read(UserMessage.ContactAddByName, null).ReadUInt16());
                     Assert.Empty(Contacts(play, "zed"));
                 }
                 Assert.Equal(3, new[] { "pal", "fan", "idol" }.SelectMany(p => Contacts(play, p)).Count());
@@ -426,10 +339,10 @@ public class FriendsTests
     {
         using (Play play = new Play())
         {
-            uint hero = Hero(play);
-            Peer pal = new Peer(play, "Pal");
+            uint hero = Link.Create(play, "Hero");
+            Link pal = Link.Player(play, "Pal");
             Friends(play, "hero", "pal");
-            Lobby(play, "hero");
+            play.Lobby("hero");
             Do(play, "click " + Board + "ToggleFriends");
             Profile(play, "Pal");
             Do(play, "click " + Details + "ButtonChallenge");
@@ -444,9 +357,9 @@ public class FriendsTests
             Boxed(play, "对方已经下线..");
 
             // Withdrawn (u32 0) before the toast is accepted.
-            pal = new Peer(play, "Pal", false);
+            pal = Again(play, "Pal");
             pal.Send(UserMessage.ContactChallenge, hero);
-            Assert.True(play.Until(() => Shows(play, Toast + "Content", "Pal邀请你对战。")));
+            Assert.True(play.Until(() => play.Shows(Toast + "Content", "Pal邀请你对战。")));
             pal.Send(UserMessage.ContactChallenge, 0u);
             Assert.True(play.Until(() => { uint to = 1; play.Server.Change("pal", a => to = a.Challenging); return to == 0; }));
             Do(play, "click " + Toast + "ButtonConfirm");
@@ -458,7 +371,7 @@ public class FriendsTests
             Do(play, "click UIRoot/Lobby/Buttons/ButtonHunt");
             Assert.True(play.Until(() => global::Lobby.Instance == null));
             pal.Send(UserMessage.ContactChallenge, hero);
-            Assert.Equal((ushort)ErrorCode.ContactChallengeBusy, pal.Code(UserMessage.ContactChallenge, play));
+            Assert.Equal((ushort)ErrorCode.ContactChallengeBusy, pal.Read(UserMessage.ContactChallenge, play).ReadUInt16());
             pal.Dispose();
         }
     }

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -32,17 +31,12 @@ public class GuideTests
         return play.Until(() => Boot.Scene == "Game", seconds);
     }
 
-    static bool Shows(Play play, string path, string text)
-    {
-        return play.Run("look").Split('\n').Contains(path + ": " + text);
-    }
-
     // Each hint in turn, read and clicked away.
     static void Boards(Play play, params ushort[] texts)
     {
         foreach (ushort text in texts)
         {
-            Assert.True(play.Until(() => Shows(play, Board + "/Background/Text", TextDataManager.GetData(text))));
+            Assert.True(play.Until(() => play.Shows(Board + "/Background/Text", TextDataManager.GetData(text))));
             play.Run("click " + Board);
         }
     }
@@ -115,10 +109,10 @@ public class GuideTests
             Boards(play, 50408);
             Shoot(play, 4.5f, true);
             Boards(play, 50409, 50410, 50411);
-            Assert.True(play.Until(() => Shows(play, "UIRoot/Guideboard/Move/Text", TextDataManager.GetData(50412))));
+            Assert.True(play.Until(() => play.Shows("UIRoot/Guideboard/Move/Text", TextDataManager.GetData(50412))));
             Pan(play, "-1", x => x >= .99f);
             Boards(play, 50414);
-            Assert.True(play.Until(() => Shows(play, "UIRoot/Guideboard/Move/Text", TextDataManager.GetData(50413))));
+            Assert.True(play.Until(() => play.Shows("UIRoot/Guideboard/Move/Text", TextDataManager.GetData(50413))));
             Pan(play, "1", x => x <= -.99f);
             Boards(play, 50415, 50416, 50417);
             Pan(play, "-1", x => x > -.03f);
@@ -140,7 +134,7 @@ public class GuideTests
             play.Boot();
             NewAccount(play, "second");
             Assert.False(Choose(play, "PanelFemale", "Hero", 1f));
-            Assert.True(Shows(play, "MessageBox(Clone)/Frame/Content", "此名字已被使用。"));
+            Assert.True(play.Shows("MessageBox(Clone)/Frame/Content", "此名字已被使用。"));
             Assert.Equal(0, SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mLevel);
         }
     }

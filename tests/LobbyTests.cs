@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
@@ -12,104 +10,10 @@ using Xunit;
 // A player's state that a match or a week would leave is given with Server.Change.
 public class LobbyTests
 {
-    // A player with a character, made as the client makes one: AccountCreate on the login port,
-    // then AccountLoadBasics and InitCharacterSelect on the forward link.
-    static void Hero(Play play, string account, string name)
-    {
-        uint id;
-        int port;
-        using (Socket login = Connect(play.LoginPort))
-        {
-            Send(login, UserMessage.AccountCreate, account, "pw");
-            BinaryReader transmit = Read(login, UserMessage.AccountTransmit);
-            id = transmit.ReadUInt32();
-            transmit.ReadBytes(transmit.ReadUInt16());
-            port = transmit.ReadInt32();
-        }
-        using (Socket forward = Connect(port))
-        {
-            Send(forward, UserMessage.AccountLoadBasics, id);
-            Send(forward, UserMessage.InitCharacterSelect, Defines.InitialCharacterMaleKind, name);
-            Assert.Equal((ushort)ErrorCode.Succeeded, Read(forward, UserMessage.InitCharacterSelect).ReadUInt16());
-        }
-    }
-
-    static Socket Connect(int port)
-    {
-        Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp) { ReceiveTimeout = 10000 };
-        socket.Connect("127.0.0.1", port);
-        return socket;
-    }
-
-    static void Send(Socket socket, UserMessage id, params object[] values)
-    {
-        NetPacket packet = new NetPacket();
-        packet.Push((ushort)id);
-        foreach (object value in values)
-        {
-            if (value is ushort) packet.Push((ushort)value);
-            else if (value is uint) packet.Push((uint)value);
-            else packet.Push((string)value);
-        }
-        packet.UpdateHeader();
-        socket.Send(packet.Base, 0, packet.Size, SocketFlags.None);
-    }
-
-    // The body of the next message with this id.
-    static BinaryReader Read(Socket socket, UserMessage id)
-    {
-        BinaryReader reader = new BinaryReader(new NetworkStream(socket));
-        while (true)
-        {
-            BinaryReader body = new BinaryReader(new MemoryStream(reader.ReadBytes(reader.ReadUInt16() - 2)));
-            if (body.ReadUInt16() == (ushort)id)
-            {
-                return body;
-            }
-        }
-    }
-
-    // Logs in through the login screen and waits for the lobby with its board.
-    static void Lobby(Play play, string account)
-    {
-        Assert.True(play.Until(() => Boot.Scene == "StarterLevel"));
-        play.Run("type UIRoot/Scroll/Login/InputAccount " + account);
-        play.Run("type UIRoot/Scroll/Login/InputPassword pw");
-        play.Run("click UIRoot/Scroll/Login/ButtonLogin");
-        Assert.True(play.Until(() => Commands.Find("UIRoot/Leaderboard/Scroll/Grid/PlayerAtom(Clone)") != null));
-    }
-
-    static GameServer.Account Account(Play play, string login)
-    {
-        GameServer.Account account = null;
-        play.Server.Change(login, a => account = a);
-        return account;
-    }
-
-    static long Now()
-    {
-        return DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-    }
-
-    static string[] Look(Play play)
-    {
-        return play.Run("look").Split('\n');
-    }
-
-    static bool Shows(Play play, string path, string text)
-    {
-        return Look(play).Contains(path + ": " + text);
-    }
-
     // The texts of the active labels at this path (siblings of one name counted as one), in order.
     static string[] Texts(Play play, string path)
     {
-        return Look(play).Select(l => Regex.Replace(l, @"#\d+/", "/")).Where(l => l.StartsWith(path + ": ")).Select(l => l.Substring(path.Length + 2)).ToArray();
-    }
-
-    static LocalUser User
-    {
-        get { return SingletonMonoBehavior<LocalUser>.Instance; }
+        return play.Look().Select(l => Regex.Replace(l, @"#\d+/", "/")).Where(l => l.StartsWith(path + ": ")).Select(l => l.Substring(path.Length + 2)).ToArray();
     }
 
     const string Panel = "UIRoot/ResourcePanel/";
@@ -124,21 +28,21 @@ public class LobbyTests
     {
         using (Play play = new Play())
         {
-            Hero(play, "hero", "Hero");
-            Hero(play, "rival", "Rival");
-            uint rival = Account(play, "rival").Id;
+            Link.Create(play, "Hero");
+            Link.Create(play, "Rival");
+            uint rival = play.Account("rival").Id;
             play.Server.Change("rival", a => a.Points = 50);
             play.Server.Change("hero", a => { a.Exp = 5; a.Contacts[rival] = Defines.ContactStatus.Friended; });
-            Lobby(play, "hero");
+            play.Lobby("hero");
             Assert.True(play.Until(() => Texts(play, Card + "Name").Length == 2));
             Assert.Equal(new[] { "Rival", "Hero" }, Texts(play, Card + "Name"));
             Assert.Equal(new[] { "50", "0" }, Texts(play, Card + "Points"));
-            Assert.True(Shows(play, Board + "DistrictRank", "Gold战区"));
-            Assert.True(Shows(play, Panel + "Stamina", "5/10"));
+            Assert.True(play.Shows(Board + "DistrictRank", "Gold战区"));
+            Assert.True(play.Shows(Panel + "Stamina", "5/10"));
             Assert.Matches("^(4:5[0-9]|5:00)$", Texts(play, Panel + "StaminaCountdown")[0]);
-            Assert.True(Shows(play, Panel + "Coin", "1000") && Shows(play, Panel + "Ingot", "10") && Shows(play, Panel + "Level", "lv.1"));
+            Assert.True(play.Shows(Panel + "Coin", "1000") && play.Shows(Panel + "Ingot", "10") && play.Shows(Panel + "Level", "lv.1"));
             Assert.Equal(5f / AccountLevelUpDataManager.GetExperience(1), Commands.Find(Panel + "Exp").GetComponent<UISprite>().fillAmount);
-            Assert.Equal(Account(play, "hero").Items.Count, User.GetInventory().GetItems().Count);
+            Assert.Equal(play.Account("hero").Items.Count, LocalUser.Instance.GetInventory().GetItems().Count);
             Assert.Equal(2, LocalUser.District.GetAccounts().Count);
             Assert.Equal(rival, LocalUser.ContactMgr.GetContacts().Single().mDetails.mAccountID);
         }
@@ -149,19 +53,19 @@ public class LobbyTests
     {
         using (Play play = new Play())
         {
-            Hero(play, "hero", "Hero");
-            play.Server.Change("hero", a => { a.Stamina = 0; a.StaminaConsumeTime = Now(); });
-            Lobby(play, "hero");
+            Link.Create(play, "Hero");
+            play.Server.Change("hero", a => { a.Stamina = 0; a.StaminaConsumeTime = Play.Now(); });
+            play.Lobby("hero");
             play.Run("click UIRoot/Lobby/Buttons/ButtonPlay");
-            Assert.True(play.Until(() => Shows(play, Box + "Content", "体力不足。")));
-            Assert.True(Shows(play, Panel + "Stamina", "0/10"));
+            Assert.True(play.Until(() => play.Shows(Box + "Content", "体力不足。")));
+            Assert.True(play.Shows(Panel + "Stamina", "0/10"));
             play.Run("click " + Box + "ButtonOK");
 
             // Five minutes later one point has come back.
             play.Server.Change("hero", a => a.StaminaConsumeTime -= Defines.StaminaRegenTime);
             play.Run("click UIRoot/Lobby/Buttons/ButtonPlay");
             Assert.True(play.Until(() => Blackboard.Instance.NextLevel == "Room"));
-            Assert.Equal(1, User.GetAccount().mPlayerInfo.mStamina);
+            Assert.Equal(1, LocalUser.Instance.GetAccount().mPlayerInfo.mStamina);
         }
     }
 
@@ -170,22 +74,22 @@ public class LobbyTests
     {
         using (Play play = new Play())
         {
-            Hero(play, "hero", "Hero");
-            play.Server.Change("hero", a => { a.Streak = -6; a.StreakDeadline = Now() + 3600; });
-            Lobby(play, "hero");
-            Assert.True(Shows(play, "UIRoot/StreakDisplay/Frame/Streak", "6连胜"));
+            Link.Create(play, "Hero");
+            play.Server.Change("hero", a => { a.Streak = -6; a.StreakDeadline = Play.Now() + 3600; });
+            play.Lobby("hero");
+            Assert.True(play.Shows("UIRoot/StreakDisplay/Frame/Streak", "6连胜"));
             play.Run("click UIRoot/StreakDisplay/ButtonResume");
-            Assert.True(play.Until(() => Shows(play, Box + "Content", "元宝不足。")));
+            Assert.True(play.Until(() => play.Shows(Box + "Content", "元宝不足。")));
 
             play.Server.Change("hero", a => a.Streak = -5);
             play.Boot();
-            Lobby(play, "hero");
+            play.Lobby("hero");
             play.Run("click UIRoot/StreakDisplay/ButtonResume");
-            Assert.True(play.Until(() => Shows(play, Box + "Content", "消耗 10 元宝来恢复连胜纪录？")));
+            Assert.True(play.Until(() => play.Shows(Box + "Content", "消耗 10 元宝来恢复连胜纪录？")));
             play.Run("click " + Box + "ButtonOK");
-            Assert.True(play.Until(() => Shows(play, "UIRoot/StreakDisplay/Frame/Streak", "5连胜") && Shows(play, Panel + "Ingot", "0")));
+            Assert.True(play.Until(() => play.Shows("UIRoot/StreakDisplay/Frame/Streak", "5连胜") && play.Shows(Panel + "Ingot", "0")));
             Assert.Null(Commands.Find("UIRoot/StreakDisplay/ButtonResume"));
-            Assert.Equal(5, Account(play, "hero").Streak);
+            Assert.Equal(5, play.Account("hero").Streak);
         }
     }
 
@@ -194,25 +98,25 @@ public class LobbyTests
     {
         using (Play play = new Play("district=5"))
         {
-            Hero(play, "hero", "Hero");
-            Lobby(play, "hero");
+            Link.Create(play, "Hero");
+            play.Lobby("hero");
             long week = LocalUser.District.GetNextGenerationTime();
             play.Run("click " + Board + "ButtonAccountList");
-            Assert.True(Shows(play, List + "DistrictName", "Gold战区") && Shows(play, List + "Scroll/Item(Clone)/Name", "Hero"));
+            Assert.True(play.Shows(List + "DistrictName", "Gold战区") && play.Shows(List + "Scroll/Item(Clone)/Name", "Hero"));
             Assert.True(play.Until(() => Texts(play, List + "Countdown")[0].StartsWith("00:00:0")));
 
             // The week ends: first place in a rank-1 district.
             Assert.True(play.Until(() => LocalUser.District.GetNextGenerationTime() != week));
-            Assert.True(play.Until(() => Shows(play, List + "LastDistrictIndex", "1")));
+            Assert.True(play.Until(() => play.Shows(List + "LastDistrictIndex", "1")));
             Assert.Equal(new[] { "Hero" }, Texts(play, List + "Scroll/Item(Clone)/Name"));
             Assert.Equal(new[] { "100", "7天", "5000" }, Texts(play, List + "Reward0/Text").Concat(Texts(play, List + "Reward1/Text")).Concat(Texts(play, List + "Reward2/Text")));
             play.Run("click " + List + "ButtonRewardReceive");
-            Assert.True(play.Until(() => Shows(play, List + "ButtonRewardReceive/Label", "已领取")));
-            Assert.True(play.Until(() => Shows(play, Panel + "Ingot", "110") && Shows(play, Panel + "Coin", "6000")));
-            Assert.Equal(1, User.GetInventory().GetItems().Values.OfType<Costume>().Single().GetKind());
+            Assert.True(play.Until(() => play.Shows(List + "ButtonRewardReceive/Label", "已领取")));
+            Assert.True(play.Until(() => play.Shows(Panel + "Ingot", "110") && play.Shows(Panel + "Coin", "6000")));
+            Assert.Equal(1, LocalUser.Instance.GetInventory().GetItems().Values.OfType<Costume>().Single().GetKind());
 
             play.Run("click " + List + "ButtonExplanation");
-            Assert.True(play.Until(() => Shows(play, Board + "LeaderboardExplanation/Description", TextDataManager.GetData(50500))));
+            Assert.True(play.Until(() => play.Shows(Board + "LeaderboardExplanation/Description", TextDataManager.GetData(50500))));
             Assert.Equal(new[] { "20", "50", "100" }, Enumerable.Range(0, 3).Select(i => Texts(play, Board + "LeaderboardExplanation/Ingot" + i)[0]));
             Assert.Equal(new[] { "1 ~ 10名", "11 ~ 50名", "51 ~ 100名" }, Texts(play, Board + "LeaderboardExplanation/Span/Title").Concat(Texts(play, Board + "LeaderboardExplanation/Span(Clone)/Title")));
         }
@@ -225,19 +129,19 @@ public class LobbyTests
         {
             foreach (string name in new[] { "Hero", "Pal", "Fan", "Idol" })
             {
-                Hero(play, name.ToLower(), name);
+                Link.Create(play, name);
             }
             play.Server.Change("hero", a =>
             {
-                a.Contacts[Account(play, "pal").Id] = Defines.ContactStatus.Friended;
-                a.Contacts[Account(play, "fan").Id] = Defines.ContactStatus.Requestee;
-                a.Contacts[Account(play, "idol").Id] = Defines.ContactStatus.Requester;
+                a.Contacts[play.Account("pal").Id] = Defines.ContactStatus.Friended;
+                a.Contacts[play.Account("fan").Id] = Defines.ContactStatus.Requestee;
+                a.Contacts[play.Account("idol").Id] = Defines.ContactStatus.Requester;
             });
-            Lobby(play, "hero");
+            play.Lobby("hero");
             play.Run("click " + Board + "ToggleFriends");
             Assert.True(play.Until(() => Texts(play, Card + "Name").Length == 2));
             Assert.Equal(new[] { "Hero", "Pal" }, Texts(play, Card + "Name").OrderBy(n => n));
-            Assert.True(Shows(play, Board + "ButtonAddFriends/NewFriendRequest", "1"));
+            Assert.True(play.Shows(Board + "ButtonAddFriends/NewFriendRequest", "1"));
             Assert.Null(Commands.Find(Board + "ButtonAccountList"));
 
             play.Run("click " + Board + "ButtonAddFriends");
@@ -252,16 +156,16 @@ public class LobbyTests
     {
         using (Play play = new Play())
         {
-            Hero(play, "hero", "Hero");
-            Hero(play, "rival", "Rival");
+            Link.Create(play, "Hero");
+            Link.Create(play, "Rival");
             play.Server.Change("rival", a => { a.Points = 50; a.BestPoints = 80; a.LongestStreak = 4; a.WeeklyGames = 3; a.WeeklyWon = 2; a.HistoryGames = 9; a.HistoryWon = 6; });
-            Lobby(play, "hero");
+            play.Lobby("hero");
             Assert.True(play.Until(() => Texts(play, Card + "Name").FirstOrDefault() == "Rival"));
             play.Run("click " + Card.TrimEnd('/'));
-            Assert.True(play.Until(() => Shows(play, Details + "HistoryWon", "6胜")));
-            Assert.True(Shows(play, Details + "Name", "Rival") && Shows(play, Details + "Level", "lv 1") && Shows(play, Details + "LongestStreak", "4连胜"));
-            Assert.True(Shows(play, Details + "OngoingPoints", "50") && Shows(play, Details + "BestPoints", "80"));
-            Assert.True(Shows(play, Details + "WeeklyGames", "3战") && Shows(play, Details + "WeeklyWon", "2胜") && Shows(play, Details + "HistoryGames", "9战"));
+            Assert.True(play.Until(() => play.Shows(Details + "HistoryWon", "6胜")));
+            Assert.True(play.Shows(Details + "Name", "Rival") && play.Shows(Details + "Level", "lv 1") && play.Shows(Details + "LongestStreak", "4连胜"));
+            Assert.True(play.Shows(Details + "OngoingPoints", "50") && play.Shows(Details + "BestPoints", "80"));
+            Assert.True(play.Shows(Details + "WeeklyGames", "3战") && play.Shows(Details + "WeeklyWon", "2胜") && play.Shows(Details + "HistoryGames", "9战"));
             Assert.NotNull(Commands.Find(Details + "ButtonFriend"));
             Assert.True(play.Until(() => Commands.Find("UIRoot/Lobby/Buttons") == null));
 
@@ -276,8 +180,8 @@ public class LobbyTests
     {
         using (Play play = new Play())
         {
-            Hero(play, "hero", "Hero");
-            Lobby(play, "hero");
+            Link.Create(play, "Hero");
+            play.Lobby("hero");
             var shortcuts = new[]
             {
                 ("Lobby/Buttons/ButtonStore", "Store", Store.Category.Character),
@@ -305,12 +209,12 @@ public class LobbyTests
     {
         using (Play play = new Play())
         {
-            Hero(play, "hero", "Hero");
-            Hero(play, "snob", "Snob");
-            play.Server.Change("hero", a => a.Contacts[Account(play, "snob").Id] = Defines.ContactStatus.Rejected);
-            Lobby(play, "hero");
+            Link.Create(play, "Hero");
+            Link.Create(play, "Snob");
+            play.Server.Change("hero", a => a.Contacts[play.Account("snob").Id] = Defines.ContactStatus.Rejected);
+            play.Lobby("hero");
             Transform toast = Commands.Find("UIRoot/MessageQueue").transform;
-            Assert.True(play.Until(() => Shows(play, "UIRoot/MessageQueue/Content", "Snob拒绝了你的好友请求。")));
+            Assert.True(play.Until(() => play.Shows("UIRoot/MessageQueue/Content", "Snob拒绝了你的好友请求。")));
             Assert.Null(Commands.Find("UIRoot/MessageQueue/ButtonConfirm"));
             Assert.True(play.Until(() => toast.localPosition == toast.GetComponent<MessageQueue>().OnScreen));
             Assert.True(play.Until(() => toast.localPosition == toast.GetComponent<MessageQueue>().OffScreen, 30));
@@ -320,9 +224,9 @@ public class LobbyTests
             Assert.Equal("UIRoot", chest.transform.parent.name);
             StateMachine states = new StateMachine();
             states.PushState(chest.StateTriggering(300, 200));
-            Assert.True(play.Until(() => { states.Update(); return Shows(play, "UIRoot/Chest(Clone)/Rewards", "300"); }));
-            Assert.True(Shows(play, "UIRoot/Chest(Clone)/Wallet", "500"));
-            Assert.True(play.Until(() => { states.Update(); return Shows(play, "UIRoot/Chest(Clone)/Wallet", "1000"); }));
+            Assert.True(play.Until(() => { states.Update(); return play.Shows("UIRoot/Chest(Clone)/Rewards", "300"); }));
+            Assert.True(play.Shows("UIRoot/Chest(Clone)/Wallet", "500"));
+            Assert.True(play.Until(() => { states.Update(); return play.Shows("UIRoot/Chest(Clone)/Wallet", "1000"); }));
             Assert.True(play.Until(() => { states.Update(); return chest.GetComponent<UIPanel>().alpha == 0f; }));
         }
     }
@@ -337,23 +241,23 @@ public class LobbyTests
     {
         using (Play play = new Play())
         {
-            Hero(play, "hero", "Hero");
-            Lobby(play, "hero");
+            Link.Create(play, "Hero");
+            play.Lobby("hero");
             // stamina, seconds since consumed → stamina shown, seconds to the next point
             foreach (var (stamina, ago, shown, next) in new[] { (5, 650, 7, 250), (0, 10, 0, 290), (9, 301, 10, 0), (3, 4000, 10, 0) })
             {
-                DataStructure.Account.PlayerInfo info = User.GetAccount().mPlayerInfo;
+                DataStructure.Account.PlayerInfo info = LocalUser.Instance.GetAccount().mPlayerInfo;
                 info.mStamina = (ushort)stamina;
-                info.mStaminaConsumeTime = Now() - ago;
-                Assert.True(play.Until(() => Shows(play, Panel + "Stamina", shown + "/10")));
+                info.mStaminaConsumeTime = Play.Now() - ago;
+                Assert.True(play.Until(() => play.Shows(Panel + "Stamina", shown + "/10")));
                 Assert.InRange(Seconds(Texts(play, Panel + "StaminaCountdown")[0]), next - 2, next + 1);
 
-                play.Server.Change("hero", a => { a.Stamina = (ushort)stamina; a.StaminaConsumeTime = Now() - ago; });
+                play.Server.Change("hero", a => { a.Stamina = (ushort)stamina; a.StaminaConsumeTime = Play.Now() - ago; });
                 info.mStaminaConsumeTime = 0;
-                User.VerifyStamina(null);
+                LocalUser.Instance.VerifyStamina(null);
                 Assert.True(play.Until(() => info.mStaminaConsumeTime != 0));
                 Assert.Equal(shown, info.mStamina);
-                Assert.True(Shows(play, Panel + "Stamina", shown + "/10"));
+                Assert.True(play.Shows(Panel + "Stamina", shown + "/10"));
                 Assert.InRange(Seconds(Texts(play, Panel + "StaminaCountdown")[0]), next - 2, next + 1);
             }
         }
@@ -364,29 +268,29 @@ public class LobbyTests
     {
         using (Play play = new Play())
         {
-            Hero(play, "hero", "Hero");
-            Lobby(play, "hero");
+            Link.Create(play, "Hero");
+            play.Lobby("hero");
             play.Run("click " + Board + "ButtonAccountList");
             UIButtonRumble button = Commands.Find(List + "ButtonRewardReceive").GetComponent<UIButtonRumble>();
             Assert.False(button.isEnabled);
             Commands.Find(List.TrimEnd('/')).GetComponent<AccountList>().OnButtonRewardReceive();
             play.Until(() => false, 0.5f);
-            Assert.Equal(1000UL, Account(play, "hero").Coin);
+            Assert.Equal(1000UL, play.Account("hero").Coin);
 
             // Twelfth in a rank-2 district: the coins of places 11 to 50.
             play.Server.Change("hero", a => { a.LastDistrict = 12; a.LastDistrictRank = 2; a.RewardReceived = false; });
             play.Boot();
-            Lobby(play, "hero");
+            play.Lobby("hero");
             play.Run("click " + Board + "ButtonAccountList");
             button = Commands.Find(List + "ButtonRewardReceive").GetComponent<UIButtonRumble>();
             Assert.True(button.isEnabled);
             Assert.Equal(new[] { "1500" }, Texts(play, List + "Reward0/Text").Concat(Texts(play, List + "Reward1/Text")));
             play.Run("click " + List + "ButtonRewardReceive");
-            Assert.True(play.Until(() => !button.isEnabled && Shows(play, List + "ButtonRewardReceive/Label", "已领取")));
+            Assert.True(play.Until(() => !button.isEnabled && play.Shows(List + "ButtonRewardReceive/Label", "已领取")));
             Commands.Find(List.TrimEnd('/')).GetComponent<AccountList>().OnButtonRewardReceive();
             play.Until(() => false, 0.5f);
-            Assert.Equal(2500UL, User.GetAccount().mPlayerInfo.mCoin);
-            Assert.Equal(2500UL, Account(play, "hero").Coin);
+            Assert.Equal(2500UL, LocalUser.Instance.GetAccount().mPlayerInfo.mCoin);
+            Assert.Equal(2500UL, play.Account("hero").Coin);
         }
     }
 
@@ -395,20 +299,20 @@ public class LobbyTests
     {
         using (Play play = new Play())
         {
-            Hero(play, "hero", "Hero");
-            play.Server.Change("hero", a => { a.Streak = -2; a.StreakDeadline = Now() + 3600; });
-            Lobby(play, "hero");
+            Link.Create(play, "Hero");
+            play.Server.Change("hero", a => { a.Streak = -2; a.StreakDeadline = Play.Now() + 3600; });
+            play.Lobby("hero");
             foreach (ulong held in new ulong[] { 3, 4 })
             {
                 play.Server.Change("hero", a => a.Ingot = held);
                 play.Run("click UIRoot/StreakDisplay/ButtonResume");
-                Assert.True(play.Until(() => Shows(play, Box + "Content", "消耗 4 元宝来恢复连胜纪录？")));
+                Assert.True(play.Until(() => play.Shows(Box + "Content", "消耗 4 元宝来恢复连胜纪录？")));
                 play.Run("click " + Box + "ButtonOK");
                 play.Until(() => false, 0.5f);
             }
-            Assert.Equal(0UL, Account(play, "hero").Ingot);
-            Assert.Equal(2, Account(play, "hero").Streak);
-            Assert.True(Shows(play, "UIRoot/StreakDisplay/Frame/Streak", "2连胜") && Shows(play, Panel + "Ingot", "6"));
+            Assert.Equal(0UL, play.Account("hero").Ingot);
+            Assert.Equal(2, play.Account("hero").Streak);
+            Assert.True(play.Shows("UIRoot/StreakDisplay/Frame/Streak", "2连胜") && play.Shows(Panel + "Ingot", "6"));
         }
     }
 }

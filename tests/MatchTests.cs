@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Net.Sockets;
 using UnityEngine;
 using Xunit;
 
@@ -16,26 +14,7 @@ public class MatchTests
     // login screen, in the lobby, then Play to the room.
     static void ToRoom(Play play, Action<GameServer.Account> change = null)
     {
-        uint id;
-        int port;
-        using (Socket login = Connect(play.LoginPort))
-        {
-            BinaryReader transmit = Ask(login, UserMessage.AccountCreate, UserMessage.AccountTransmit, "hero", "pw");
-            id = transmit.ReadUInt32();
-            transmit.ReadBytes(transmit.ReadUInt16());
-            port = transmit.ReadInt32();
-        }
-        using (Socket forward = Connect(port))
-        {
-            Ask(forward, UserMessage.AccountLoadBasics, UserMessage.AccountLoadBasics, id);
-            Ask(forward, UserMessage.InitCharacterSelect, UserMessage.InitCharacterSelect, Defines.InitialCharacterMaleKind, "Hero");
-        }
-        play.Server.Change("hero", change ?? (a => { }));
-        Assert.True(play.Until(() => Boot.Scene == "StarterLevel"));
-        play.Run("type UIRoot/Scroll/Login/InputAccount hero");
-        play.Run("type UIRoot/Scroll/Login/InputPassword pw");
-        play.Run("click UIRoot/Scroll/Login/ButtonLogin");
-        Assert.True(play.Until(() => Boot.Scene == "Lobby" && Commands.Find("UIRoot/Lobby/Buttons/ButtonPlay") != null));
+        play.Hero(change);
         play.Run("click UIRoot/Lobby/Buttons/ButtonPlay");
         Assert.True(play.Until(() => Boot.Scene == "Room"));
     }
@@ -44,7 +23,7 @@ public class MatchTests
     static void ToMatch(Play play, Action<GameServer.Account> change = null)
     {
         ToRoom(play, change);
-        Assert.True(play.Until(() => Shows(play, Room + "PanelRoom/RemoteName", "Huntress")));
+        Assert.True(play.Until(() => play.Shows(Room + "PanelRoom/RemoteName", "Huntress")));
         play.Run("click " + Room + "PanelRoom/Ready");
         Assert.True(play.Until(() => Boot.Scene == "Game" && Game.Instance != null && Game.Instance.GamePlayer != null && Game.Instance.GamePlayer.GetMaxLife() > 0));
     }
@@ -72,61 +51,20 @@ public class MatchTests
         return match;
     }
 
-    static Socket Connect(int port)
-    {
-        Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp) { ReceiveTimeout = 10000 };
-        socket.Connect("127.0.0.1", port);
-        return socket;
-    }
-
-    // Sends one message and returns the body of the first reply with that id.
-    static BinaryReader Ask(Socket socket, UserMessage id, UserMessage reply, params object[] values)
-    {
-        NetPacket packet = new NetPacket();
-        packet.Push((ushort)id);
-        foreach (object value in values)
-        {
-            if (value is ushort) packet.Push((ushort)value);
-            else if (value is uint) packet.Push((uint)value);
-            else packet.Push((string)value);
-        }
-        packet.UpdateHeader();
-        socket.Send(packet.Base, 0, packet.Size, SocketFlags.None);
-        BinaryReader reader = new BinaryReader(new NetworkStream(socket));
-        while (true)
-        {
-            BinaryReader body = new BinaryReader(new MemoryStream(reader.ReadBytes(reader.ReadUInt16() - 2)));
-            if (body.ReadUInt16() == (ushort)reply)
-            {
-                return body;
-            }
-        }
-    }
-
-    static string[] Look(Play play)
-    {
-        return play.Run("look").Split('\n');
-    }
-
-    static bool Shows(Play play, string path, string text)
-    {
-        return Look(play).Contains(path + ": " + text);
-    }
-
     [Fact]
     public void TheRoomShowsTheBotCountsDownTakesTheSkillsAndStartsTheMatch()
     {
         using (Play play = new Play("room=1"))
         {
             ToRoom(play, a => a.SkillLevel = 1);
-            Assert.True(play.Until(() => Shows(play, Room + "PanelRoom/RemoteName", "Huntress")));
-            Assert.True(Shows(play, Room + "PanelRoom/LocalName", "Hero"));
-            Assert.True(play.Until(() => Shows(play, Room + "PanelRoom/TimeLeft", "28")));
+            Assert.True(play.Until(() => play.Shows(Room + "PanelRoom/RemoteName", "Huntress")));
+            Assert.True(play.Shows(Room + "PanelRoom/LocalName", "Hero"));
+            Assert.True(play.Until(() => play.Shows(Room + "PanelRoom/TimeLeft", "28")));
             // Not readied in time: GameEnd returns the room to waiting, and it queues up again.
-            Assert.True(play.Until(() => Look(play).Any(l => l.StartsWith(Room + "PanelRoom/Waitting: Waiting"))));
+            Assert.True(play.Until(() => play.Look().Any(l => l.StartsWith(Room + "PanelRoom/Waitting: Waiting"))));
             Assert.True(play.Until(() => Commands.Find(Room + "PanelRoom/Ready") != null));
             play.Run("click " + Room + "PanelRoom/ItemSelects/Arrow");
-            Assert.True(Shows(play, Room + "ItemListPanel/ItemList/Item(Clone)#3/Name", "PoisonArrow"));
+            Assert.True(play.Shows(Room + "ItemListPanel/ItemList/Item(Clone)#3/Name", "PoisonArrow"));
             play.Run("click " + Room + "ItemListPanel/ItemList/Item(Clone)#3");
             play.Run("click " + Room + "PanelRoom/ItemSelects/CombatItem");
             play.Run("click " + Room + "ItemListPanel/ItemList/Item(Clone)#2");
@@ -149,7 +87,7 @@ public class MatchTests
             Assert.Equal(590u, bot.GetLife());
             Assert.Equal(11f, bot.GetOnlyObject().GetComponentInChildren<EnemyShift>().DodgeValue);
             Assert.NotNull(Commands.Find("UIRoot/Game/CameraWorld/Enemy1/EnemyObject(Clone)/Player(Clone)"));
-            Assert.True(Shows(play, "UIRoot/Game/CameraWorld/Enemy1/EnemyObject(Clone)/HP/Name", "Huntress"));
+            Assert.True(play.Shows("UIRoot/Game/CameraWorld/Enemy1/EnemyObject(Clone)/HP/Name", "Huntress"));
         }
     }
 
@@ -164,7 +102,7 @@ public class MatchTests
             Shoot(play, true);
             Assert.True(play.Until(() => bot.GetLife() < 590));
             Assert.InRange(590 - (int)bot.GetLife(), me.MinAttack / 2, me.MaxAttack * 2);
-            Assert.True(play.Until(() => Shows(play, "UIRoot/Game/ChargeBar/ArrowBar/ArrowFrame/Amount", "2")));
+            Assert.True(play.Until(() => play.Shows("UIRoot/Game/ChargeBar/ArrowBar/ArrowFrame/Amount", "2")));
             // Armed again within its cooldown: the server lets it fly plain and keeps its uses.
             Shoot(play, true);
             Assert.True(play.Until(() => me.Shots == 2));
@@ -172,14 +110,14 @@ public class MatchTests
             // The poison's Dot ticks land on the bot, not on the shooter.
             Assert.True(play.Until(() => Match(play).Dots == 0 && bot.GetLife() == other.Life));
             Assert.Equal(650u, Game.Instance.GamePlayer.GetLife());
-            Assert.True(play.Until(() => Shows(play, "UIRoot/Game/ChargeBar/ArrowBar/ArrowFrame/Amount", "2")));
+            Assert.True(play.Until(() => play.Shows("UIRoot/Game/ChargeBar/ArrowBar/ArrowFrame/Amount", "2")));
             play.Server.Change("hero", a => a.Match.Sides[1].Life = 1);
             Shoot(play);
             Assert.True(play.Until(() => bot.GetLife() == 0));
             Assert.True(Match(play).Over);
             Assert.True(play.Until(() => Boot.Scene == "Result"));
             Assert.True(play.Until(() => play.Run("look UIRoot/Result/Window/TitleOutcome").Contains("[UIBattle_Win]")));
-            Assert.True(Shows(play, "UIRoot/Result/Window/PortraitLeft/Streak", "1连胜"));
+            Assert.True(play.Shows("UIRoot/Result/Window/PortraitLeft/Streak", "1连胜"));
         }
     }
 
@@ -238,14 +176,13 @@ public class MatchTests
             Assert.Equal("Game", Boot.Scene);
             Assert.True(play.Until(() => Commands.Find("UIRoot/LevelUpEffect(Clone)") != null));
             Assert.True(play.Until(() => Boot.Scene == "Result"));
-            GameServer.Account server = null;
-            play.Server.Change("hero", a => server = a);
+            GameServer.Account server = play.Account("hero");
             Assert.Equal((1030ul, (ushort)2, 10u), (info.mCoin, info.mLevel, info.mExp));
             Assert.Equal((server.Coin, server.Level, server.Exp), (info.mCoin, info.mLevel, info.mExp));
-            Assert.True(play.Until(() => Shows(play, "UIRoot/Result/Window/LootInfo/Total/Column2", "30")));
-            Assert.True(Shows(play, "UIRoot/Result/Window/PortraitLeft/Streak", "2连胜终结"));
+            Assert.True(play.Until(() => play.Shows("UIRoot/Result/Window/LootInfo/Total/Column2", "30")));
+            Assert.True(play.Shows("UIRoot/Result/Window/PortraitLeft/Streak", "2连胜终结"));
             play.Run("click UIRoot/Result/Buttons/ButtonResumeStreak");
-            Assert.True(Shows(play, "MessageBox(Clone)/Frame/Content", "消耗 4 元宝来恢复连胜纪录？"));
+            Assert.True(play.Shows("MessageBox(Clone)/Frame/Content", "消耗 4 元宝来恢复连胜纪录？"));
             play.Run("click MessageBox(Clone)/Frame/ButtonOK");
             Assert.True(play.Until(() => server.Streak == 2 && info.mIngot == 6));
             play.Run("click UIRoot/Result/Buttons/ButtonContinue");
@@ -262,7 +199,7 @@ public class MatchTests
             play.Server.Change("hero", a => a.Match.Sides[1].Life = 100);
             Assert.True(play.Until(() => Boot.Scene == "Result"));
             Assert.True(play.Until(() => play.Run("look UIRoot/Result/Window/TitleOutcome").Contains("[UIBattle_Win]")));
-            Assert.True(Shows(play, "UIRoot/Result/Window/PortraitLeft/Streak", "2连胜"));
+            Assert.True(play.Shows("UIRoot/Result/Window/PortraitLeft/Streak", "2连胜"));
         }
     }
 

@@ -3,12 +3,14 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using UnityEngine;
+using Xunit;
 
 // The helper of the job tests: the stand-in server in-process on free ports with the repo's data/,
 // and the game started by the start's own Boot from a fresh state and a fresh persistentDataPath.
@@ -87,6 +89,64 @@ public sealed class Play : IDisposable
     {
         Engine.Step(0.05f);
         return Commands.Run(line);
+    }
+
+    // Logs in through the login screen.
+    public void LogIn(string account, string password = "pw")
+    {
+        Assert.True(Until(() => global::Boot.Scene == "StarterLevel"));
+        Assert.Equal("", Run("type UIRoot/Scroll/Login/InputAccount " + account));
+        Assert.Equal("", Run("type UIRoot/Scroll/Login/InputPassword " + password));
+        Assert.Equal("", Run("click UIRoot/Scroll/Login/ButtonLogin"));
+    }
+
+    // Logs in through the login screen and waits for the lobby with its board.
+    public void Lobby(string account)
+    {
+        LogIn(account);
+        Assert.True(Until(() => Commands.Find("UIRoot/Leaderboard/Scroll/Grid/PlayerAtom(Clone)") != null));
+    }
+
+    // The player "hero" (Hero) made through the protocol, changed on the server, then logged in
+    // through the login screen to the lobby's buttons.
+    public void Hero(Action<GameServer.Account> change = null)
+    {
+        Link.Create(this, "Hero");
+        if (change != null)
+        {
+            Server.Change("hero", change);
+        }
+        LogIn("hero");
+        Assert.True(Until(() => global::Boot.Scene == "Lobby" && Active("UIRoot/Lobby/Buttons")));
+    }
+
+    // The server's record of the account.
+    public GameServer.Account Account(string login)
+    {
+        GameServer.Account account = null;
+        Server.Change(login, a => account = a);
+        return account;
+    }
+
+    // The lines `look` prints after one frame (with a path: at or under it, with the sprites).
+    public string[] Look(string under = "")
+    {
+        return Run("look " + under).Split('\n');
+    }
+
+    public bool Shows(string path, string text)
+    {
+        return Look().Contains(path + ": " + text);
+    }
+
+    public bool Active(string path)
+    {
+        return Commands.Find(path) != null;
+    }
+
+    public static long Now()
+    {
+        return DateTimeOffset.UtcNow.ToUnixTimeSeconds();
     }
 
     public void Dispose()

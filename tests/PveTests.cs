@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net.Sockets;
 using UnityEngine;
 using Xunit;
 
@@ -17,97 +16,6 @@ public class PveTests
     const string Box = "MessageBox(Clone)/Frame/";
     const string OK = "click " + Box + "ButtonOK";
 
-    // A forward connection of a player with a character, made as the client makes one.
-    sealed class Member : IDisposable
-    {
-        readonly Socket mSocket;
-        readonly BinaryReader mReader;
-        public uint Id;
-
-        public Member(Play play, string account)
-        {
-            int port;
-            using (Socket login = Connect(play.LoginPort))
-            {
-                Send(login, UserMessage.AccountCreate, account, "pw");
-                BinaryReader transmit = Read(new BinaryReader(new NetworkStream(login)), UserMessage.AccountTransmit);
-                Id = transmit.ReadUInt32();
-                transmit.ReadBytes(transmit.ReadUInt16());
-                port = transmit.ReadInt32();
-            }
-            mSocket = Connect(port);
-            mReader = new BinaryReader(new NetworkStream(mSocket));
-            Send(UserMessage.AccountLoadBasics, Id);
-            Send(UserMessage.InitCharacterSelect, Defines.InitialCharacterMaleKind, char.ToUpper(account[0]) + account.Substring(1));
-            Assert.Equal((ushort)ErrorCode.Succeeded, Read(UserMessage.InitCharacterSelect).ReadUInt16());
-        }
-
-        static Socket Connect(int port)
-        {
-            Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp) { ReceiveTimeout = 10000 };
-            socket.Connect("127.0.0.1", port);
-            return socket;
-        }
-
-        static void Send(Socket socket, UserMessage id, params object[] values)
-        {
-            NetPacket packet = new NetPacket();
-            packet.Push((ushort)id);
-            foreach (object value in values)
-            {
-                if (value is ushort) packet.Push((ushort)value);
-                else if (value is uint) packet.Push((uint)value);
-                else packet.Push((string)value);
-            }
-            packet.UpdateHeader();
-            socket.Send(packet.Base, 0, packet.Size, SocketFlags.None);
-        }
-
-        // The body of the next message with this id (others are skipped).
-        static BinaryReader Read(BinaryReader reader, UserMessage id)
-        {
-            while (true)
-            {
-                BinaryReader body = new BinaryReader(new MemoryStream(reader.ReadBytes(reader.ReadUInt16() - 2)));
-                if (body.ReadUInt16() == (ushort)id)
-                {
-                    return body;
-                }
-            }
-        }
-
-        public void Send(UserMessage id, params object[] values)
-        {
-            Send(mSocket, id, values);
-        }
-
-        public BinaryReader Read(UserMessage id)
-        {
-            return Read(mReader, id);
-        }
-
-        public void Dispose()
-        {
-            mSocket.Close();
-        }
-    }
-
-    // The player "hero" (Hero) made through the protocol, then logged in through the login screen;
-    // change sets up its state on the server first.
-    static void LogIn(Play play, Action<GameServer.Account> change = null)
-    {
-        new Member(play, "hero").Dispose();
-        if (change != null)
-        {
-            play.Server.Change("hero", change);
-        }
-        Assert.True(play.Until(() => Boot.Scene == "StarterLevel"));
-        play.Run("type UIRoot/Scroll/Login/InputAccount hero");
-        play.Run("type UIRoot/Scroll/Login/InputPassword pw");
-        play.Run("click UIRoot/Scroll/Login/ButtonLogin");
-        Assert.True(play.Until(() => Boot.Scene == "Lobby" && Active("UIRoot/Lobby/Buttons/ButtonHunt")));
-    }
-
     // Clicks the path and waits for the scene.
     static void Open(Play play, string click, string scene)
     {
@@ -115,36 +23,11 @@ public class PveTests
         Assert.True(play.Until(() => Boot.Scene == scene));
     }
 
-    static string[] Look(Play play, string under = "")
-    {
-        return play.Run("look " + under).Split('\n');
-    }
-
-    static bool Shows(Play play, string path, string text)
-    {
-        return Look(play).Contains(path + ": " + text);
-    }
-
-    static bool Active(string path)
-    {
-        return Commands.Find(path) != null;
-    }
-
-    static LocalUser User
-    {
-        get { return SingletonMonoBehavior<LocalUser>.Instance; }
-    }
-
     // The match was asked for: "Game" is the level being loaded and the room holds this game.
     static bool Assigned(short gameType)
     {
         return Blackboard.Instance.NextLevel == "Game" && LocalUser.GameRoom.GetGameType() == gameType
-            && LocalUser.GameRoom.GetLocalGamePlayer() != null && LocalUser.GameRoom.GetLocalGamePlayer().mAccountID == User.GetAccountID();
-    }
-
-    static long Now()
-    {
-        return DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            && LocalUser.GameRoom.GetLocalGamePlayer() != null && LocalUser.GameRoom.GetLocalGamePlayer().mAccountID == LocalUser.Instance.GetAccountID();
     }
 
     [Fact]
@@ -152,14 +35,14 @@ public class PveTests
     {
         using (Play play = new Play())
         {
-            LogIn(play);
+            play.Hero();
             Open(play, "UIRoot/Lobby/Buttons/ButtonHunt", "HuntFight");
-            Assert.True(play.Until(() => Shows(play, Cards + "#3/LeftTime", "已冷却")));
-            string[] look = Look(play, "UIRoot/HuntFight/LevelsRoot");
+            Assert.True(play.Until(() => play.Shows(Cards + "#3/LeftTime", "已冷却")));
+            string[] look = play.Look("UIRoot/HuntFight/LevelsRoot");
             foreach (string card in new[] { "", "#2", "#3" })
             {
                 Assert.Contains(Cards + card + "/Text: 关卡 " + (card == "" ? "1" : card.Substring(1)), look);
-                Assert.True(Active(Cards + card + "/ButtonChallenge") && !Active(Cards + card + "/ButtonResetTime"));
+                Assert.True(play.Active(Cards + card + "/ButtonChallenge") && !play.Active(Cards + card + "/ButtonResetTime"));
             }
             Assert.Contains(Cards + "/Icons/Icon1: [Icon_Pet_Lion]", look);
             Assert.Contains(Cards + "#3/Icons/Icon5: [Icon_Pet_Pheasant]", look);
@@ -167,7 +50,7 @@ public class PveTests
             play.Run("click " + Cards + "/ButtonChallenge");
             Assert.True(play.Until(() => Assigned((short)Game.GameType.GT_Hunt)));
             Assert.Contains((ushort)103, LocalUser.GameRoom.GetPotentialSpawns());
-            Assert.InRange(User.GetPVERecords()[2], Now() - 5, Now());
+            Assert.InRange(LocalUser.Instance.GetPVERecords()[2], Play.Now() - 5, Play.Now());
         }
     }
 
@@ -175,7 +58,7 @@ public class PveTests
     static void Rehunt(Play play)
     {
         Flow.Instance.LoadLevel("HuntFight");
-        Assert.True(play.Until(() => Boot.Scene == "HuntFight" && Active(Cards + "#3/ButtonChallenge")));
+        Assert.True(play.Until(() => Boot.Scene == "HuntFight" && play.Active(Cards + "#3/ButtonChallenge")));
     }
 
     [Fact]
@@ -183,22 +66,22 @@ public class PveTests
     {
         using (Play play = new Play())
         {
-            LogIn(play);
+            play.Hero();
             Open(play, "UIRoot/Lobby/Buttons/ButtonHunt", "HuntFight");
             play.Run("click " + Cards + "/ButtonChallenge");
             Assert.True(play.Until(() => Assigned((short)Game.GameType.GT_Hunt)));
             Rehunt(play);
-            Assert.True(play.Until(() => Shows(play, Cards + "/LeftTime", "冷却剩余: 0小时29分钟") || Shows(play, Cards + "/LeftTime", "冷却剩余: 0小时30分钟")));
-            Assert.True(Shows(play, Cards + "/ButtonResetTime/ResetIngot", "10") && !Active(Cards + "/ButtonChallenge"));
-            Assert.True(Shows(play, "UIRoot/HuntFight/ResourcePanel/Ingot", "10"));
+            Assert.True(play.Until(() => play.Shows(Cards + "/LeftTime", "冷却剩余: 0小时29分钟") || play.Shows(Cards + "/LeftTime", "冷却剩余: 0小时30分钟")));
+            Assert.True(play.Shows(Cards + "/ButtonResetTime/ResetIngot", "10") && !play.Active(Cards + "/ButtonChallenge"));
+            Assert.True(play.Shows("UIRoot/HuntFight/ResourcePanel/Ingot", "10"));
 
             play.Run("click " + Cards + "/ButtonResetTime");
-            Assert.True(Shows(play, Box + "Content", "确认花费元宝消除重置时间吗。"));
+            Assert.True(play.Shows(Box + "Content", "确认花费元宝消除重置时间吗。"));
             play.Run(OK);
-            Assert.True(play.Until(() => Shows(play, Cards + "/LeftTime", "已冷却") && Active(Cards + "/ButtonChallenge")));
-            Assert.False(Active(Cards + "/ButtonResetTime"));
-            Assert.Equal(0L, User.GetPVERecords()[2]);
-            Assert.True(play.Until(() => Shows(play, "UIRoot/HuntFight/ResourcePanel/Ingot", "0")));
+            Assert.True(play.Until(() => play.Shows(Cards + "/LeftTime", "已冷却") && play.Active(Cards + "/ButtonChallenge")));
+            Assert.False(play.Active(Cards + "/ButtonResetTime"));
+            Assert.Equal(0L, LocalUser.Instance.GetPVERecords()[2]);
+            Assert.True(play.Until(() => play.Shows("UIRoot/HuntFight/ResourcePanel/Ingot", "0")));
         }
     }
 
@@ -207,27 +90,27 @@ public class PveTests
     {
         using (Play play = new Play())
         {
-            LogIn(play, a => a.BossTickets[1] = 7);
+            play.Hero(a => a.BossTickets[1] = 7);
             Open(play, "UIRoot/Lobby/Buttons/ButtonBossFight", "BossFight");
-            Assert.True(play.Until(() => Shows(play, Card + "Name", "ZiYa")));
-            string[] look = Look(play, Card.TrimEnd('/'));
+            Assert.True(play.Until(() => play.Shows(Card + "Name", "ZiYa")));
+            string[] look = play.Look(Card.TrimEnd('/'));
             Assert.Contains(Card + "OwnAmount: 7", look);
             Assert.Contains(Card + "ChallengePrice: 2", look);
             Assert.Contains(Card + "BossIcon: [Icon_Boss_ZiYa]", look);
             Assert.Contains(Card + "Sale1/Icon: [Icon_Mount_HorseGold]", look);
             Assert.Contains(Card + "Sale2/Icon: [Icon_Weapon_BowGold]", look);
             Assert.Contains(Card + "ButtonJoin: [UIStore_ButtonPurchase]", look);
-            Assert.False(Active(Card + "Lock"));
-            Assert.True(play.Until(() => Active(Card + "AvatarPanel/AvatarRoot/MonsterZiYaIdle(Clone)")));
+            Assert.False(play.Active(Card + "Lock"));
+            Assert.True(play.Until(() => play.Active(Card + "AvatarPanel/AvatarRoot/MonsterZiYaIdle(Clone)")));
 
             play.Run("click " + Card + "Sale3/ButtonJump");
             play.Run("click " + Card + "Sale1/ButtonJump");
-            Assert.True(play.Until(() => Boot.Scene == "Store" && Look(play).Any(line => line.EndsWith(": GoldenHorse"))));
+            Assert.True(play.Until(() => Boot.Scene == "Store" && play.Look().Any(line => line.EndsWith(": GoldenHorse"))));
         }
     }
 
     // A second player, joined to the first squad of boss 1: its join reply and squad id.
-    static uint Join(Member member)
+    static uint Join(Link member)
     {
         member.Send(UserMessage.SquadJoin, (ushort)1);
         BinaryReader join = member.Read(UserMessage.SquadJoin);
@@ -240,14 +123,14 @@ public class PveTests
     public void JoiningASquadShowsItsMembersArrivingAndLeavingAndLeavingGoesBackToTheLobby()
     {
         using (Play play = new Play())
-        using (Member bee = new Member(play, "bee"))
-        using (Member cat = new Member(play, "cat"))
+        using (Link bee = Link.Player(play, "Bee"))
+        using (Link cat = Link.Player(play, "Cat"))
         {
-            LogIn(play);
+            play.Hero();
             Open(play, "UIRoot/Lobby/Buttons/ButtonBossFight", "BossFight");
-            Assert.True(play.Until(() => Active(Card + "ButtonJoin")));
+            Assert.True(play.Until(() => play.Active(Card + "ButtonJoin")));
             play.Run("click " + Card + "ButtonJoin");
-            Assert.True(play.Until(() => Shows(play, Box + "Content", "目前没有可加入的队伍。")));
+            Assert.True(play.Until(() => play.Shows(Box + "Content", "目前没有可加入的队伍。")));
             play.Run(OK);
 
             bee.Send(UserMessage.SquadCreate, (ushort)1);
@@ -255,27 +138,27 @@ public class PveTests
             Assert.Equal(1, created.ReadUInt16());
             uint squadID = created.ReadUInt32();
             play.Run("click " + Card + "ButtonJoin");
-            Assert.True(play.Until(() => Shows(play, Squad + "MemberRoot/SquadMember(Clone)#2/Name", "Hero")));
+            Assert.True(play.Until(() => play.Shows(Squad + "MemberRoot/SquadMember(Clone)#2/Name", "Hero")));
             Assert.Equal(squadID, global::Squad.SquadID);
-            string[] look = Look(play, Squad.TrimEnd('/'));
+            string[] look = play.Look(Squad.TrimEnd('/'));
             Assert.Contains(Squad + "BossName: ZiYa", look);
             Assert.Contains(Squad + "MemberRoot/SquadMember(Clone)/Name: Bee", look);
             Assert.Contains(Squad + "MemberRoot/SquadMember(Clone)/Level: Lv 1", look);
             Assert.Contains(Squad + "MemberRoot/SquadMember(Clone)#2/Index: 2", look);
-            Assert.False(Active(Boss + "BossList/ViewRoot"));
+            Assert.False(play.Active(Boss + "BossList/ViewRoot"));
 
             Assert.Equal(squadID, Join(cat));
-            Assert.True(play.Until(() => Shows(play, Squad + "MemberRoot/SquadMember(Clone)#3/Name", "Cat")));
+            Assert.True(play.Until(() => play.Shows(Squad + "MemberRoot/SquadMember(Clone)#3/Name", "Cat")));
             cat.Send(UserMessage.SquadLeave);
-            Assert.True(play.Until(() => !Active(Squad + "MemberRoot/SquadMember(Clone)#3")));
-            Assert.Equal(User.GetAccountID(), bee.Read(UserMessage.SquadNewMember).ReadUInt32());
+            Assert.True(play.Until(() => !play.Active(Squad + "MemberRoot/SquadMember(Clone)#3")));
+            Assert.Equal(LocalUser.Instance.GetAccountID(), bee.Read(UserMessage.SquadNewMember).ReadUInt32());
             Assert.Equal(cat.Id, bee.Read(UserMessage.SquadNewMember).ReadUInt32());
             Assert.Equal(cat.Id, bee.Read(UserMessage.SquadLeave).ReadUInt32());
 
             play.Run("click " + Boss + "ButtonLobby");
-            Assert.True(Shows(play, Box + "Content", "在队伍中, 确认要退出队伍吗?"));
+            Assert.True(play.Shows(Box + "Content", "在队伍中, 确认要退出队伍吗?"));
             play.Run(OK);
-            Assert.Equal(User.GetAccountID(), bee.Read(UserMessage.SquadLeave).ReadUInt32());
+            Assert.Equal(LocalUser.Instance.GetAccountID(), bee.Read(UserMessage.SquadLeave).ReadUInt32());
             Assert.True(play.Until(() => Boot.Scene == "Lobby"));
         }
     }
@@ -284,20 +167,20 @@ public class PveTests
     public void StartingTheBossFightSendsEveryMemberToTheMatch()
     {
         using (Play play = new Play())
-        using (Member bee = new Member(play, "bee"))
+        using (Link bee = Link.Player(play, "Bee"))
         {
-            LogIn(play);
+            play.Hero();
             Open(play, "UIRoot/Lobby/Buttons/ButtonBossFight", "BossFight");
-            Assert.True(play.Until(() => Active(Card + "ButtonChallenge")));
+            Assert.True(play.Until(() => play.Active(Card + "ButtonChallenge")));
             play.Run("click " + Card + "ButtonChallenge");
-            Assert.True(play.Until(() => Shows(play, Squad + "MemberRoot/SquadMember(Clone)/Name", "Hero")));
-            Assert.True(play.Until(() => Shows(play, "UIRoot/BossFight/ResourcePanel/BossStamina", "18/20")));
+            Assert.True(play.Until(() => play.Shows(Squad + "MemberRoot/SquadMember(Clone)/Name", "Hero")));
+            Assert.True(play.Until(() => play.Shows("UIRoot/BossFight/ResourcePanel/BossStamina", "18/20")));
             Join(bee);
-            Assert.True(play.Until(() => Active(Squad + "MemberRoot/SquadMember(Clone)#2")));
+            Assert.True(play.Until(() => play.Active(Squad + "MemberRoot/SquadMember(Clone)#2")));
 
             play.Run("click " + Squad + "ButtonStart");
             Assert.True(play.Until(() => Assigned((short)Game.GameType.GT_Boss)));
-            Assert.Equal(new[] { User.GetAccountID(), bee.Id }, LocalUser.GameRoom.GetMembers().Values.Select(m => m.mAccountID).ToArray());
+            Assert.Equal(new[] { LocalUser.Instance.GetAccountID(), bee.Id }, LocalUser.GameRoom.GetMembers().Values.Select(m => m.mAccountID).ToArray());
             Assert.Equal((ushort)201, LocalUser.GameRoom.GetMonsters().Values.Single());
             Assert.Equal(0u, global::Squad.SquadID);
             BinaryReader assigned = bee.Read(UserMessage.GameAssigned);
@@ -313,13 +196,13 @@ public class PveTests
     {
         using (Play play = new Play())
         {
-            LogIn(play);
+            play.Hero();
             foreach (string[] choice in new[] { new[] { "IconBoss", "BossFight" }, new[] { "IconHunt", "HuntFight" } })
             {
                 Application.LoadLevelAdditive("PVESelection");
-                Assert.True(play.Until(() => Active("UIRoot/PVESelection/ScrollRoot") && !Active("UIRoot/PVESelection/Window")));
-                Assert.True(play.Until(() => Active("UIRoot/PVESelection/Window/" + choice[0])));
-                Assert.False(Active("Disposable"));
+                Assert.True(play.Until(() => play.Active("UIRoot/PVESelection/ScrollRoot") && !play.Active("UIRoot/PVESelection/Window")));
+                Assert.True(play.Until(() => play.Active("UIRoot/PVESelection/Window/" + choice[0])));
+                Assert.False(play.Active("Disposable"));
                 Open(play, "UIRoot/PVESelection/Window/" + choice[0], choice[1]);
                 Open(play, "UIRoot/" + choice[1] + "/ButtonLobby", "Lobby");
             }
@@ -331,18 +214,18 @@ public class PveTests
     {
         using (Play play = new Play())
         {
-            LogIn(play, a =>
+            play.Hero(a =>
             {
-                a.PveRecords[2] = Now() - 1800 - 5;
-                a.PveRecords[3] = Now() - 1000;
-                a.PveRecords[4] = Now() - 7200 + 8;
+                a.PveRecords[2] = Play.Now() - 1800 - 5;
+                a.PveRecords[3] = Play.Now() - 1000;
+                a.PveRecords[4] = Play.Now() - 7200 + 8;
             });
             Open(play, "UIRoot/Lobby/Buttons/ButtonHunt", "HuntFight");
-            Assert.True(play.Until(() => Shows(play, Cards + "#2/LeftTime", "冷却剩余: 0小时43分钟")));
-            Assert.True(Shows(play, Cards + "/LeftTime", "已冷却") && Active(Cards + "/ButtonChallenge"));
-            Assert.True(Shows(play, Cards + "#3/LeftTime", "冷却剩余: 0小时0分钟") && !Active(Cards + "#3/ButtonChallenge"));
-            Assert.True(play.Until(() => Shows(play, Cards + "#3/LeftTime", "已冷却") && Active(Cards + "#3/ButtonChallenge")));
-            Assert.False(Active(Cards + "#3/ButtonResetTime"));
+            Assert.True(play.Until(() => play.Shows(Cards + "#2/LeftTime", "冷却剩余: 0小时43分钟")));
+            Assert.True(play.Shows(Cards + "/LeftTime", "已冷却") && play.Active(Cards + "/ButtonChallenge"));
+            Assert.True(play.Shows(Cards + "#3/LeftTime", "冷却剩余: 0小时0分钟") && !play.Active(Cards + "#3/ButtonChallenge"));
+            Assert.True(play.Until(() => play.Shows(Cards + "#3/LeftTime", "已冷却") && play.Active(Cards + "#3/ButtonChallenge")));
+            Assert.False(play.Active(Cards + "#3/ButtonResetTime"));
         }
     }
 
@@ -350,28 +233,28 @@ public class PveTests
     public void TooFewIngotsOrTooLittleBossStaminaIsRefusedOnTheScreenAndByTheServer()
     {
         using (Play play = new Play())
-        using (Member bee = new Member(play, "bee"))
+        using (Link bee = Link.Player(play, "Bee"))
         {
-            LogIn(play, a =>
+            play.Hero(a =>
             {
                 a.Ingot = 5;
-                a.PveRecords[2] = Now();
+                a.PveRecords[2] = Play.Now();
                 a.BossStamina = 1;
             });
             Open(play, "UIRoot/Lobby/Buttons/ButtonHunt", "HuntFight");
-            Assert.True(play.Until(() => Active(Cards + "/ButtonResetTime")));
+            Assert.True(play.Until(() => play.Active(Cards + "/ButtonResetTime")));
             play.Run("click " + Cards + "/ButtonResetTime");
             play.Run(OK);
-            Assert.True(Shows(play, Box + "Content", "元宝不足。"));
+            Assert.True(play.Shows(Box + "Content", "元宝不足。"));
             play.Run(OK);
             Open(play, "UIRoot/HuntFight/ButtonLobby", "Lobby");
-            Assert.True(User.GetPVERecords()[2] > 0 && User.GetAccount().mPlayerInfo.mIngot == 5);
+            Assert.True(LocalUser.Instance.GetPVERecords()[2] > 0 && LocalUser.Instance.GetAccount().mPlayerInfo.mIngot == 5);
 
             Open(play, "UIRoot/Lobby/Buttons/ButtonBossFight", "BossFight");
-            Assert.True(play.Until(() => Active(Card + "ButtonChallenge")));
+            Assert.True(play.Until(() => play.Active(Card + "ButtonChallenge")));
             play.Run("click " + Card + "ButtonChallenge");
-            Assert.True(Shows(play, Box + "Content", "挑战令牌不足。对战胜利可获得挑战令牌。"));
-            Assert.False(Active(Squad.TrimEnd('/')));
+            Assert.True(play.Shows(Box + "Content", "挑战令牌不足。对战胜利可获得挑战令牌。"));
+            Assert.False(play.Active(Squad.TrimEnd('/')));
 
             play.Server.Change("bee", a => a.BossStamina = 1);
             bee.Send(UserMessage.SquadCreate, (ushort)1);
@@ -401,12 +284,12 @@ public class PveTests
         {
             using (Play play = new Play("data=" + data))
             {
-                LogIn(play);
+                play.Hero();
                 Open(play, "UIRoot/Lobby/Buttons/ButtonBossFight", "BossFight");
                 string locked = Card.TrimEnd('/') + "#2/";
-                Assert.True(play.Until(() => Active(locked + "Lock")));
-                Assert.False(Active(Card + "Lock"));
-                string[] look = Look(play, locked.TrimEnd('/'));
+                Assert.True(play.Until(() => play.Active(locked + "Lock")));
+                Assert.False(play.Active(Card + "Lock"));
+                string[] look = play.Look(locked.TrimEnd('/'));
                 Assert.Contains(locked + "ChallengePrice: 4", look);
                 Assert.Contains(locked + "ButtonChallenge: [UIStore_ButtonCancel]", look);
                 Assert.Contains(locked + "ButtonJoin: [UIStore_ButtonCancel]", look);
@@ -414,7 +297,7 @@ public class PveTests
                 play.Run("click " + locked + "ButtonChallenge");
                 play.Run("click " + locked + "ButtonJoin");
                 play.Run("look");
-                Assert.False(Active(Squad.TrimEnd('/')) || Active(Box.TrimEnd('/')));
+                Assert.False(play.Active(Squad.TrimEnd('/')) || play.Active(Box.TrimEnd('/')));
             }
         }
         finally

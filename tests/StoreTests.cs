@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Net.Sockets;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -24,71 +21,21 @@ public class StoreTests
         return G + "StoreItem(Clone)" + (n > 1 ? "#" + n : "");
     }
 
-    static long Now()
-    {
-        return DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-    }
-
-    // Sends one message on a plain connection; returns the body of the first answer with that id.
-    static BinaryReader Ask(Socket socket, UserMessage id, UserMessage answer, Action<NetPacket> body)
-    {
-        NetPacket packet = new NetPacket();
-        packet.Push((ushort)id);
-        body(packet);
-        packet.UpdateHeader();
-        socket.Send(packet.Base, 0, packet.Size, SocketFlags.None);
-        BinaryReader reader = new BinaryReader(new NetworkStream(socket));
-        while (true)
-        {
-            BinaryReader reply = new BinaryReader(new MemoryStream(reader.ReadBytes(reader.ReadUInt16() - 2)));
-            if (reply.ReadUInt16() == (ushort)answer)
-            {
-                return reply;
-            }
-        }
-    }
-
-    // The account "hero" (password "pw") with the male character, made through the protocol, then
-    // changed by setup on the server, logged in through the login screen; the store opens at this
-    // category as the lobby's buttons open it. Returns the server's record of the account.
+    // The player "hero" made through the protocol, changed by setup on the server, logged in through
+    // the login screen; the store opens at this category as the lobby's buttons open it. Returns the
+    // server's record of the account.
     static GameServer.Account Enter(Play play, Store.Category category, Action<GameServer.Account> setup = null)
     {
-        uint id;
-        int port;
-        using (Socket login = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
-        {
-            login.Connect("127.0.0.1", play.LoginPort);
-            BinaryReader transmit = Ask(login, UserMessage.AccountCreate, UserMessage.AccountTransmit, p => { p.Push("hero"); p.Push("pw"); });
-            id = transmit.ReadUInt32();
-            transmit.ReadBytes(transmit.ReadUInt16());
-            port = transmit.ReadInt32();
-        }
-        using (Socket forward = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
-        {
-            forward.Connect("127.0.0.1", port);
-            Ask(forward, UserMessage.AccountLoadBasics, UserMessage.AccountLoadBasics, p => p.Push(id));
-            Ask(forward, UserMessage.InitCharacterSelect, UserMessage.InitCharacterSelect, p => { p.Push(Defines.InitialCharacterMaleKind); p.Push("Hero"); });
-        }
-        List<GameServer.Account> accounts = (List<GameServer.Account>)typeof(GameServer.Server).GetField("mAccounts", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(play.Server);
-        GameServer.Account hero = accounts.Single(a => a.Id == id);
-        if (setup != null)
-        {
-            setup(hero);
-        }
-        Assert.True(play.Until(() => Boot.Scene == "StarterLevel"));
-        play.Run("type UIRoot/Scroll/Login/InputAccount hero");
-        play.Run("type UIRoot/Scroll/Login/InputPassword pw");
-        play.Run("click UIRoot/Scroll/Login/ButtonLogin");
-        Assert.True(play.Until(() => Boot.Scene == "Lobby"));
+        play.Hero(setup);
         Store.Show(category);
         Assert.True(play.Until(() => Boot.Scene == "Store" && Commands.Find(Tile(1)) != null));
-        return hero;
+        return play.Account("hero");
     }
 
     // Waits until `look PATH` shows that line for the object at PATH.
     static bool Sees(Play play, string path, string text)
     {
-        return play.Until(() => play.Run("look " + path).Split('\n').Contains(path + ": " + text));
+        return play.Until(() => play.Look(path).Contains(path + ": " + text));
     }
 
     static void Click(Play play, string path)
@@ -184,7 +131,7 @@ public class StoreTests
     {
         using (Play play = new Play())
         {
-            Enter(play, Store.Category.Character, a => a.Add(Item.ItemType.IT_COSTUME, 3, 0, Now() + 3 * 86400 + 1800));
+            Enter(play, Store.Category.Character, a => a.Add(Item.ItemType.IT_COSTUME, 3, 0, Play.Now() + 3 * 86400 + 1800));
             Detail(play, 2);
             Assert.True(Sees(play, D + "Title", "Huntress") && Sees(play, D + "Purchase/Price", "1000"));
             Assert.True(Sees(play, D + "HitPoint", "490") && Sees(play, D + "AttackPower", "12~22"));
@@ -216,7 +163,7 @@ public class StoreTests
             {
                 a.Add(Item.ItemType.IT_CHARACTER, 2);
                 a.Add(Item.ItemType.IT_COSTUME, 1);
-                a.Add(Item.ItemType.IT_PET, 1, 0, Now() + 86400);
+                a.Add(Item.ItemType.IT_PET, 1, 0, Play.Now() + 86400);
             });
             Detail(play, 2);
             Click(play, D + "Equip");
@@ -287,7 +234,7 @@ public class StoreTests
             }
             Assert.True(Sees(play, S + "Resources/HuntPoint", "0"));
             Costume costume = (Costume)LocalUser.Instance.GetInventory().GetItem(Item.ItemType.IT_COSTUME, 1);
-            Assert.InRange(costume.GetInstance().mExpiredTime - Now(), 30 * 86400 - 60, 30 * 86400);
+            Assert.InRange(costume.GetInstance().mExpiredTime - Play.Now(), 30 * 86400 - 60, 30 * 86400);
 
             Show(play, S + "RefillStamina");
             Detail(play, 1);
@@ -420,7 +367,7 @@ public class StoreTests
     {
         using (Play play = new Play())
         {
-            GameServer.Account hero = Enter(play, Store.Category.Costume, a => { a.Ingot = 100; a.Add(Item.ItemType.IT_COSTUME, 1, 0, Now() - 60); });
+            GameServer.Account hero = Enter(play, Store.Category.Costume, a => { a.Ingot = 100; a.Add(Item.ItemType.IT_COSTUME, 1, 0, Play.Now() - 60); });
             Show(play, Tile(1));
             Assert.True(Sees(play, Tile(1) + "/Lock", "[]") && Sees(play, Tile(1) + "/PriceTag", "30"));
             Send(UserMessage.CostumeSelect, 0, 1);
@@ -432,7 +379,7 @@ public class StoreTests
             Click(play, D + "Purchase");
             Assert.True(Sees(play, Tile(1) + "/Status", "[UIShop_Tick1]"));
             Assert.True(play.Until(() => new[] { "7天 0小时", "6天 23小时" }.Any(left => play.Run("look " + D + "MaxLevel") == D + "MaxLevel: 剩余时间: " + left)));
-            Assert.InRange(hero.Items.Single(i => i.Type == Item.ItemType.IT_COSTUME).ExpiredTime - Now(), 7 * 86400 - 60, 7 * 86400);
+            Assert.InRange(hero.Items.Single(i => i.Type == Item.ItemType.IT_COSTUME).ExpiredTime - Play.Now(), 7 * 86400 - 60, 7 * 86400);
         }
     }
 }
