@@ -1,4 +1,4 @@
-// The typed commands that stand for the player's hands and eyes: click, press, hold, slide, release, axis, type, key, look, quit.
+// The typed commands that stand for the player's hands and eyes: click, press, hold, slide, release, drag, axis, type, key, look, quit.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -61,6 +61,16 @@ public static class Commands
                 UICamera.currentTouch.pressed = null;
                 held.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
                 return "";
+            case "drag":
+                // "drag PATH DX DY": one drag of the touch on the object by (DX, DY) pixels (wiping).
+                string[] drag = rest.Split(' ');
+                float dx, dy;
+                if (drag.Length < 3 || !float.TryParse(drag[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out dx)
+                    || !float.TryParse(drag[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out dy))
+                {
+                    return "usage: drag PATH DX DY";
+                }
+                return Touch(drag[0], go => go.SendMessage("OnDrag", new Vector2(dx, dy), SendMessageOptions.DontRequireReceiver));
             case "axis":
                 // "axis NAME V": the axis (Horizontal, Vertical) stays at V (-1 to 1) until set again.
                 string[] axis = rest.Split(' ');

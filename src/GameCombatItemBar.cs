@@ -124,7 +124,7 @@ public class GameCombatItemBar : MonoBehaviour
 
         if (mCoolTime > 0)
         {
-            mButton.GetComponent<Collider>().enabled = false;
+            GetComponent<Collider>().enabled = false;
             mCoolDownText.gameObject.SetActive(true);
             mCoolDownMask.gameObject.SetActive(true);
             // Puts the icon under the background during cooldown; UpdateCoolDown restores it.

@@ -24,7 +24,9 @@ public sealed class Link : IDisposable
         foreach (object value in values)
         {
             if (value is ushort) packet.Push((ushort)value);
+            else if (value is short) packet.Push((short)value);
             else if (value is uint) packet.Push((uint)value);
+            else if (value is float) packet.Push((float)value);
             else packet.Push((string)value);
         }
         packet.UpdateHeader();
@@ -41,6 +43,20 @@ public sealed class Link : IDisposable
             BinaryReader body = new BinaryReader(new MemoryStream(mReader.ReadBytes(mReader.ReadUInt16() - 2)));
             if (body.ReadUInt16() == (ushort)id)
             {
+                return body;
+            }
+        }
+    }
+
+    // The next message with one of these ids (others are skipped): its id, then its body.
+    public BinaryReader ReadAny(params UserMessage[] ids)
+    {
+        while (true)
+        {
+            BinaryReader body = new BinaryReader(new MemoryStream(mReader.ReadBytes(mReader.ReadUInt16() - 2)));
+            if (Array.IndexOf(ids, (UserMessage)body.ReadUInt16()) >= 0)
+            {
+                body.BaseStream.Position = 0;
                 return body;
             }
         }

@@ -325,9 +325,6 @@ namespace DataStructure
         }
 	}
 
-	/// <summary>
-	/// Unlike the other records, this name is decoded without GameUtility.TrimString.
-	/// </summary>
 	public class BossDamage
 	{
 		public String mName;
@@ -335,7 +332,7 @@ namespace DataStructure
 
         public void Read( BinaryReader br )
         {
-           mName = Encoding.Unicode.GetString(br.ReadBytes(18));
+           mName = GameUtility.TrimString(Encoding.Unicode.GetString(br.ReadBytes(18)));
            mDamage = br.ReadUInt32();
         }
 	}

@@ -57,7 +57,7 @@ namespace GameServer
 
         // u16 levelKind of a cooled-down hunt level → ResetPVERecord {kind, now} (the cooldown
         // starts), then GameAssigned: hunt, the level's scene, the player as member 0, and as spawn
-        // kinds the level's main monster and every prey.
+        // kinds the level's main monster and every prey; the hunt then runs (Hunt.cs).
         void OnQueueUpPvE(Link link, BinaryReader br)
         {
             Account a = link.Account;
@@ -83,6 +83,7 @@ namespace GameServer
                 packet.Push(kind);
             }
             link.Send(packet);
+            StartHunt(a, level, spawns);
         }
 
         // u16 levelKind of a cooling hunt level → ModifyIngot (−reset cost) and ResetPVERecord
@@ -207,7 +208,7 @@ namespace GameServer
 
         // Empty, from any member → GameAssigned to every member: boss fight, the level's scene, the
         // members on team 0 as players 0..n-1, the boss (the level's main monster) as player n, no
-        // spawn kinds. The squad is then closed.
+        // spawn kinds. The squad is then closed and the fight runs (Boss.cs).
         void OnSquadAssignToGame(Link link, BinaryReader br)
         {
             BossSquad squad = link.Account.Squad;
@@ -230,6 +231,7 @@ namespace GameServer
             packet.Push((ushort)1);
             packet.Push(squad.Level.Monster);
             packet.Push((ushort)0);
+            StartBoss(squad);
             foreach (Account member in squad.Members)
             {
                 member.Squad = null;

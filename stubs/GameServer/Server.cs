@@ -203,6 +203,10 @@ namespace GameServer
             {
                 return;
             }
+            if (PveHandles(link, id, br))
+            {
+                return;
+            }
             handler(link, br);
         }
 
