@@ -97,7 +97,7 @@ public static class GamePrefabs
         return root;
     }
 
-    static void Box(GameObject parent, string name, Vector3 position, Vector3 size)
+    internal static void Box(GameObject parent, string name, Vector3 position, Vector3 size)
     {
         BoxCollider box = Build.Add<BoxCollider>(parent, name);
         box.size = size;

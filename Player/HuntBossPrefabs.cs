@@ -161,10 +161,7 @@ public static class HuntBossPrefabs
         int parts = name == "ZiYa" ? 3 : 2;
         for (int i = 0; i < parts; ++i)
         {
-            BoxCollider box = Build.Add<BoxCollider>(collision, name + "CollisionLayer" + i);
-            box.size = new Vector3(400f, 500f / parts, 1f);
-            box.transform.localPosition = new Vector3(0f, -250f + 500f / parts * (i + 0.5f), 0f);
-            box.gameObject.layer = LayerMask.NameToLayer("Enemy");
+            GamePrefabs.Box(collision, name + "CollisionLayer" + i, new Vector3(0f, -250f + 500f / parts * (i + 0.5f), 0f), new Vector3(400f, 500f / parts, 1f));
         }
         root.GetComponent<PlayerBase>().CollisionTemplates = new List<GameObject> { collision };
         if (prey)

@@ -1,14 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
-using UnityEngine;
 using Xunit;
 
 // Issue 11, the hunt and the boss fight to their result screens, through the real screens and the
 // stand-in server; then the rules they rest on.
 public class HuntBossTests
 {
-    const string Charge = "UIRoot/Game/ChargeBar/Charge/Foreground";
     const string Result = "UIRoot/Result/";
 
     // "hero" logged in to the lobby, then on the screen its button opens.
@@ -17,29 +15,6 @@ public class HuntBossTests
         play.Hero();
         play.Run("click UIRoot/Lobby/Buttons/" + button);
         Assert.True(play.Until(() => Boot.Scene == scene));
-    }
-
-    // Sends one message and returns the body of the first reply with that id, after the id.
-    static BinaryReader Ask(Link link, UserMessage id, UserMessage reply, params object[] values)
-    {
-        link.Send(id, values);
-        return link.Read(reply);
-    }
-
-    static bool Loaded()
-    {
-        return Boot.Scene == "Game" && Game.Instance != null && Game.Instance.GamePlayer != null && Game.Instance.GamePlayer.GetMaxLife() > 0;
-    }
-
-    // Draws the bow, holds it until the cross turns red on a target, and lets go.
-    static void Shoot(Play play)
-    {
-        Assert.True(play.Until(() => Commands.Find(Charge) != null && Game.Instance.GamePlayer.GetState() == GamePlayer.PlayerState.PS_IDLE));
-        Assert.Equal("", play.Run("hold " + Charge));
-        play.Run("slide 1");
-        float end = Time.time + 1.2f;
-        Assert.True(play.Until(() => Time.time > end && Commands.Find("UIRoot/Game/AimBar/Cross").GetComponent<UISprite>().color == Color.red));
-        Assert.Equal("", play.Run("release"));
     }
 
     static string Score()
@@ -51,7 +26,7 @@ public class HuntBossTests
     static string[] ToResult(Play play, string line)
     {
         Assert.True(play.Until(() => Boot.Scene == "Result", 40));
-        Assert.True(play.Until(() => play.Look().Contains(Result + line) && Commands.Find(Result + "Buttons/ButtonContinue") != null));
+        Assert.True(play.Until(() => play.Look().Contains(Result + line) && play.Active(Result + "Buttons/ButtonContinue")));
         return play.Look();
     }
 
@@ -62,19 +37,19 @@ public class HuntBossTests
         {
             Open(play, "ButtonHunt", "HuntFight");
             play.Run("click UIRoot/HuntFight/LevelsRoot/HuntOverview(Clone)/ButtonChallenge");
-            Assert.True(play.Until(Loaded));
-            Assert.True(play.Until(() => Commands.Find("UIRoot/Game/Nut(Clone)") != null));
+            Assert.True(play.Until(Play.InMatch));
+            Assert.True(play.Until(() => play.Active("UIRoot/Game/Nut(Clone)")));
             Assert.Equal("", play.Run("press UIRoot/Game/Nut(Clone)"));
             for (int i = 0; i < 8 && Score() == ""; ++i)
             {
-                Shoot(play);
+                play.Shoot();
                 play.Until(() => Score() != "", 1);
             }
             Assert.NotEqual("", Score());
             GameServer.Account hero = play.Account("hero");
             short score = hero.Pve.Score;
             string coin = hero.Pve.Coin.ToString();
-            Assert.True(play.Until(() => Score() == score.ToString() && Commands.Find("UIRoot/Game/HuntBar/Coin").GetComponent<UILabel>().text == coin));
+            Assert.True(play.Until(() => Score() == score.ToString() && play.Shows("UIRoot/Game/HuntBar/Coin", coin)));
 
             string[] look = ToResult(play, "Window/LootInfo/Total/Column2: " + coin);
             Assert.Contains(Result + "Window/TitleHunt/TotalScore: " + score, look);
@@ -93,20 +68,20 @@ public class HuntBossTests
         {
             Open(play, "ButtonBossFight", "BossFight");
             string card = "UIRoot/BossFight/BossList/ViewRoot/BossOverview(Clone)/";
-            Assert.True(play.Until(() => Commands.Find(card + "ButtonChallenge") != null));
+            Assert.True(play.Until(() => play.Active(card + "ButtonChallenge")));
             play.Run("click " + card + "ButtonChallenge");
-            Assert.True(play.Until(() => Commands.Find("UIRoot/BossFight/Squad/ButtonStart") != null));
+            Assert.True(play.Until(() => play.Active("UIRoot/BossFight/Squad/ButtonStart")));
             play.Run("click UIRoot/BossFight/Squad/ButtonStart");
-            Assert.True(play.Until(() => play.Look().Contains("UIRoot/Game/Dialogue/Background/Text: " + TextDataManager.GetData(50600))));
-            Assert.True(play.Until(Loaded));
-            Assert.True(play.Until(() => Commands.Find("UIRoot/Game/Gourd(Clone)") != null));
+            Assert.True(play.Until(() => play.Shows("UIRoot/Game/Dialogue/Background/Text", TextDataManager.GetData(50600))));
+            Assert.True(play.Until(Play.InMatch));
+            Assert.True(play.Until(() => play.Active("UIRoot/Game/Gourd(Clone)")));
             Assert.Equal("", play.Run("press UIRoot/Game/Gourd(Clone)"));
-            Assert.True(play.Until(() => Commands.Find("UIRoot/Game/ScrollOpened(Clone)") != null));
+            Assert.True(play.Until(() => play.Active("UIRoot/Game/ScrollOpened(Clone)")));
             Assert.Equal("", play.Run("drag UIRoot/Game/ScrollOpened(Clone) 500 0"));
-            Assert.True(play.Until(() => Commands.Find("UIRoot/Game/ScrollOpened(Clone)") == null));
+            Assert.True(play.Until(() => !play.Active("UIRoot/Game/ScrollOpened(Clone)")));
             for (int i = 0; i < 12 && Boot.Scene == "Game" && Game.Instance.GetEnemy(1).GetLife() > 0; ++i)
             {
-                Shoot(play);
+                play.Shoot();
                 play.Until(() => Game.Instance.GetEnemy(1).GetLife() == 0, 1);
             }
 
@@ -128,7 +103,7 @@ public class HuntBossTests
         {
             Open(play, "ButtonHunt", "HuntFight");
             play.Run("click UIRoot/HuntFight/LevelsRoot/HuntOverview(Clone)/ButtonChallenge");
-            Assert.True(play.Until(() => Loaded() && Game.Instance.GetEnemies().Count >= 2));
+            Assert.True(play.Until(() => Play.InMatch() && Game.Instance.GetEnemies().Count >= 2));
             short[] ids = Game.Instance.GetEnemies().Keys.ToArray();
             foreach (object[] totals in new[] { new object[] { ids[0], 30u, (short)50 }, new object[] { ids[1], 45u, (short)70 } })
             {
@@ -140,9 +115,9 @@ public class HuntBossTests
                 died.Push((short)totals[2]);
                 play.Server.Change("hero", a => a.Link.Send(died));
             }
-            Assert.True(play.Until(() => play.Look().Contains("UIRoot/Game/ScoreText(Clone)#2/Label: +20")));
+            Assert.True(play.Until(() => play.Shows("UIRoot/Game/ScoreText(Clone)#2/Label", "+20")));
             Assert.Contains("UIRoot/Game/ScoreText(Clone)/Label: +50", play.Look());
-            Assert.True(play.Until(() => Score() == "70" && Commands.Find("UIRoot/Game/HuntBar/Coin").GetComponent<UILabel>().text == "45"));
+            Assert.True(play.Until(() => Score() == "70" && play.Shows("UIRoot/Game/HuntBar/Coin", "45")));
         }
     }
 
@@ -150,8 +125,8 @@ public class HuntBossTests
     static Link Hunter(Play play)
     {
         Link hunter = Link.Player(play, "Bee");
-        Ask(hunter, UserMessage.QueueUpPvE, UserMessage.GameAssigned, (ushort)2);
-        Ask(hunter, UserMessage.LoadGame, UserMessage.LoadGame);
+        hunter.Ask(UserMessage.QueueUpPvE, UserMessage.GameAssigned, (ushort)2);
+        hunter.Ask(UserMessage.LoadGame, UserMessage.LoadGame);
         return hunter;
     }
 
@@ -202,9 +177,9 @@ public class HuntBossTests
     static Link Fighter(Play play)
     {
         Link fighter = Link.Player(play, "Bee");
-        Ask(fighter, UserMessage.SquadCreate, UserMessage.SquadCreate, (ushort)1);
-        Ask(fighter, UserMessage.SquadAssignToGame, UserMessage.GameAssigned);
-        Ask(fighter, UserMessage.LoadGame, UserMessage.LoadGame);
+        fighter.Ask(UserMessage.SquadCreate, UserMessage.SquadCreate, (ushort)1);
+        fighter.Ask(UserMessage.SquadAssignToGame, UserMessage.GameAssigned);
+        fighter.Ask(UserMessage.LoadGame, UserMessage.LoadGame);
         return fighter;
     }
 
@@ -224,13 +199,12 @@ public class HuntBossTests
         {
             BinaryReader phase = Spell(fighter);
             Assert.Equal((0, 1), (phase.ReadUInt16(), phase.ReadUInt16()));
-            fighter.Send(UserMessage.Shoot, (ushort)0, (short)1, (ushort)1, 0f, 0f, (ushort)0);
-            BinaryReader shot = fighter.Read(UserMessage.Shoot);
+            BinaryReader shot = fighter.Ask(UserMessage.Shoot, UserMessage.Shoot, (ushort)0, (short)1, (ushort)1, 0f, 0f, (ushort)0);
             Assert.Equal((0, 0, true, 1), (shot.ReadInt16(), shot.ReadUInt16(), shot.ReadBoolean(), shot.ReadInt16()));
             phase = Spell(fighter);
             Assert.Equal((0, 2), (phase.ReadUInt16(), phase.ReadUInt16()));
             // In the cut-scene no part can be hit.
-            BinaryReader missed = Ask(fighter, UserMessage.Shoot, UserMessage.Shoot, (ushort)0, (short)1, (ushort)2, 0f, 0f, (ushort)0);
+            BinaryReader missed = fighter.Ask(UserMessage.Shoot, UserMessage.Shoot, (ushort)0, (short)1, (ushort)2, 0f, 0f, (ushort)0);
             Assert.Equal((0, 0, false), (missed.ReadInt16(), missed.ReadUInt16(), missed.ReadBoolean()));
             phase = Spell(fighter);
             Assert.Equal((0, 3), (phase.ReadUInt16(), phase.ReadUInt16()));
@@ -251,7 +225,7 @@ public class HuntBossTests
                 if (id == (ushort)Defines.GameSpell.GS_ZIYA_GOURD_OUT && sliced == -1)
                 {
                     sliced = spell.ReadInt16();
-                    Assert.Equal(0, Ask(fighter, UserMessage.Slice, UserMessage.Slice, sliced).ReadInt16());
+                    Assert.Equal(0, fighter.Ask(UserMessage.Slice, UserMessage.Slice, sliced).ReadInt16());
                 }
                 else if (id == (ushort)Defines.GameSpell.GS_ZIYA_GOURD_HIT)
                 {

@@ -48,6 +48,13 @@ public sealed class Link : IDisposable
         }
     }
 
+    // Sends one message and returns the body of the first reply with that id, after the id.
+    public BinaryReader Ask(UserMessage id, UserMessage reply, params object[] values)
+    {
+        Send(id, values);
+        return Read(reply);
+    }
+
     // The next message with one of these ids (others are skipped): its id, then its body.
     public BinaryReader ReadAny(params UserMessage[] ids)
     {
@@ -82,8 +89,7 @@ public sealed class Link : IDisposable
             port = transmit.ReadInt32();
         }
         Link forward = new Link(port) { Id = id };
-        forward.Send(UserMessage.AccountLoadBasics, id);
-        forward.Read(UserMessage.AccountLoadBasics);
+        forward.Ask(UserMessage.AccountLoadBasics, UserMessage.AccountLoadBasics, id);
         return forward;
     }
 
@@ -92,8 +98,7 @@ public sealed class Link : IDisposable
     public static Link Player(Play play, string name)
     {
         Link forward = Enter(play, UserMessage.AccountCreate, name.ToLower(), "pw");
-        forward.Send(UserMessage.InitCharacterSelect, Defines.InitialCharacterMaleKind, name);
-        Assert.Equal((ushort)ErrorCode.Succeeded, forward.Read(UserMessage.InitCharacterSelect).ReadUInt16());
+        Assert.Equal((ushort)ErrorCode.Succeeded, forward.Ask(UserMessage.InitCharacterSelect, UserMessage.InitCharacterSelect, Defines.InitialCharacterMaleKind, name).ReadUInt16());
         return forward;
     }
 

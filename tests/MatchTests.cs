@@ -8,7 +8,6 @@ using Xunit;
 public class MatchTests
 {
     const string Room = "UIRoot/Room/";
-    const string Charge = "UIRoot/Game/ChargeBar/Charge/Foreground";
 
     // A player "hero" with the male character, made through the protocol, logged in through the
     // login screen, in the lobby, then Play to the room.
@@ -25,23 +24,7 @@ public class MatchTests
         ToRoom(play, change);
         Assert.True(play.Until(() => play.Shows(Room + "PanelRoom/RemoteName", "Huntress")));
         play.Run("click " + Room + "PanelRoom/Ready");
-        Assert.True(play.Until(() => Boot.Scene == "Game" && Game.Instance != null && Game.Instance.GamePlayer != null && Game.Instance.GamePlayer.GetMaxLife() > 0));
-    }
-
-    // Draws the bow (the arrow slider pulled first for the special arrow), holds it until the cross
-    // turns red on the bot, and lets go.
-    static void Shoot(Play play, bool skill = false)
-    {
-        Assert.True(play.Until(() => Commands.Find(Charge) != null && Game.Instance.GamePlayer.GetState() == GamePlayer.PlayerState.PS_IDLE));
-        Assert.Equal("", play.Run(skill ? "hold UIRoot/Game/ChargeBar/ArrowBar/ArrowFrame" : "hold " + Charge));
-        if (skill)
-        {
-            play.Run("slide 1");
-        }
-        play.Run("slide 1");
-        float end = Time.time + 1.2f;
-        Assert.True(play.Until(() => Time.time > end && Commands.Find("UIRoot/Game/AimBar/Cross").GetComponent<UISprite>().color == Color.red));
-        Assert.Equal("", play.Run("release"));
+        Assert.True(play.Until(Play.InMatch));
     }
 
     static GameServer.Match Match(Play play)
@@ -99,12 +82,12 @@ public class MatchTests
             ToMatch(play, a => { a.SkillLevel = 1; a.Arrow = 201; });
             GameEnemy bot = Game.Instance.GetEnemy(1);
             GameServer.Fighter me = Match(play).Sides[0], other = Match(play).Sides[1];
-            Shoot(play, true);
+            play.Shoot(true);
             Assert.True(play.Until(() => bot.GetLife() < 590));
             Assert.InRange(590 - (int)bot.GetLife(), me.MinAttack / 2, me.MaxAttack * 2);
             Assert.True(play.Until(() => play.Shows("UIRoot/Game/ChargeBar/ArrowBar/ArrowFrame/Amount", "2")));
             // Armed again within its cooldown: the server lets it fly plain and keeps its uses.
-            Shoot(play, true);
+            play.Shoot(true);
             Assert.True(play.Until(() => me.Shots == 2));
             Assert.Equal(1, me.Used[201]);
             // The poison's Dot ticks land on the bot, not on the shooter.
@@ -112,7 +95,7 @@ public class MatchTests
             Assert.Equal(650u, Game.Instance.GamePlayer.GetLife());
             Assert.True(play.Until(() => play.Shows("UIRoot/Game/ChargeBar/ArrowBar/ArrowFrame/Amount", "2")));
             play.Server.Change("hero", a => a.Match.Sides[1].Life = 1);
-            Shoot(play);
+            play.Shoot();
             Assert.True(play.Until(() => bot.GetLife() == 0));
             Assert.True(Match(play).Over);
             Assert.True(play.Until(() => Boot.Scene == "Result"));
@@ -152,7 +135,7 @@ public class MatchTests
             play.Run("click UIRoot/Game/CombatItemBar");
             Assert.True(play.Until(() => me.GetLife() == life + 100 && side.Life == life + 100));
             Assert.True(play.Until(() => Commands.Find("UIRoot/Game/CombatItemBar") == null));
-            Shoot(play);
+            play.Shoot();
             Assert.True(play.Until(() => Commands.Find("UIRoot/Game/Drop(Clone)") != null));
             play.Run("press UIRoot/Game/Drop(Clone)");
             Assert.True(play.Until(() => me.GetLife() > life + 100 && me.GetLife() == side.Life));

@@ -144,6 +144,29 @@ public sealed class Play : IDisposable
         return Commands.Find(path) != null;
     }
 
+    // The match's scene is up with the local player in it (LoadGame applied).
+    public static bool InMatch()
+    {
+        return global::Boot.Scene == "Game" && Game.Instance != null && Game.Instance.GamePlayer != null && Game.Instance.GamePlayer.GetMaxLife() > 0;
+    }
+
+    // Draws the bow (the arrow slider pulled first for the special arrow), holds it until the cross
+    // turns red on a target, and lets go.
+    public void Shoot(bool skill = false)
+    {
+        const string charge = "UIRoot/Game/ChargeBar/Charge/Foreground";
+        Assert.True(Until(() => Active(charge) && Game.Instance.GamePlayer.GetState() == GamePlayer.PlayerState.PS_IDLE));
+        Assert.Equal("", Run(skill ? "hold UIRoot/Game/ChargeBar/ArrowBar/ArrowFrame" : "hold " + charge));
+        if (skill)
+        {
+            Run("slide 1");
+        }
+        Run("slide 1");
+        float end = Time.time + 1.2f;
+        Assert.True(Until(() => Time.time > end && Commands.Find("UIRoot/Game/AimBar/Cross").GetComponent<UISprite>().color == Color.red));
+        Assert.Equal("", Run("release"));
+    }
+
     public static long Now()
     {
         return DateTimeOffset.UtcNow.ToUnixTimeSeconds();

@@ -105,7 +105,7 @@ namespace GameServer
         void BossTick(PveGame g, DateTime now)
         {
             Bout b = g.Bout;
-            double attack = PveSeconds("attack", "3");
+            double attack = Seconds("attack", "3");
             if (now > g.Ends)
             {
                 Hurt(g, int.MaxValue);
@@ -229,13 +229,7 @@ namespace GameServer
                 int damage = Math.Min(b.Boss.Life, Roll(g.Players[place], BossPartPercent[part]));
                 b.Dealt[place] += damage;
                 kill = Damage(b.Boss, damage);
-                packet.Push(b.Boss.Id);
-                packet.Push(false);
-                packet.Push(part);
-                packet.Push(x);
-                packet.Push(y);
-                packet.Push((ushort)0);
-                PushDamage(packet, damage, kill);
+                PushHit(packet, b.Boss.Id, part, x, y, damage, kill);
             }
             packet.Push((ushort)0);
             if (arrow != 0)

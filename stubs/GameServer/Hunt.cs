@@ -56,11 +56,6 @@ namespace GameServer
         readonly Random mPveRandom = new Random();
         System.Threading.Timer mPveTimer;
 
-        double PveSeconds(string key, string fallback)
-        {
-            return double.Parse(Setting(key, fallback), System.Globalization.CultureInfo.InvariantCulture);
-        }
-
         // Called with GameAssigned of a hunt: the match waits for the player's LoadGame.
         void StartHunt(Account a, PveLevel level, List<ushort> kinds)
         {
@@ -102,14 +97,8 @@ namespace GameServer
             {
                 ushort arrow = br.ReadUInt16();
                 short hit = br.ReadInt16();
-                short part = -1;
-                float x = 0f, y = 0f;
-                if (hit != -1 && br.BaseStream.Length - br.BaseStream.Position >= 12)
-                {
-                    part = (short)br.ReadUInt16();
-                    x = br.ReadSingle();
-                    y = br.ReadSingle();
-                }
+                float x, y;
+                short part = ReadPart(br, hit, out x, out y);
                 List<short> splash = new List<short>();
                 for (int n = br.ReadUInt16(); n > 0; --n)
                 {
@@ -153,7 +142,7 @@ namespace GameServer
                 return;
             }
             g.Loaded[place] = true;
-            double clock = g.Boss ? PveSeconds("bossclock", "180") : PveSeconds("hunt", "60");
+            double clock = g.Boss ? Seconds("bossclock", "180") : Seconds("hunt", "60");
             if (g.Ends == default(DateTime))
             {
                 g.Ends = DateTime.UtcNow.AddSeconds(clock);
@@ -228,6 +217,18 @@ namespace GameServer
             link.Send(died);
         }
 
+        // The hit foe, the part and point (combo 0), then the damage.
+        static void PushHit(NetPacket packet, short id, short part, float x, float y, int damage, bool kill)
+        {
+            packet.Push(id);
+            packet.Push(false);
+            packet.Push(part);
+            packet.Push(x);
+            packet.Push(y);
+            packet.Push((ushort)0);
+            PushDamage(packet, damage, kill);
+        }
+
         static void PushDamage(NetPacket packet, int damage, bool kill)
         {
             packet.Push((uint)damage);
@@ -255,13 +256,7 @@ namespace GameServer
                 g.Hits++;
                 int damage = Roll(link.Account, HuntPartPercent[part]);
                 bool kill = Damage(target, damage);
-                packet.Push(target.Id);
-                packet.Push(false);
-                packet.Push(part);
-                packet.Push(x);
-                packet.Push(y);
-                packet.Push((ushort)0);
-                PushDamage(packet, damage, kill);
+                PushHit(packet, target.Id, part, x, y, damage, kill);
                 if (kill)
                 {
                     killed.Add(target);
@@ -339,13 +334,13 @@ namespace GameServer
             }
             if (now >= g.NextSpawn && g.Foes.Count < 4)
             {
-                g.NextSpawn = now.AddSeconds(PveSeconds("spawn", "2"));
+                g.NextSpawn = now.AddSeconds(Seconds("spawn", "2"));
                 ushort kind = g.Kinds[g.Turn++ % g.Kinds.Count];
                 bool prey = Row("MonsterData", kind)[3] != "0";
                 Foe f = new Foe { Id = ++g.LastId, Kind = kind, Prey = prey, MaxLife = prey ? 10 : 40, Score = prey ? 20 : 50, Coin = prey ? 10 : 25 };
                 f.Life = f.MaxLife;
-                f.Leaves = now.AddSeconds(PveSeconds("stay", "8"));
-                f.NextSpell = now.AddSeconds(PveSeconds("spell", "4"));
+                f.Leaves = now.AddSeconds(Seconds("stay", "8"));
+                f.NextSpell = now.AddSeconds(Seconds("spell", "4"));
                 g.Foes[f.Id] = f;
                 NetPacket spawn = Packet(UserMessage.Spawn);
                 spawn.Push(f.Id);
@@ -365,9 +360,9 @@ namespace GameServer
                 }
                 link.Send(despawn);
             }
-            foreach (Foe f in g.Foes.Values.Where(f => !f.Prey && PveSeconds("spell", "4") > 0 && now > f.NextSpell))
+            foreach (Foe f in g.Foes.Values.Where(f => !f.Prey && Seconds("spell", "4") > 0 && now > f.NextSpell))
             {
-                f.NextSpell = now.AddSeconds(PveSeconds("spell", "4"));
+                f.NextSpell = now.AddSeconds(Seconds("spell", "4"));
                 NetPacket spell = Packet(UserMessage.Spell);
                 spell.Push(f.Id);
                 spell.Push((ushort)(Defines.GameSpell.GS_SQUIRREL_NUT + f.Kind - 103));

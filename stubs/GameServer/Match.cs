@@ -236,18 +236,26 @@ namespace GameServer
             }
             ushort arrow = br.ReadUInt16();
             short hit = br.ReadInt16();
-            short part = -1;
-            float x = 0f, y = 0f;
-            if (hit != -1 && br.BaseStream.Length - br.BaseStream.Position >= 12)
-            {
-                part = (short)br.ReadUInt16();
-                x = br.ReadSingle();
-                y = br.ReadSingle();
-            }
+            float x, y;
+            short part = ReadPart(br, hit, out x, out y);
             Fighter me = m.Sides[0];
             string[] skill = arrow == 0 ? null : Row("SkillData", arrow);
             bool special = skill != null && U16(skill[5]) == 2 && arrow == link.Account.Arrow && Usable(me, skill);
             Shot(link, m, me, m.Sides[1], special ? skill : null, hit == 1 && part >= 0 && part < 4 ? part : (short)-1, x, y);
+        }
+
+        // A shot's [u16 part, f32 x, f32 y], there when something was hit: the part (-1 without).
+        static short ReadPart(BinaryReader br, short hit, out float x, out float y)
+        {
+            x = y = 0f;
+            if (hit == -1 || br.BaseStream.Length - br.BaseStream.Position < 12)
+            {
+                return -1;
+            }
+            short part = (short)br.ReadUInt16();
+            x = br.ReadSingle();
+            y = br.ReadSingle();
+            return part;
         }
 
         // Whether a skill of this side has uses left and is cooled down; if so the use is counted.

@@ -42,6 +42,13 @@ namespace GameServer
         {
             packet.Push(a.Id);
             PushName(packet, a.Name);
+            PushLooks(packet, a);
+            packet.Push(a.Points);
+        }
+
+        // Level, character, its level, mount, weapon, pet and the three costumes, a hidden one as 0.
+        static void PushLooks(NetPacket packet, Account a)
+        {
             foreach (ushort value in new ushort[] { a.Level, a.Character, a.CharacterLevel, a.Mount, a.Weapon, a.Pet,
                 a.CostumeCharacterHidden > 0 ? (ushort)0 : a.CostumeCharacter,
                 a.CostumeMountHidden > 0 ? (ushort)0 : a.CostumeMount,
@@ -49,7 +56,6 @@ namespace GameServer
             {
                 packet.Push(value);
             }
-            packet.Push(a.Points);
         }
 
         // GamePlayer (44 bytes): u32 id, name18, i16 team, 10 × u16 (hidden costumes as 0, as in
@@ -59,13 +65,7 @@ namespace GameServer
             packet.Push(a.Id);
             PushName(packet, a.Name);
             packet.Push(team);
-            foreach (ushort value in new ushort[] { a.Level, a.Character, a.CharacterLevel, a.Mount, a.Weapon, a.Pet,
-                a.CostumeCharacterHidden > 0 ? (ushort)0 : a.CostumeCharacter,
-                a.CostumeMountHidden > 0 ? (ushort)0 : a.CostumeMount,
-                a.CostumeWeaponHidden > 0 ? (ushort)0 : a.CostumeWeapon })
-            {
-                packet.Push(value);
-            }
+            PushLooks(packet, a);
             packet.Push(a.Streak);
         }
 

@@ -41,6 +41,12 @@ namespace UnityEngine
 
         public HideFlags hideFlags { get; set; }
 
+        // A destroyed object prints as "null" (AssetLoader skips callbacks of destroyed targets by it).
+        public override string ToString()
+        {
+            return mDestroyed ? "null" : name + " (" + GetType().FullName + ")";
+        }
+
         static bool IsNull(Object o)
         {
             return ReferenceEquals(o, null) || o.mDestroyed;
