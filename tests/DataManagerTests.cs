@@ -19,15 +19,23 @@ public class DataManagerTests
         protected override void Load() { Loaded.Add("second"); RaiseLoaded(); }
     }
 
-    [Fact]
-    public void DependentLoadsOnlyAfterItsDependency()
+    // A fresh engine with two managers on one object, the second depending on the first.
+    static void Managers(out First first, out Second second)
     {
         Engine.Reset();
         Loaded.Clear();
         var holder = new GameObject("Data");
-        var first = holder.AddComponent<First>();
-        var second = holder.AddComponent<Second>();
+        first = holder.AddComponent<First>();
+        second = holder.AddComponent<Second>();
         second.Dependencies = new List<DataManager> { first };
+    }
+
+    [Fact]
+    public void DependentLoadsOnlyAfterItsDependency()
+    {
+        First first;
+        Second second;
+        Managers(out first, out second);
 
         second.Begin();
         Assert.Empty(Loaded);
@@ -38,12 +46,9 @@ public class DataManagerTests
     [Fact]
     public void DependencyAlreadyLoadedLetsTheDependentLoadAtOnce()
     {
-        Engine.Reset();
-        Loaded.Clear();
-        var holder = new GameObject("Data");
-        var first = holder.AddComponent<First>();
-        var second = holder.AddComponent<Second>();
-        second.Dependencies = new List<DataManager> { first };
+        First first;
+        Second second;
+        Managers(out first, out second);
 
         first.Begin();
         second.Begin();
