@@ -72,24 +72,41 @@ public class LobbyTests
     [Fact]
     public void ABrokenStreakIsResumedForItsCostInIngotsAndRefusedWithTooFew()
     {
-        using (Play play = new Play())
+        using (Play play = new Play("bot=0", "streak=600"))
         {
             Link.Create(play, "Hero");
-            play.Server.Change("hero", a => { a.Streak = -6; a.StreakDeadline = Play.Now() + 3600; });
+            play.Server.Change("hero", a => a.Ingot = 1);
             play.Lobby("hero");
-            Assert.True(play.Shows("UIRoot/StreakDisplay/Frame/Streak", "6连胜"));
+            // A match from the lobby that the clock ends (the side given 1 life loses), back to the lobby.
+            void PlayMatch(int loser)
+            {
+                play.Run("click UIRoot/Lobby/Buttons/ButtonPlay");
+                Assert.True(play.Until(() => play.Shows("UIRoot/Room/PanelRoom/RemoteName", "Huntress")));
+                play.Run("click UIRoot/Room/PanelRoom/Ready");
+                Assert.True(play.Until(Play.InMatch));
+                play.Server.Change("hero", a => { a.Match.Sides[loser].Life = 1; a.Match.Ends = DateTime.UtcNow; });
+                Assert.True(play.Until(() => Boot.Scene == "Result"));
+                play.Run("click UIRoot/Result/Buttons/ButtonLobby");
+                Assert.True(play.Until(() => play.Shows("UIRoot/StreakDisplay/Frame/Streak", "1连胜")));
+            }
+            PlayMatch(1);
+            string deadline = Texts(play, "UIRoot/StreakDisplay/Frame/Deadline")[0];
+            Assert.Matches("^00:(10:00|09:[0-5][0-9])$", deadline);
+            Assert.True(play.Until(() => string.CompareOrdinal(Texts(play, "UIRoot/StreakDisplay/Frame/Deadline")[0], deadline) < 0));
+            Assert.Null(Commands.Find("UIRoot/StreakDisplay/ButtonResume"));
+            PlayMatch(0);
             play.Run("click UIRoot/StreakDisplay/ButtonResume");
             Assert.True(play.Until(() => play.Shows(Box + "Content", "元宝不足。")));
 
-            play.Server.Change("hero", a => a.Streak = -5);
+            play.Server.Change("hero", a => a.Ingot = 2);
             play.Boot();
             play.Lobby("hero");
             play.Run("click UIRoot/StreakDisplay/ButtonResume");
-            Assert.True(play.Until(() => play.Shows(Box + "Content", "消耗 10 元宝来恢复连胜纪录？")));
+            Assert.True(play.Until(() => play.Shows(Box + "Content", "消耗 2 元宝来恢复连胜纪录？")));
             play.Run("click " + Box + "ButtonOK");
-            Assert.True(play.Until(() => play.Shows("UIRoot/StreakDisplay/Frame/Streak", "5连胜") && play.Shows(Panel + "Ingot", "0")));
+            Assert.True(play.Until(() => play.Shows("UIRoot/StreakDisplay/Frame/Streak", "1连胜") && play.Shows(Panel + "Ingot", "0")));
             Assert.Null(Commands.Find("UIRoot/StreakDisplay/ButtonResume"));
-            Assert.Equal(5, play.Account("hero").Streak);
+            Assert.Equal(1, play.Account("hero").Streak);
         }
     }
 

@@ -9,7 +9,8 @@
 // kill; a hit drops a health drop (Drop), taken by Pick; UseItem applies the combat item with its
 // uses and cooldown; the bot aims and shoots on a timer. A kill, or the clock running out (Died for the lower life), ends the match:
 // GameEnd, then GameReport with the points, coins and experience, applied to the account.
-// Settings: room=SECONDS (30), bot=SECONDS between bot shots (3; 0 = it never shoots), clock=SECONDS (90).
+// Settings: room=SECONDS (30), bot=SECONDS between bot shots (3; 0 = it never shoots), clock=SECONDS (90),
+// streak=SECONDS from a streak's first win to its deadline (86400).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -544,6 +545,7 @@ namespace GameServer
             update.Push(a.Streak);
             if (a.Streak == 1)
             {
+                a.StreakDeadline = Now() + (long)Seconds("streak", "86400");
                 update.Push(a.StreakDeadline);
             }
             link.Send(update);
