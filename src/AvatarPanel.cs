@@ -132,10 +132,12 @@ public class AvatarPanel : MonoBehaviour
         Refresh();
     }
 
+    // The store calls this again after a mount's level-up, so the figures are recomputed.
     public void SetMount(ushort kind)
     {
         Load();
         mMount = kind;
+        mAttributeDirty = true;
         Refresh();
     }
 

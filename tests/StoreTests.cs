@@ -262,6 +262,7 @@ public class StoreTests
             Assert.True(Sees(play, D + "Content/Upgrade/Button/Price", "2000"));
             Click(play, D + "Content/Upgrade/Button");
             Assert.True(Sees(play, D + "Content/Upgrade/AttributeDisplay(Clone)/From", "2") && Sees(play, D + "Content/Upgrade/Button/Price", "3000"));
+            Assert.True(Sees(play, S + "Avatar/HitPoint", "670"));
             Assert.True(Sees(play, S + "Resources/Coin", "8000"));
             Click(play, D + "Cancel");
 
