@@ -122,7 +122,7 @@ public class Game : SingletonMonoBehavior<Game>
 		
 		mChargeBar.IntializeEvent(	new EventDelegate(OnChargeRelease),
 									new EventDelegate(OnChargeValueChange));
-		mCombatItemBar.GetComponent<UIButtonRumble>().onClick.Add(new EventDelegate(OnCombatItemClick));
+		mCombatItemBar.InitializeEvent(new EventDelegate(OnCombatItemClick));
 
 		mHealthBar.gameObject.SetActive(false);
 		mHuntBar.gameObject.SetActive(false);

@@ -45,7 +45,7 @@ public class GameCombatItemBar : MonoBehaviour
 
     public void InitializeEvent(EventDelegate onUse)
     {
-        mButton.onClick.Add(onUse);
+        GetComponent<UIButtonRumble>().onClick.Add(onUse);
     }
 
     public void SetSkillItem(UInt16 skill)

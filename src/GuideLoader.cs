@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using static Defines;
 
 /// <summary>
 /// Reserves every asset the tutorial needs, waits for them, then builds the scene, the player's
@@ -32,35 +33,35 @@ public class GuideLoader
         AssetLoader.ReserveBundle(bundle);
         // Asset names are "Char" + resource + avatar part + "1"; LoadGame must rebuild exactly the
         // same names to load them.
-        string part1 = "Char" + GUIDE_CHARACTER_RES + Defines.AvatarPart.BodyAttack.ToString() + "1";
+        string part1 = "Char" + GUIDE_CHARACTER_RES + AvatarPart.BodyAttack.ToString() + "1";
         AssetLoader.ReserveAsset(part1, typeof(GameObject));
 
         // load player arm
-        part1 = "Char" + GUIDE_CHARACTER_RES + Defines.AvatarPart.ArmAttack.ToString() + "1";
+        part1 = "Char" + GUIDE_CHARACTER_RES + AvatarPart.ArmAttack.ToString() + "1";
         AssetLoader.ReserveAsset(part1, typeof(GameObject));
 
 		// load player helmet
-		part1 = "Char" + GUIDE_CHARACTER_RES + Defines.AvatarPart.HelmetAttack.ToString() + "1";
+		part1 = "Char" + GUIDE_CHARACTER_RES + AvatarPart.HelmetAttack.ToString() + "1";
 		AssetLoader.ReserveAsset(part1 , typeof(GameObject));
         
         // load player face
-        part1 = "Char" + GUIDE_CHARACTER_RES + Defines.AvatarPart.FaceAttack.ToString() + "1";
+        part1 = "Char" + GUIDE_CHARACTER_RES + AvatarPart.FaceAttack.ToString() + "1";
         AssetLoader.ReserveAsset(part1, typeof(GameObject));
         
         // load player injury face
-        part1 = "Char" + GUIDE_CHARACTER_RES + Defines.AvatarPart.FaceInjury.ToString() + "1";
+        part1 = "Char" + GUIDE_CHARACTER_RES + AvatarPart.FaceInjury.ToString() + "1";
         AssetLoader.ReserveAsset(part1, typeof(GameObject));
 
 		// load mount
-		GameUtility.MountAssetLoad( GUIDE_MOUNT,0,Defines.AvatarAnim.Attack );
+		GameUtility.MountAssetLoad( GUIDE_MOUNT,0,AvatarAnim.Attack );
 
         // load weapon
-        GameUtility.WeaponAssetLoad(GUIDE_WEAPON, 0, Defines.AvatarAnim.Attack);
+        GameUtility.WeaponAssetLoad(GUIDE_WEAPON, 0, AvatarAnim.Attack);
 
         // load my weapon object
         DataStructure.WeaponData myWeaponData = WeaponDataManager.GetData(GUIDE_MY_WEAPON);
         AssetLoader.ReserveBundle("Weapon" + myWeaponData.mResourceName);
-        AssetLoader.ReserveAsset("Weapon" + myWeaponData.mResourceName + Defines.AvatarAnim.Hold.ToString(), typeof(GameObject));
+        AssetLoader.ReserveAsset("Weapon" + myWeaponData.mResourceName + AvatarAnim.Hold.ToString(), typeof(GameObject));
 
 		// Loading is asynchronous; LoadGame runs once all reserved bundles are ready.
 		AssetLoader.Prepare(false, LoadGame,null);
@@ -78,7 +79,7 @@ public class GuideLoader
 
         // my weapon
         DataStructure.WeaponData myWeaponData = WeaponDataManager.GetData(GUIDE_MY_WEAPON);
-        GameObject myWeapon = GameObject.Instantiate(AssetLoader.Load("Weapon" + myWeaponData.mResourceName, "Weapon" + myWeaponData.mResourceName + Defines.AvatarAnim.Hold.ToString())) as GameObject;
+        GameObject myWeapon = GameObject.Instantiate(AssetLoader.Load("Weapon" + myWeaponData.mResourceName, "Weapon" + myWeaponData.mResourceName + AvatarAnim.Hold.ToString())) as GameObject;
         mGuide.SetWeaponObject(myWeapon);
 
         //////////////////////////////////////////////////////
@@ -89,15 +90,15 @@ public class GuideLoader
 		
 		// body
 		string bundle = "Char" + GUIDE_CHARACTER_RES;
-		string part1 = "Char" + GUIDE_CHARACTER_RES + Defines.AvatarPart.BodyAttack.ToString() + "1";
+		string part1 = "Char" + GUIDE_CHARACTER_RES + AvatarPart.BodyAttack.ToString() + "1";
 		GameObject bodyGO = GameObject.Instantiate( AssetLoader.Load (bundle, part1 )) as GameObject;
 		enemyObject.Image.AddBody (bodyGO);
 		// arm
-		part1 = "Char" + GUIDE_CHARACTER_RES + Defines.AvatarPart.ArmAttack.ToString() + "1";
+		part1 = "Char" + GUIDE_CHARACTER_RES + AvatarPart.ArmAttack.ToString() + "1";
 		GameObject armGO = GameObject.Instantiate( AssetLoader.Load (bundle, part1)) as GameObject;
 		enemyObject.Image.AddArm(armGO);
 		// helmet
-		part1 = "Char" + GUIDE_CHARACTER_RES + Defines.AvatarPart.HelmetAttack.ToString() + "1";
+		part1 = "Char" + GUIDE_CHARACTER_RES + AvatarPart.HelmetAttack.ToString() + "1";
 		UnityEngine.Object temp = AssetLoader.Load (bundle, part1);
         // The helmet asset may be missing from the bundle, so it is only instantiated when found.
         if (temp != null)
@@ -106,7 +107,7 @@ public class GuideLoader
             enemyObject.Image.AddHelmet(helmetGO);
         }
 		// face
-		part1 = "Char" + GUIDE_CHARACTER_RES + Defines.AvatarPart.FaceAttack.ToString() + "1";
+		part1 = "Char" + GUIDE_CHARACTER_RES + AvatarPart.FaceAttack.ToString() + "1";
 		GameObject faceAttackGO = GameObject.Instantiate( AssetLoader.Load (bundle, part1)) as GameObject;
         // The injury face name is derived from the attack face name, matching the FaceInjury asset
         // reserved earlier.
@@ -115,12 +116,12 @@ public class GuideLoader
 		enemyObject.Image.AddFace (faceAttackGO,faceInjuryGO);
 		
 		// equip mount normal animation
-		GameObject mount = GameUtility.MountAssetInstantiate( GUIDE_MOUNT,0, Defines.AvatarAnim.Attack );
+		GameObject mount = GameUtility.MountAssetInstantiate( GUIDE_MOUNT,0, AvatarAnim.Attack );
 		if( mount != null )
 			enemyObject.Image.AddNormal (mount);
 		
 		// equip weapon done
-		GameObject weapon = GameUtility.WeaponAssetInstantiate( GUIDE_WEAPON,0, Defines.AvatarAnim.Attack );
+		GameObject weapon = GameUtility.WeaponAssetInstantiate( GUIDE_WEAPON,0, AvatarAnim.Attack );
 		if( weapon != null )
         enemyObject.Image.AddWeapon (weapon);
 
