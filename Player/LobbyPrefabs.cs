@@ -1,5 +1,5 @@
 // The Resources prefabs the lobby's path instantiates (notes/scenes.md §10): the loading spinner the
-// board shows while its cards load and the reward chest (Chest.Show); and the friend panel's row.
+// board shows while its cards load; and the friend panel's row.
 using UnityEngine;
 
 public static class LobbyPrefabs
@@ -26,26 +26,5 @@ public static class LobbyPrefabs
         request.ButtonReject = Build.Button(request.gameObject, "ButtonReject", request, "OnButtonReject").gameObject;
         request.ButtonRetrieve = Build.Button(request.gameObject, "ButtonRetrieve", request, "OnButtonRetrieve").gameObject;
         return request.gameObject;
-    }
-
-    // The chest drops in (WindowDropIn), opens, shows the rewards and the bonus and counts them
-    // into the wallet, then fades out (UIPanel alpha). Everything but Closed and Wallet starts inactive.
-    [Prefab("Objects/UI/Chest")]
-    static GameObject Chest()
-    {
-        Chest chest = Build.Child(null, "Chest", typeof(UIPanel), typeof(Chest)).GetComponent<Chest>();
-        chest.DropIn = Build.Add<WindowDropIn>(chest.gameObject, "DropIn");
-        chest.Closed = Build.Add<UITexture>(chest.DropIn.gameObject, "Closed");
-        chest.Opened = Build.Add<UITexture>(chest.DropIn.gameObject, "Opened");
-        chest.Glowing = Build.Child(chest.DropIn.gameObject, "Glowing", typeof(UITexture), typeof(TweenAlpha)).GetComponent<UITexture>();
-        chest.Glowing.GetComponent<TweenAlpha>().enabled = false;
-        chest.Rewards = Build.Label(chest.gameObject, "Rewards");
-        chest.Bonus = Build.Label(chest.gameObject, "Bonus");
-        chest.Wallet = Build.Label(chest.gameObject, "Wallet");
-        foreach (Component c in new Component[] { chest.Opened, chest.Glowing, chest.Rewards, chest.Bonus, chest.DropIn })
-        {
-            c.gameObject.SetActive(false);
-        }
-        return chest.gameObject;
     }
 }

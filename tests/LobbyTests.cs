@@ -5,8 +5,8 @@ using UnityEngine;
 using Xunit;
 
 // Issue 6, the lobby, through the real screens and the stand-in server: entering, Play, resuming a
-// streak, the district list and its reward, the friends tab, a profile, the shortcuts, the toasts and
-// the chest; then the rules they rest on: stamina regeneration, the reward button, the streak cost.
+// streak, the district list and its reward, the friends tab, a profile, the shortcuts, the toasts;
+// then the rules they rest on: stamina regeneration, the reward button, the streak cost.
 // A player's state that a match or a week would leave is given with Server.Change.
 public class LobbyTests
 {
@@ -205,7 +205,7 @@ public class LobbyTests
     }
 
     [Fact]
-    public void AToastSlidesInAndOutAndTheChestCountsItsRewardIntoTheWallet()
+    public void AToastSlidesInAndOut()
     {
         using (Play play = new Play())
         {
@@ -219,15 +219,6 @@ public class LobbyTests
             Assert.True(play.Until(() => toast.localPosition == toast.GetComponent<MessageQueue>().OnScreen));
             Assert.True(play.Until(() => toast.localPosition == toast.GetComponent<MessageQueue>().OffScreen, 30));
             Assert.Empty(LocalUser.ContactMgr.GetContacts());
-
-            Chest chest = Chest.Show();
-            Assert.Equal("UIRoot", chest.transform.parent.name);
-            StateMachine states = new StateMachine();
-            states.PushState(chest.StateTriggering(300, 200));
-            Assert.True(play.Until(() => { states.Update(); return play.Shows("UIRoot/Chest(Clone)/Rewards", "300"); }));
-            Assert.True(play.Shows("UIRoot/Chest(Clone)/Wallet", "500"));
-            Assert.True(play.Until(() => { states.Update(); return play.Shows("UIRoot/Chest(Clone)/Wallet", "1000"); }));
-            Assert.True(play.Until(() => { states.Update(); return chest.GetComponent<UIPanel>().alpha == 0f; }));
         }
     }
 

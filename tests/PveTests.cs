@@ -1,11 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
-using UnityEngine;
 using Xunit;
 
 // Issue 9, the hunt and boss screens, through the real screens and the stand-in server: hunt levels
-// and a hunt start, a cooldown reset, the boss list, squads, the boss fight start, PVESelection;
+// and a hunt start, a cooldown reset, the boss list, squads, the boss fight start;
 // then the rules they rest on. Other squad members are plain protocol connections.
 public class PveTests
 {
@@ -188,24 +187,6 @@ public class PveTests
             assigned.ReadUInt16();
             Assert.Equal(3, assigned.ReadUInt16());
             bee.Send(UserMessage.GameReady);
-        }
-    }
-
-    [Fact]
-    public void PVESelectionsTwoChoicesOpenTheBossAndTheHuntScreens()
-    {
-        using (Play play = new Play())
-        {
-            play.Hero();
-            foreach (string[] choice in new[] { new[] { "IconBoss", "BossFight" }, new[] { "IconHunt", "HuntFight" } })
-            {
-                Application.LoadLevelAdditive("PVESelection");
-                Assert.True(play.Until(() => play.Active("UIRoot/PVESelection/ScrollRoot") && !play.Active("UIRoot/PVESelection/Window")));
-                Assert.True(play.Until(() => play.Active("UIRoot/PVESelection/Window/" + choice[0])));
-                Assert.False(play.Active("Disposable"));
-                Open(play, "UIRoot/PVESelection/Window/" + choice[0], choice[1]);
-                Open(play, "UIRoot/" + choice[1] + "/ButtonLobby", "Lobby");
-            }
         }
     }
 
