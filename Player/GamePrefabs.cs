@@ -1,4 +1,4 @@
-// The Resources prefabs of a match that carry game components (notes/scenes.md §10): the enemy
+// The Resources prefabs of a match that carry game components: the enemy
 // container EnemyObject, the rigged human opponent Monsters/Player, the collision templates, and the
 // arrows ArrowOut, ArrowInKill and FlingedArrow. Collision boxes sit in the EnemyObject's space
 // (a rider on a mount at the origin); only the parts' order and spacing matter.

@@ -1,5 +1,5 @@
-// The Resources prefabs of the hunt and the boss fight that carry game components (notes/scenes.md
-// §10): the containers EnemyBoss and EnemyPrey (EnemyObject copies), the rigs
+// The Resources prefabs of the hunt and the boss fight that carry game components:
+// the containers EnemyBoss and EnemyPrey (EnemyObject copies), the rigs
 // Objects/Game/Monsters/<MonsterData res> (PlayerBase with its collision template; prey roam, the
 // others shift between lanes and cast their harassment spell), the spells' templates (projectiles
 // tapped away, masks wiped away), and the boss art MonsterZiYaAttack with the palanquin parts ZiYa

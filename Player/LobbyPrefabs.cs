@@ -1,4 +1,4 @@
-// The Resources prefabs the lobby's path instantiates (notes/scenes.md §10): the loading spinner the
+// The Resources prefabs the lobby's path instantiates: the loading spinner the
 // board shows while its cards load; and the friend panel's row.
 using UnityEngine;
 

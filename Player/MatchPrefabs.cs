@@ -1,5 +1,5 @@
-// The Resources prefabs the PvP match, the hunt's scores and the result path instantiate
-// (notes/scenes.md §10): the drop (its collider on a child in layer "Drop"), the score rating and
+// The Resources prefabs the PvP match, the hunt's scores and the result path instantiate:
+// the drop (its collider on a child in layer "Drop"), the score rating and
 // score text, the flying score and coin pickups, the level-up fireworks, the screen overlays of an
 // injury (a tween on the root, played once); and the match scenes' art
 // (bundle assets Scene<SceneData res>), whose root carries SceneVisual.

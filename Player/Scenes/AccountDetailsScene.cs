@@ -1,4 +1,4 @@
-// The "AccountDetails" scene, loaded on top of the Lobby (notes/scenes.md §5): a throw-away UIRoot
+// The "AccountDetails" scene, loaded on top of the Lobby: a throw-away UIRoot
 // (AccountDetails.Disposable) holding the profile window (AccountDetails + WindowDropIn) with its
 // labels, avatar root and buttons. The window moves itself under the Lobby's UIRoot.
 using UnityEngine;

@@ -1,6 +1,6 @@
 // The "BossFight" scene: the boss list (BossList with the BossOverview card template) and the squad
 // view (Squad, inactive at start, with the SquadMember row template), with the controls' event
-// wiring (notes/scenes.md §8).
+// wiring.
 using UnityEngine;
 
 public static class BossFightScene

@@ -1,4 +1,4 @@
-// The "CharacterSelect" scene (notes/scenes.md §4): under a UIRoot, CharacterSelect and
+// The "CharacterSelect" scene: under a UIRoot, CharacterSelect and
 // CharacterSelectController with the window: the male and female cards (UIToggles of one group whose
 // changes run OnToggle; each with its fly-in, its character and its unchosen view with an idle tween),
 // the name input and the confirm button.

@@ -1,4 +1,4 @@
-// The "Game" scene, for the PvP, hunt and boss matches and the tutorial (notes/scenes.md §9): under a
+// The "Game" scene, for the PvP, hunt and boss matches and the tutorial: under a
 // UIRoot, the camera (behind the world, looking along +z, so that the centre ray meets the enemies'
 // collision boxes) and the match object "Game" carrying GameSwitch with Game and Guide (both
 // disabled, each with its inspector fields), the world CameraWorld (GameCamera), the Background, and

@@ -1,4 +1,4 @@
-// The "Guideboard" scene, loaded on top of the tutorial (notes/scenes.md §9): the object "Guideboard"
+// The "Guideboard" scene, loaded on top of the tutorial: the object "Guideboard"
 // (GuideAdded) with the hint board (a click on it goes on), the pointing hand and the move prompt,
 // under a throw-away parent; GuideAdded moves it under the Game scene's UIRoot.
 using UnityEngine;

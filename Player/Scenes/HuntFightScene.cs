@@ -1,5 +1,5 @@
 // The "HuntFight" scene: the hunt level cards (HuntFight, its ResourcePanel and the HuntOverview
-// card template) with the controls' event wiring (notes/scenes.md §8).
+// card template) with the controls' event wiring.
 using UnityEngine;
 
 public static class HuntFightScene

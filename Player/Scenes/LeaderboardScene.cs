@@ -1,4 +1,4 @@
-// The "Leaderboard" scene, loaded on top of the Lobby (notes/scenes.md §5): a throw-away UIRoot
+// The "Leaderboard" scene, loaded on top of the Lobby: a throw-away UIRoot
 // (Leaderboard.Disposable) holding Leaderboard with its tabs, scrolling board of cards
 // (PlayerOnDisplay), pointer and buttons, and its three windows, all starting inactive: the district
 // list (AccountList), the friend panel (FriendPanel) and the reward explanation

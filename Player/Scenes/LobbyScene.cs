@@ -1,4 +1,4 @@
-// The "Lobby" scene (notes/scenes.md §5): under a UIRoot, Lobby with its buttons and the two
+// The "Lobby" scene: under a UIRoot, Lobby with its buttons and the two
 // backgrounds (LobbySceneVisual), ResourcePanel with its refill buttons, StreakDisplay, and the
 // MessageQueue of toasts. Lobby loads the Leaderboard scene on top of it.
 using System.Collections.Generic;

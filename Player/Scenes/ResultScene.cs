@@ -1,4 +1,4 @@
-// The "Result" scene (notes/scenes.md §11): under a UIRoot, "Result" with the scroll (ScrollRoot with
+// The "Result" scene: under a UIRoot, "Result" with the scroll (ScrollRoot with
 // its two ends), the clipped Window holding the titles, portraits, the PvP, boss and hunt panels and
 // the loot table, the Buttons panel (continue, store, lobby, resume streak) with the wallet, and the
 // templates of the star burst and the coin tracks.

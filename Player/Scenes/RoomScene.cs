@@ -1,4 +1,4 @@
-// The "Room" scene (notes/scenes.md §7): under a UIRoot, the object "Room" carrying Room with the
+// The "Room" scene: under a UIRoot, the object "Room" carrying Room with the
 // children it finds by name: the two avatar roots with their ready marks, PanelRoom (ready button,
 // waiting and countdown labels, names, the two skill slots) and the skill list with its row
 // template. Room wires every click itself.

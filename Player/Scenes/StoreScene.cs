@@ -1,7 +1,7 @@
 // The "Store" scene: the store and upgrade screens (Store, StoreList and its StoreItem tiles,
 // ItemDetailPanel with its SaleOption, AttributeProgression and AttributeDisplay rows, UpgradePanel
 // with its UnlockableDisplay icons, AvatarPanel, ResourcePanel) under a UIRoot, with the controls'
-// event wiring (notes/scenes.md §6). The templates sit active under an inactive holder, so the
+// event wiring. The templates sit active under an inactive holder, so the
 // copies the code makes of them start active, as the code expects.
 using UnityEngine;
 

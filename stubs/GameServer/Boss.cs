@@ -1,5 +1,5 @@
-// Part of the stand-in for the game's login server, forward server and file host: the boss fight
-// (notes/protocol.md §6 Boss fight). The squad's members are places 0..n-1 (allies of each other),
+// Part of the stand-in for the game's login server, forward server and file host: the boss fight.
+// The squad's members are places 0..n-1 (allies of each other),
 // the boss place n with bosslife life. Once a member loaded, the script runs: phase 1 (the tent
 // falls), then every attack seconds an attack in turn: the taiji (Spell 10, damage at once), the
 // gourd (Spell 11, hitting 2 s later with Spell 12 unless sliced: Slice), the scroll (Spell 13, opened

@@ -1,5 +1,5 @@
 // Part of the stand-in for the game's login server, forward server and file host: the hunt match
-// (notes/protocol.md §6 Hunt) and what the hunt and the boss fight share. A player's messages of a
+// and what the hunt and the boss fight share. A player's messages of a
 // PvE match (LoadGame, Aim, Shoot, UseItem) are handled here, ahead of the PvP match's handlers.
 // The hunt spawns the level's kinds in turn (Spawn), at most four at a time; a monster not shot down
 // in its time leaves (Despawn); the non-prey cast their harassment spell (Spell 100-105) now and

@@ -1,5 +1,5 @@
-// Part of the stand-in for the game's login server, forward server and file host: the PvP match
-// (notes/protocol.md §6). QueueUp (the Room's request) assigns the player (place 0, team 0) a bot
+// Part of the stand-in for the game's login server, forward server and file host: the PvP match.
+// QueueUp (the Room's request) assigns the player (place 0, team 0) a bot
 // (place 1, team 1, account id 0) built from the first other character, mount and auto-obtained
 // weapon of the tables; a room not readied within the room time is ended (GameEnd). GameReady →
 // GameReady for both places and GameStart (one stamina spent); LoadGame → both sides' life, dodge,
