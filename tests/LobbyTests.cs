@@ -37,7 +37,7 @@ public class LobbyTests
             Assert.True(play.Until(() => Texts(play, Card + "Name").Length == 2));
             Assert.Equal(new[] { "Rival", "Hero" }, Texts(play, Card + "Name"));
             Assert.Equal(new[] { "50", "0" }, Texts(play, Card + "Points"));
-            Assert.True(play.Shows(Board + "DistrictRank", "Gold战区"));
+            Assert.True(play.Shows(Board + "DistrictRank", "黄金战区"));
             Assert.True(play.Shows(Panel + "Stamina", "5/10"));
             Assert.Matches("^(4:5[0-9]|5:00)$", Texts(play, Panel + "StaminaCountdown")[0]);
             Assert.True(play.Shows(Panel + "Coin", "1000") && play.Shows(Panel + "Ingot", "10") && play.Shows(Panel + "Level", "lv.1"));
@@ -102,7 +102,7 @@ public class LobbyTests
             play.Lobby("hero");
             long week = LocalUser.District.GetNextGenerationTime();
             play.Run("click " + Board + "ButtonAccountList");
-            Assert.True(play.Shows(List + "DistrictName", "Gold战区") && play.Shows(List + "Scroll/Item(Clone)/Name", "Hero"));
+            Assert.True(play.Shows(List + "DistrictName", "黄金战区") && play.Shows(List + "Scroll/Item(Clone)/Name", "Hero"));
             Assert.True(play.Until(() => Texts(play, List + "Countdown")[0].StartsWith("00:00:0")));
 
             // The week ends: first place in a rank-1 district.

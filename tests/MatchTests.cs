@@ -47,7 +47,7 @@ public class MatchTests
             Assert.True(play.Until(() => play.Look().Any(l => l.StartsWith(Room + "PanelRoom/Waitting: Waiting"))));
             Assert.True(play.Until(() => Commands.Find(Room + "PanelRoom/Ready") != null));
             play.Run("click " + Room + "PanelRoom/ItemSelects/Arrow");
-            Assert.True(play.Shows(Room + "ItemListPanel/ItemList/Item(Clone)#3/Name", "PoisonArrow"));
+            Assert.True(play.Shows(Room + "ItemListPanel/ItemList/Item(Clone)#3/Name", "毒箭"));
             play.Run("click " + Room + "ItemListPanel/ItemList/Item(Clone)#3");
             play.Run("click " + Room + "PanelRoom/ItemSelects/CombatItem");
             play.Run("click " + Room + "ItemListPanel/ItemList/Item(Clone)#2");

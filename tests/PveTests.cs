@@ -91,7 +91,7 @@ public class PveTests
         {
             play.Hero(a => a.BossTickets[1] = 7);
             Open(play, "UIRoot/Lobby/Buttons/ButtonBossFight", "BossFight");
-            Assert.True(play.Until(() => play.Shows(Card + "Name", "ZiYa")));
+            Assert.True(play.Until(() => play.Shows(Card + "Name", "子牙")));
             string[] look = play.Look(Card.TrimEnd('/'));
             Assert.Contains(Card + "OwnAmount: 7", look);
             Assert.Contains(Card + "ChallengePrice: 2", look);
@@ -104,7 +104,7 @@ public class PveTests
 
             play.Run("click " + Card + "Sale3/ButtonJump");
             play.Run("click " + Card + "Sale1/ButtonJump");
-            Assert.True(play.Until(() => Boot.Scene == "Store" && play.Look().Any(line => line.EndsWith(": GoldenHorse"))));
+            Assert.True(play.Until(() => Boot.Scene == "Store" && play.Look().Any(line => line.EndsWith(": 黄金战马"))));
         }
     }
 
@@ -140,7 +140,7 @@ public class PveTests
             Assert.True(play.Until(() => play.Shows(Squad + "MemberRoot/SquadMember(Clone)#2/Name", "Hero")));
             Assert.Equal(squadID, global::Squad.SquadID);
             string[] look = play.Look(Squad.TrimEnd('/'));
-            Assert.Contains(Squad + "BossName: ZiYa", look);
+            Assert.Contains(Squad + "BossName: 子牙", look);
             Assert.Contains(Squad + "MemberRoot/SquadMember(Clone)/Name: Bee", look);
             Assert.Contains(Squad + "MemberRoot/SquadMember(Clone)/Level: Lv 1", look);
             Assert.Contains(Squad + "MemberRoot/SquadMember(Clone)#2/Index: 2", look);

@@ -96,7 +96,7 @@ public class StoreTests
         using (Play play = new Play())
         {
             Enter(play, Store.Category.Character);
-            Assert.True(Sees(play, S + "Avatar/Character", "Archer") && Sees(play, S + "Avatar/Mount", "Horse") && Sees(play, S + "Avatar/Weapon", "Bow"));
+            Assert.True(Sees(play, S + "Avatar/Character", "弓箭手") && Sees(play, S + "Avatar/Mount", "战马") && Sees(play, S + "Avatar/Weapon", "木弓"));
             Assert.True(Sees(play, S + "Avatar/HitPoint", "650") && Sees(play, S + "Avatar/AttackPower", "22~43"));
             Assert.True(Sees(play, Tile(1) + "/Status", "[UILogin_Tick]") && Sees(play, Tile(1) + "/Level", "Lv 1"));
             Assert.True(Sees(play, Tile(2) + "/Portrait", "[Icon_Char_Huntress_1]") && Sees(play, Tile(2) + "/Lock", "[]") && Sees(play, Tile(2) + "/PriceTag", "1000"));
@@ -133,7 +133,7 @@ public class StoreTests
         {
             Enter(play, Store.Category.Character, a => a.Add(Item.ItemType.IT_COSTUME, 3, 0, Play.Now() + 3 * 86400 + 1800));
             Detail(play, 2);
-            Assert.True(Sees(play, D + "Title", "Huntress") && Sees(play, D + "Purchase/Price", "1000"));
+            Assert.True(Sees(play, D + "Title", "女猎手") && Sees(play, D + "Purchase/Price", "1000"));
             Assert.True(Sees(play, D + "HitPoint", "490") && Sees(play, D + "AttackPower", "12~22"));
             Assert.True(Sees(play, D + "Content/Attributes/AttributeProgression(Clone)/Number", "490/954"));
             Click(play, D + "Cancel");
@@ -149,7 +149,7 @@ public class StoreTests
             Show(play, S + "StoreList/Back");
             Show(play, Tile(3));
             Detail(play, 1);
-            Assert.True(Sees(play, D + "Title", "GoldenBow") && Sees(play, D + "MaxLevel", "剩余时间: 3天 0小时"));
+            Assert.True(Sees(play, D + "Title", "黄金弓") && Sees(play, D + "MaxLevel", "剩余时间: 3天 0小时"));
             Assert.True(Sees(play, D + "Equip/Label", "装备") && Sees(play, D + "Hide/Label", "隐藏时装"));
         }
     }
@@ -168,12 +168,12 @@ public class StoreTests
             Detail(play, 2);
             Click(play, D + "Equip");
             Assert.True(Sees(play, Tile(2) + "/Status", "[UILogin_Tick]") && Sees(play, Tile(1) + "/Status", "[UIShop_Tick1]"));
-            Assert.True(Sees(play, S + "Avatar/Character", "Huntress"));
+            Assert.True(Sees(play, S + "Avatar/Character", "女猎手"));
 
             // Costume: equip, hide, show, take off.
             Open(play, "Costume", 1);
-            foreach (string[] step in new[] { new[] { "Equip", "装备", "Huntress(GoldenArcher)" }, new[] { "Hide", "隐藏时装", "Huntress" },
-                new[] { "Hide", "显示时装", "Huntress(GoldenArcher)" }, new[] { "Equip", "取下", "Huntress" } })
+            foreach (string[] step in new[] { new[] { "Equip", "装备", "女猎手(黄金弓箭手)" }, new[] { "Hide", "隐藏时装", "女猎手" },
+                new[] { "Hide", "显示时装", "女猎手(黄金弓箭手)" }, new[] { "Equip", "取下", "女猎手" } })
             {
                 Detail(play, 1);
                 Assert.True(Sees(play, D + step[0] + "/Label", step[1]), step[1]);
@@ -185,7 +185,7 @@ public class StoreTests
             Open(play, "Pet");
             Detail(play, 1);
             Click(play, D + "Equip");
-            Assert.True(Sees(play, S + "Avatar/Pet", "Cat") && Sees(play, Tile(1) + "/Status", "[UILogin_Tick]"));
+            Assert.True(Sees(play, S + "Avatar/Pet", "招财猫") && Sees(play, Tile(1) + "/Status", "[UILogin_Tick]"));
             Detail(play, 1);
             Click(play, D + "Equip");
             Assert.True(Sees(play, S + "Avatar/Pet", ""));
