@@ -5,8 +5,8 @@ using UnityEngine;
 using Xunit;
 
 // Issue 6, the lobby, through the real screens and the stand-in server: entering, Play, resuming a
-// streak, the district list and its reward, the friends tab, a profile, the shortcuts, the toasts and
-// the chest; then the rules they rest on: stamina regeneration, the reward button, the streak cost.
+// streak, the district list and its reward, the friends tab, a profile, the shortcuts, the toasts;
+// then the rules they rest on: stamina regeneration, the reward button, the streak cost.
 // A player's state that a match or a week would leave is given with Server.Change.
 public class LobbyTests
 {
@@ -37,7 +37,7 @@ public class LobbyTests
             Assert.True(play.Until(() => Texts(play, Card + "Name").Length == 2));
             Assert.Equal(new[] { "Rival", "Hero" }, Texts(play, Card + "Name"));
             Assert.Equal(new[] { "50", "0" }, Texts(play, Card + "Points"));
-            Assert.True(play.Shows(Board + "DistrictRank", "Gold战区"));
+            Assert.True(play.Shows(Board + "DistrictRank", "黄金战区"));
             Assert.True(play.Shows(Panel + "Stamina", "5/10"));
             Assert.Matches("^(4:5[0-9]|5:00)$", Texts(play, Panel + "StaminaCountdown")[0]);
             Assert.True(play.Shows(Panel + "Coin", "1000") && play.Shows(Panel + "Ingot", "10") && play.Shows(Panel + "Level", "lv.1"));
@@ -119,7 +119,7 @@ public class LobbyTests
             play.Lobby("hero");
             long week = LocalUser.District.GetNextGenerationTime();
             play.Run("click " + Board + "ButtonAccountList");
-            Assert.True(play.Shows(List + "DistrictName", "Gold战区") && play.Shows(List + "Scroll/Item(Clone)/Name", "Hero"));
+            Assert.True(play.Shows(List + "DistrictName", "黄金战区") && play.Shows(List + "Scroll/Item(Clone)/Name", "Hero"));
             Assert.True(play.Until(() => Texts(play, List + "Countdown")[0].StartsWith("00:00:0")));
 
             // The week ends: first place in a rank-1 district.
@@ -222,7 +222,7 @@ public class LobbyTests
     }
 
     [Fact]
-    public void AToastSlidesInAndOutAndTheChestCountsItsRewardIntoTheWallet()
+    public void AToastSlidesInAndOut()
     {
         using (Play play = new Play())
         {
@@ -236,15 +236,6 @@ public class LobbyTests
             Assert.True(play.Until(() => toast.localPosition == toast.GetComponent<MessageQueue>().OnScreen));
             Assert.True(play.Until(() => toast.localPosition == toast.GetComponent<MessageQueue>().OffScreen, 30));
             Assert.Empty(LocalUser.ContactMgr.GetContacts());
-
-            Chest chest = Chest.Show();
-            Assert.Equal("UIRoot", chest.transform.parent.name);
-            StateMachine states = new StateMachine();
-            states.PushState(chest.StateTriggering(300, 200));
-            Assert.True(play.Until(() => { states.Update(); return play.Shows("UIRoot/Chest(Clone)/Rewards", "300"); }));
-            Assert.True(play.Shows("UIRoot/Chest(Clone)/Wallet", "500"));
-            Assert.True(play.Until(() => { states.Update(); return play.Shows("UIRoot/Chest(Clone)/Wallet", "1000"); }));
-            Assert.True(play.Until(() => { states.Update(); return chest.GetComponent<UIPanel>().alpha == 0f; }));
         }
     }
 

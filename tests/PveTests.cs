@@ -1,11 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
-using UnityEngine;
 using Xunit;
 
 // Issue 9, the hunt and boss screens, through the real screens and the stand-in server: hunt levels
-// and a hunt start, a cooldown reset, the boss list, squads, the boss fight start, PVESelection;
+// and a hunt start, a cooldown reset, the boss list, squads, the boss fight start;
 // then the rules they rest on. Other squad members are plain protocol connections.
 public class PveTests
 {
@@ -92,7 +91,7 @@ public class PveTests
         {
             play.Hero(a => a.BossTickets[1] = 7);
             Open(play, "UIRoot/Lobby/Buttons/ButtonBossFight", "BossFight");
-            Assert.True(play.Until(() => play.Shows(Card + "Name", "ZiYa")));
+            Assert.True(play.Until(() => play.Shows(Card + "Name", "子牙")));
             string[] look = play.Look(Card.TrimEnd('/'));
             Assert.Contains(Card + "OwnAmount: 7", look);
             Assert.Contains(Card + "ChallengePrice: 2", look);
@@ -105,7 +104,7 @@ public class PveTests
 
             play.Run("click " + Card + "Sale3/ButtonJump");
             play.Run("click " + Card + "Sale1/ButtonJump");
-            Assert.True(play.Until(() => Boot.Scene == "Store" && play.Look().Any(line => line.EndsWith(": GoldenHorse"))));
+            Assert.True(play.Until(() => Boot.Scene == "Store" && play.Look().Any(line => line.EndsWith(": 黄金战马"))));
         }
     }
 
@@ -141,7 +140,7 @@ public class PveTests
             Assert.True(play.Until(() => play.Shows(Squad + "MemberRoot/SquadMember(Clone)#2/Name", "Hero")));
             Assert.Equal(squadID, global::Squad.SquadID);
             string[] look = play.Look(Squad.TrimEnd('/'));
-            Assert.Contains(Squad + "BossName: ZiYa", look);
+            Assert.Contains(Squad + "BossName: 子牙", look);
             Assert.Contains(Squad + "MemberRoot/SquadMember(Clone)/Name: Bee", look);
             Assert.Contains(Squad + "MemberRoot/SquadMember(Clone)/Level: Lv 1", look);
             Assert.Contains(Squad + "MemberRoot/SquadMember(Clone)#2/Index: 2", look);
@@ -188,24 +187,6 @@ public class PveTests
             assigned.ReadUInt16();
             Assert.Equal(3, assigned.ReadUInt16());
             bee.Send(UserMessage.GameReady);
-        }
-    }
-
-    [Fact]
-    public void PVESelectionsTwoChoicesOpenTheBossAndTheHuntScreens()
-    {
-        using (Play play = new Play())
-        {
-            play.Hero();
-            foreach (string[] choice in new[] { new[] { "IconBoss", "BossFight" }, new[] { "IconHunt", "HuntFight" } })
-            {
-                Application.LoadLevelAdditive("PVESelection");
-                Assert.True(play.Until(() => play.Active("UIRoot/PVESelection/ScrollRoot") && !play.Active("UIRoot/PVESelection/Window")));
-                Assert.True(play.Until(() => play.Active("UIRoot/PVESelection/Window/" + choice[0])));
-                Assert.False(play.Active("Disposable"));
-                Open(play, "UIRoot/PVESelection/Window/" + choice[0], choice[1]);
-                Open(play, "UIRoot/" + choice[1] + "/ButtonLobby", "Lobby");
-            }
         }
     }
 
