@@ -6,7 +6,8 @@ using Xunit;
 
 // Issue 8, friends and challenges, through the lobby's screens and the stand-in server, the other
 // player a plain protocol connection: add by name and from a profile, approve, reject, withdraw,
-// remove, online notices, challenges; then the refusals of add-by-name and each challenge answer.
+// remove, online notices, challenges and the match of the two; then the refusals of add-by-name and
+// each challenge answer.
 public class FriendsTests
 {
     const string Board = "UIRoot/Leaderboard/";
@@ -14,6 +15,7 @@ public class FriendsTests
     const string Details = "UIRoot/AccountDetails/";
     const string Box = "MessageBox(Clone)/Frame/";
     const string Toast = "UIRoot/MessageQueue/";
+    const string Room = "UIRoot/Room/";
 
     // A command on an object that is on screen.
     static void Do(Play play, string line)
@@ -239,7 +241,7 @@ public class FriendsTests
     }
 
     [Fact]
-    public void AFriendIsChallengedWithStaminaAndAChallengeIsRejectedOrAcceptedFromTheToastThenBothGoToTheRoom()
+    public void AFriendIsChallengedWithStaminaAndAChallengeIsRejectedOrAcceptedFromTheToastThenBothMeetInTheRoom()
     {
         using (Play play = new Play())
         {
@@ -273,7 +275,80 @@ public class FriendsTests
                 Assert.Equal((ushort)ErrorCode.ContactChallengeReject, pal.Read(UserMessage.ContactChallenge, play).ReadUInt16());
                 Assert.Equal((ushort)ErrorCode.Succeeded, pal.Read(UserMessage.ContactChallenge, play).ReadUInt16());
                 Assert.True(play.Until(() => Blackboard.Instance.NextLevel == "Room"));
+                pal.Send(UserMessage.QueueUp);
+                Assert.True(play.Until(() => play.Shows(Room + "PanelRoom/RemoteName", "Pal")));
+                BinaryReader assigned = pal.Read(UserMessage.GameAssigned);
+                assigned.ReadBytes(6);
+                Assert.Equal(new[] { "Hero", "Pal" }, Enumerable.Range(0, 2).Select(i =>
+                {
+                    DataStructure.GamePlayer member = new DataStructure.GamePlayer();
+                    assigned.ReadBytes(4);
+                    member.Read(assigned);
+                    return member.mName;
+                }).OrderBy(n => n));
             }
+        }
+    }
+
+    // Pal has challenged, the hero has accepted from the toast: both are headed for the room.
+    static void Accepted(Play play, Link pal, uint hero)
+    {
+        Friends(play, "hero", "pal");
+        play.Lobby("hero");
+        pal.Send(UserMessage.ContactChallenge, hero);
+        Assert.True(play.Until(() => play.Shows(Toast + "Content", "Pal邀请你对战。")));
+        Do(play, "click " + Toast + "ButtonConfirm");
+        Assert.Equal((ushort)ErrorCode.Succeeded, pal.Read(UserMessage.ContactChallenge, play).ReadUInt16());
+    }
+
+    [Fact]
+    public void TheTwoFriendsPlayEachOtherStartWhenBothAreReadyHurtEachOtherAndBothGetTheirReport()
+    {
+        using (Play play = new Play())
+        {
+            uint hero = Link.Create(play, "Hero");
+            using (Link pal = Link.Player(play, "Pal"))
+            {
+                Accepted(play, pal, hero);
+                pal.Send(UserMessage.QueueUp);
+                Assert.True(play.Until(() => play.Shows(Room + "PanelRoom/RemoteName", "Pal")));
+                pal.Send(UserMessage.GameReady);
+                Assert.True(play.Until(() => play.Active(Room + "RemotePlayer/Ready")));
+                Assert.Equal("Room", Boot.Scene);
+                Do(play, "click " + Room + "PanelRoom/Ready");
+                Assert.True(play.Until(Play.InMatch));
+                pal.Send(UserMessage.LoadGame);
+                GameServer.Match match = play.Account("pal").Match;
+                GameServer.Fighter me = match.Sides.First(f => f.Name == "Hero"), other = match.Sides[1 - me.Id];
+                play.Shoot();
+                BinaryReader shot = pal.Read(UserMessage.Shoot, play);
+                Assert.Equal((me.Id, (ushort)0, true, other.Id), (shot.ReadInt16(), shot.ReadUInt16(), shot.ReadBoolean(), shot.ReadInt16()));
+                Assert.True(other.Life < other.MaxLife);
+                pal.Send(UserMessage.Shoot, (ushort)0, me.Id, (ushort)3, 0f, 0f, (ushort)0);
+                Assert.True(play.Until(() => Game.Instance.GamePlayer.GetLife() < me.MaxLife && Game.Instance.GamePlayer.GetLife() == me.Life));
+                play.Server.Change("pal", a => other.Life = 1);
+                play.Shoot();
+                Assert.True(play.Until(() => Boot.Scene == "Result"));
+                Assert.True(play.Until(() => play.Run("look UIRoot/Result/Window/TitleOutcome").Contains("[UIBattle_Win]")));
+                pal.Read(UserMessage.GameEnd);
+                BinaryReader report = pal.Read(UserMessage.GameReport);
+                Assert.Equal(((ushort)Result.Type.PVP, (short)0, (short)0), (report.ReadUInt16(), report.ReadInt16(), report.ReadInt16()));
+            }
+        }
+    }
+
+    [Fact]
+    public void WhenTheChallengerLeavesBeforeQueueingUpTheOtherGetsTheBot()
+    {
+        using (Play play = new Play())
+        {
+            uint hero = Link.Create(play, "Hero");
+            Link pal = Link.Player(play, "Pal");
+            Accepted(play, pal, hero);
+            // The hero has queued up and waits for Pal.
+            Assert.True(play.Until(() => play.Account("hero").Match != null));
+            pal.Dispose();
+            Assert.True(play.Until(() => play.Shows(Room + "PanelRoom/RemoteName", "Huntress")));
         }
     }
 

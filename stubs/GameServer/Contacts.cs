@@ -11,6 +11,8 @@ namespace GameServer
     {
         // The account this one has challenged and that has not answered yet, else 0.
         public uint Challenging;
+        // The other player of an accepted challenge until this one queues up (Match.cs), else null.
+        public Account Rival;
     }
 
     public partial class Server
@@ -181,10 +183,17 @@ namespace GameServer
             }
         }
 
-        // The forward link closed: ContactLogout to every online contact; a pending challenge ends.
+        // The forward link closed: ContactLogout to every online contact; a pending challenge ends,
+        // and the rival of an accepted one, if it waits for this player in its room, gets the bot.
         void ContactsLeft(Account a)
         {
             a.Challenging = 0;
+            Account rival = a.Rival;
+            a.Rival = null;
+            if (rival?.Link != null && rival.Match != null && rival.Match.Sides[1] == null)
+            {
+                OnQueueUp(rival.Link, null);
+            }
             foreach (uint id in a.Contacts.Keys)
             {
                 Tell(FindAccount(id), UserMessage.ContactLogout, a.Id);
@@ -208,7 +217,7 @@ namespace GameServer
         }
 
         // u16 answer, u32 challenger id from the challenged player → the answer as ContactChallenge
-        // to the challenger (0 accepted: to both, and both go to the Room; 11 busy, 12 rejected). An
+        // to the challenger (0 accepted: to both, and both go to the Room, to be paired; 11 busy, 12 rejected). An
         // acceptance of a challenge no longer pending (withdrawn, or the challenger left) → 10
         // (ContactChallengeRetrieved) to the accepter.
         void OnContactChallengeReply(Link link, BinaryReader br)
@@ -228,6 +237,8 @@ namespace GameServer
             if (answer == ErrorCode.Succeeded)
             {
                 SendCode(link, UserMessage.ContactChallenge, answer);
+                challenger.Rival = link.Account;
+                link.Account.Rival = challenger;
             }
         }
     }

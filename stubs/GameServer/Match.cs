@@ -1,14 +1,17 @@
 // Part of the stand-in for the game's login server, forward server and file host: the PvP match
 // (notes/protocol.md §6). QueueUp (the Room's request) assigns the player (place 0, team 0) a bot
 // (place 1, team 1, account id 0) built from the first other character, mount and auto-obtained
-// weapon of the tables; a room not readied within the room time is ended (GameEnd). GameReady →
-// GameReady for both places and GameStart (one stamina spent); LoadGame → both sides' life, dodge,
+// weapon of the tables; the two players of an accepted challenge get each other instead (the one
+// who queues up first is place 0 and waits for the other). A room not readied within the room time
+// is ended (GameEnd). GameReady → GameReady for that place to both players; once all are ready, the
+// bot's GameReady and GameStart (one stamina spent each); LoadGame → both sides' life, dodge,
 // aim and reload, summed from the character, mount, weapon, costume and pet tables as
 // GameUtility.CalcBasicsAttributes sums them. Aim is echoed; Shoot is answered with the hit, the
 // damage (attack roll × part × combo, + the special arrow's extra; a poison arrow's as Dot ticks) and the
 // kill; a hit drops a health drop (Drop), taken by Pick; UseItem applies the combat item with its
-// uses and cooldown; the bot aims and shoots on a timer. A kill, or the clock running out (Died for the lower life), ends the match:
-// GameEnd, then GameReport with the points, coins and experience, applied to the account.
+// uses and cooldown; the bot aims and shoots on a timer. Every answer goes to both players. A kill,
+// or the clock running out (Died for the lower life), ends the match: GameEnd, then each player's
+// GameReport with the points, coins and experience, applied to its account.
 // Settings: room=SECONDS (30), bot=SECONDS between bot shots (3; 0 = it never shoots), clock=SECONDS (90).
 using System;
 using System.Collections.Generic;
@@ -31,6 +34,7 @@ namespace GameServer
         public Dictionary<ushort, int> Used = new Dictionary<ushort, int>();
         public Dictionary<ushort, DateTime> Ready = new Dictionary<ushort, DateTime>();
         public DateTime Guarded, Blinded;           // mirror/ship on this side; shower on this side
+        public bool Readied;
     }
 
     public class Match
@@ -39,7 +43,8 @@ namespace GameServer
         public ushort Scene;
         public bool Started, Loaded, Over, Aiming;
         public DateTime Assigned, NextBot, Ends, NextDot;
-        public int Dots, DotDamage;             // a poison arrow's ticks left on the bot, and each one's damage
+        public int Dots, DotDamage;             // a poison arrow's ticks left on its target, and each one's damage
+        public Fighter Poisoned;
         public short LastDrop;
         public Dictionary<short, KeyValuePair<DateTime, int>> Drops = new Dictionary<short, KeyValuePair<DateTime, int>>();
     }
@@ -60,34 +65,77 @@ namespace GameServer
             return double.Parse(Setting(key, fallback), System.Globalization.CultureInfo.InvariantCulture);
         }
 
-        // Empty → GameAssigned: PvP, a scene other than the tutorial's, the player and the bot.
+        // Empty → GameAssigned: PvP, a scene other than the tutorial's, the player and the bot. The
+        // player of an accepted challenge waits (place 1 empty) while the other is online and has not
+        // queued up, and takes place 1 of the other's waiting match: GameAssigned to both.
         void OnQueueUp(Link link, BinaryReader br)
         {
-            Account a = link.Account;
+            Account a = link.Account, rival = a.Rival;
+            a.Rival = null;
             Match m = new Match { Assigned = DateTime.UtcNow };
-            m.Sides[0] = Side(0, a, a.Name, a.Level, a.Character, a.CharacterLevel, a.Mount, Owned(a, Item.ItemType.IT_MOUNT, a.Mount)?.Level ?? 1,
-                a.Weapon, a.Mastery, a.Pet, Worn(a.CostumeCharacter, a.CostumeCharacterHidden), Worn(a.CostumeMount, a.CostumeMountHidden), Worn(a.CostumeWeapon, a.CostumeWeaponHidden));
+            m.Sides[0] = Player(0, a);
             string[] character = Table("CharacterData").FirstOrDefault(row => U16(row[0]) != a.Character) ?? Table("CharacterData").First();
             string[] weapon = Table("WeaponData").First(row => row[5] != "0");
             m.Sides[1] = Side(1, null, character[4], a.Level, U16(character[0]), 1, U16(Table("MountData").First()[0]), 1, U16(weapon[0]), a.Mastery, 0, 0, 0, 0);
             List<string[]> scenes = Table("SceneData").Where(row => row[0] != "3").ToList();
             m.Scene = U16(scenes[mRandom.Next(scenes.Count)][0]);
+            if (rival?.Link != null && rival.Match != null && rival.Match.Sides[1] == null)
+            {
+                m = rival.Match;
+                m.Assigned = DateTime.UtcNow;
+                m.Sides[1] = Player(1, a);
+            }
+            else if (rival?.Link != null && rival.Rival == a)
+            {
+                m.Sides[1] = null;
+            }
             a.Match = m;
             NetPacket packet = Packet(UserMessage.GameAssigned);
             packet.Push((short)Game.GameType.GT_Normal);
             packet.Push(m.Scene);
             packet.Push((ushort)2);
-            foreach (Fighter f in m.Sides)
+            foreach (Fighter f in m.Sides.Where(f => f != null))
             {
                 packet.Push(f.Id);
                 packet.Push((ushort)0);
                 PushFighter(packet, f);
             }
             packet.Push((ushort)0);
-            link.Send(packet);
+            if (m.Sides[1] != null)
+            {
+                Send(m, packet);
+            }
             if (mMatchTimer == null)
             {
                 mMatchTimer = new System.Threading.Timer(_ => Tick(), null, 100, 100);
+            }
+        }
+
+        // A player's side, from its account.
+        Fighter Player(short id, Account a)
+        {
+            return Side(id, a, a.Name, a.Level, a.Character, a.CharacterLevel, a.Mount, Owned(a, Item.ItemType.IT_MOUNT, a.Mount)?.Level ?? 1,
+                a.Weapon, a.Mastery, a.Pet, Worn(a.CostumeCharacter, a.CostumeCharacterHidden), Worn(a.CostumeMount, a.CostumeMountHidden), Worn(a.CostumeWeapon, a.CostumeWeaponHidden));
+        }
+
+        // The side of its match that the link's player plays.
+        static Fighter Me(Link link)
+        {
+            return link.Account.Match.Sides.First(f => f.Account == link.Account);
+        }
+
+        // The players still in the match, online (the bot is none).
+        static IEnumerable<Fighter> Players(Match m)
+        {
+            return m.Sides.Where(f => f?.Account != null && f.Account.Match == m && f.Account.Link != null).ToList();
+        }
+
+        // One message to every player of the match.
+        static void Send(Match m, NetPacket packet)
+        {
+            foreach (Fighter f in Players(m))
+            {
+                f.Account.Link.Send(packet);
             }
         }
 
@@ -157,47 +205,58 @@ namespace GameServer
             }
         }
 
-        // Empty → GameReady for both places, GameStart; one stamina is spent (UpdateStamina).
+        // Empty → GameReady for the player's place to both players; once every player is ready, the
+        // bot's GameReady and GameStart, and each player spends one stamina (UpdateStamina).
         void OnGameReady(Link link, BinaryReader br)
         {
-            Account a = link.Account;
-            Match m = a.Match;
-            if (m == null || m.Started)
+            Match m = link.Account.Match;
+            if (m == null || m.Started || m.Sides[1] == null || Me(link).Readied)
             {
                 return;
             }
-            m.Started = true;
-            foreach (Fighter f in m.Sides)
+            Me(link).Readied = true;
+            m.Started = m.Sides.All(f => f.Readied || f.Account == null);
+            foreach (Fighter f in m.Sides.Where(f => f.Account == link.Account || m.Started && f.Account == null))
             {
                 NetPacket ready = Packet(UserMessage.GameReady);
                 ready.Push(f.Id);
-                link.Send(ready);
+                Send(m, ready);
             }
-            link.Send(Packet(UserMessage.GameStart));
-            Regenerate(a);
-            if (a.Stamina > 0)
-            {
-                a.StaminaConsumeTime = a.Stamina >= Defines.MaxStamina ? Now() : a.StaminaConsumeTime;
-                a.Stamina--;
-            }
-            NetPacket stamina = Packet(UserMessage.UpdateStamina);
-            stamina.Push(a.Stamina);
-            stamina.Push(a.StaminaConsumeTime);
-            link.Send(stamina);
-        }
-
-        // Empty, once the enemies entered → f32 clock, then per side: id, max life, dodge, wave (0),
-        // aim and reload seconds. The clock and the bot start.
-        void OnLoadGame(Link link, BinaryReader br)
-        {
-            Match m = link.Account.Match;
-            if (m == null || !m.Started || m.Loaded)
+            if (!m.Started)
             {
                 return;
             }
+            Send(m, Packet(UserMessage.GameStart));
+            foreach (Account a in Players(m).Select(f => f.Account))
+            {
+                Regenerate(a);
+                if (a.Stamina > 0)
+                {
+                    a.StaminaConsumeTime = a.Stamina >= Defines.MaxStamina ? Now() : a.StaminaConsumeTime;
+                    a.Stamina--;
+                }
+                NetPacket stamina = Packet(UserMessage.UpdateStamina);
+                stamina.Push(a.Stamina);
+                stamina.Push(a.StaminaConsumeTime);
+                a.Link.Send(stamina);
+            }
+        }
+
+        // Empty, once the enemies entered → f32 clock, then per side: id, max life, dodge, wave (0),
+        // aim and reload seconds. The clock and the bot start with the first.
+        void OnLoadGame(Link link, BinaryReader br)
+        {
+            Match m = link.Account.Match;
+            if (m == null || !m.Started)
+            {
+                return;
+            }
+            if (!m.Loaded)
+            {
+                m.Ends = DateTime.UtcNow.AddSeconds(Seconds("clock", "90"));
+                m.NextBot = DateTime.UtcNow.AddSeconds(Seconds("bot", "3"));
+            }
             m.Loaded = true;
-            m.Ends = DateTime.UtcNow.AddSeconds(Seconds("clock", "90"));
-            m.NextBot = DateTime.UtcNow.AddSeconds(Seconds("bot", "3"));
             NetPacket packet = Packet(UserMessage.LoadGame);
             packet.Push((float)Seconds("clock", "90"));
             packet.Push((ushort)2);
@@ -220,9 +279,9 @@ namespace GameServer
             if (m != null && m.Loaded && !m.Over)
             {
                 NetPacket packet = Packet(UserMessage.Aim);
-                packet.Push((short)0);
+                packet.Push(Me(link).Id);
                 packet.Push(br.ReadUInt16());
-                link.Send(packet);
+                Send(m, packet);
             }
         }
 
@@ -238,10 +297,10 @@ namespace GameServer
             short hit = br.ReadInt16();
             float x, y;
             short part = ReadPart(br, hit, out x, out y);
-            Fighter me = m.Sides[0];
+            Fighter me = Me(link), other = m.Sides[1 - me.Id];
             string[] skill = arrow == 0 ? null : Row("SkillData", arrow);
             bool special = skill != null && U16(skill[5]) == 2 && arrow == link.Account.Arrow && Usable(me, skill);
-            Shot(link, m, me, m.Sides[1], special ? skill : null, hit == 1 && part >= 0 && part < 4 ? part : (short)-1, x, y);
+            Shot(m, me, other, special ? skill : null, hit == other.Id && part >= 0 && part < 4 && !Blocked(me, other, DateTime.UtcNow) ? part : (short)-1, x, y);
         }
 
         // A shot's [u16 part, f32 x, f32 y], there when something was hit: the part (-1 without).
@@ -288,7 +347,7 @@ namespace GameServer
         // as extra damage and lasts custom1 seconds (an ice arrow slows as long; a poison arrow's
         // custom0 comes instead as one Dot a second). The player's hit that does not kill drops a
         // health drop worth half of it; a kill ends the match.
-        void Shot(Link link, Match m, Fighter shooter, Fighter target, string[] arrow, short part, float x, float y)
+        void Shot(Match m, Fighter shooter, Fighter target, string[] arrow, short part, float x, float y)
         {
             shooter.Shots++;
             NetPacket packet = Packet(UserMessage.Shoot);
@@ -310,6 +369,7 @@ namespace GameServer
                 float length = arrow == null ? 0f : U16(arrow[10]);
                 if (arrow != null && U16(arrow[6]) == (ushort)SkillDataManager.SubType.PoisonArrow)
                 {
+                    m.Poisoned = target;
                     m.Dots = Math.Max(1, (int)length);
                     m.DotDamage = extra / m.Dots;
                     m.NextDot = DateTime.UtcNow.AddSeconds(1);
@@ -334,10 +394,10 @@ namespace GameServer
             {
                 PushUses(packet, shooter, arrow);
             }
-            link.Send(packet);
+            Send(m, packet);
             if (kill)
             {
-                End(link, m, shooter);
+                End(m, shooter);
             }
             else if (shooter.Account != null && part >= 0 && damage > 1)
             {
@@ -348,7 +408,7 @@ namespace GameServer
                 drop.Push((ushort)1);
                 drop.Push((uint)(damage / 2));
                 drop.Push(m.LastDrop);
-                link.Send(drop);
+                Send(m, drop);
             }
         }
 
@@ -363,28 +423,29 @@ namespace GameServer
                 return;
             }
             m.Drops.Remove(id);
-            m.Sides[0].Life = Math.Min(m.Sides[0].MaxLife, m.Sides[0].Life + drop.Value);
+            Fighter me = Me(link);
+            me.Life = Math.Min(me.MaxLife, me.Life + drop.Value);
             NetPacket packet = Packet(UserMessage.Pick);
-            packet.Push((short)0);
+            packet.Push(me.Id);
             packet.Push(id);
             packet.Push((ushort)Defines.GameDrop.GD_HEALTH);
             packet.Push((uint)drop.Value);
-            link.Send(packet);
+            Send(m, packet);
         }
 
         // u16 itemKind, the equipped combat item with uses left, cooled down → {i16 place, u16 kind,
         // i16 remaining, f32 cooldown}. Food heals custom0; mirror and ship guard custom0 seconds;
-        // the shower blinds the bot custom1 seconds (its shots miss meanwhile).
+        // the shower blinds the other side custom1 seconds (its shots miss meanwhile).
         void OnUseItem(Link link, BinaryReader br)
         {
             Match m = link.Account.Match;
             ushort kind = br.ReadUInt16();
             string[] skill = Row("SkillData", kind);
-            if (m == null || !m.Loaded || m.Over || skill == null || U16(skill[5]) != 1 || kind != link.Account.CombatItem || !Usable(m.Sides[0], skill))
+            if (m == null || !m.Loaded || m.Over || skill == null || U16(skill[5]) != 1 || kind != link.Account.CombatItem || !Usable(Me(link), skill))
             {
                 return;
             }
-            Fighter me = m.Sides[0];
+            Fighter me = Me(link);
             ushort sub = U16(skill[6]);
             if (sub == (ushort)SkillDataManager.SubType.Food)
             {
@@ -392,7 +453,7 @@ namespace GameServer
             }
             else if (sub == (ushort)SkillDataManager.SubType.Shower)
             {
-                m.Sides[1].Blinded = DateTime.UtcNow.AddSeconds(U16(skill[10]));
+                m.Sides[1 - me.Id].Blinded = DateTime.UtcNow.AddSeconds(U16(skill[10]));
             }
             else
             {
@@ -402,7 +463,7 @@ namespace GameServer
             packet.Push(me.Id);
             packet.Push(kind);
             PushUses(packet, me, skill);
-            link.Send(packet);
+            Send(m, packet);
         }
 
         // Every 0.1 s: rooms not readied in time end, the bots aim and shoot, clocks run out.
@@ -411,17 +472,19 @@ namespace GameServer
             lock (mLock)
             {
                 DateTime now = DateTime.UtcNow;
-                foreach (Account a in mAccounts.Where(a => a.Match != null && !a.Match.Over).ToList())
+                foreach (Account a in mAccounts.Where(a => a.Match != null && !a.Match.Over && a.Link == null))
                 {
-                    Match m = a.Match;
-                    if (a.Link == null)
+                    a.Match = null;
+                }
+                foreach (Match m in mAccounts.Select(a => a.Match).Where(m => m != null && !m.Over).Distinct().ToList())
+                {
+                    if (!m.Started && now > m.Assigned.AddSeconds(Seconds("room", "30")))
                     {
-                        a.Match = null;
-                    }
-                    else if (!m.Started && now > m.Assigned.AddSeconds(Seconds("room", "30")))
-                    {
-                        a.Match = null;
-                        a.Link.Send(Packet(UserMessage.GameEnd));
+                        foreach (Fighter f in Players(m))
+                        {
+                            f.Account.Match = null;
+                            f.Account.Link.Send(Packet(UserMessage.GameEnd));
+                        }
                     }
                     else if (m.Loaded && now > m.Ends)
                     {
@@ -429,16 +492,16 @@ namespace GameServer
                         NetPacket died = Packet(UserMessage.Died);
                         died.Push(loser.Id);
                         died.Push((ushort)0);
-                        a.Link.Send(died);
-                        End(a.Link, m, m.Sides[1 - loser.Id]);
+                        Send(m, died);
+                        End(m, m.Sides[1 - loser.Id]);
                     }
                     else if (m.Dots > 0 && now > m.NextDot)
                     {
-                        Dot(a.Link, m);
+                        Dot(m);
                     }
-                    else if (m.Loaded && Seconds("bot", "3") > 0 && now > m.NextBot)
+                    else if (m.Loaded && m.Sides[1].Account == null && Seconds("bot", "3") > 0 && now > m.NextBot)
                     {
-                        Bot(a.Link, m, now);
+                        Bot(m, now);
                     }
                 }
                 if (!mAccounts.Any(a => a.Match != null && !a.Match.Over))
@@ -449,32 +512,32 @@ namespace GameServer
             }
         }
 
-        // A tick of the poison on the bot: Dot {i16 speller, i16 target, u16 damage}; it may kill.
-        void Dot(Link link, Match m)
+        // A tick of the poison on its target: Dot {i16 speller, i16 target, u16 damage}; it may kill.
+        void Dot(Match m)
         {
             m.Dots--;
             m.NextDot = DateTime.UtcNow.AddSeconds(1);
-            Fighter bot = m.Sides[1];
-            int damage = Math.Min(bot.Life, m.DotDamage);
-            bot.Life -= damage;
+            Fighter target = m.Poisoned, speller = m.Sides[1 - target.Id];
+            int damage = Math.Min(target.Life, m.DotDamage);
+            target.Life -= damage;
             NetPacket packet = Packet(UserMessage.Dot);
-            packet.Push(m.Sides[0].Id);
-            packet.Push(bot.Id);
+            packet.Push(speller.Id);
+            packet.Push(target.Id);
             packet.Push((ushort)damage);
-            link.Send(packet);
-            if (bot.Life == 0)
+            Send(m, packet);
+            if (target.Life == 0)
             {
                 NetPacket died = Packet(UserMessage.Died);
-                died.Push(bot.Id);
+                died.Push(target.Id);
                 died.Push((ushort)0);
-                link.Send(died);
-                End(link, m, m.Sides[0]);
+                Send(m, died);
+                End(m, speller);
             }
         }
 
         // The bot aims, and half its period later shoots: a random part, missed while the player is
         // guarded or it is blinded, or by the player's dodge (out of 100 × 55, as EnemyShift rolls).
-        void Bot(Link link, Match m, DateTime now)
+        void Bot(Match m, DateTime now)
         {
             m.NextBot = now.AddSeconds(Seconds("bot", "3") / 2);
             m.Aiming = !m.Aiming;
@@ -483,21 +546,35 @@ namespace GameServer
                 NetPacket aim = Packet(UserMessage.Aim);
                 aim.Push(m.Sides[1].Id);
                 aim.Push((ushort)0);
-                link.Send(aim);
+                Send(m, aim);
                 return;
             }
             Fighter player = m.Sides[0];
-            bool miss = player.Guarded > now || m.Sides[1].Blinded > now || mRandom.Next(5500) < player.Dodge;
-            Shot(link, m, m.Sides[1], player, null, miss ? (short)-1 : (short)mRandom.Next(4), 0f, 0f);
+            bool miss = Blocked(m.Sides[1], player, now) || mRandom.Next(5500) < player.Dodge;
+            Shot(m, m.Sides[1], player, null, miss ? (short)-1 : (short)mRandom.Next(4), 0f, 0f);
+        }
+
+        // A shot misses while its target is guarded or its shooter blinded.
+        static bool Blocked(Fighter shooter, Fighter target, DateTime now)
+        {
+            return target.Guarded > now || shooter.Blinded > now;
+        }
+
+        // The match is over: each player gets its report.
+        void End(Match m, Fighter winner)
+        {
+            m.Over = true;
+            foreach (Fighter me in Players(m))
+            {
+                Report(me.Account.Link, me, winner);
+            }
         }
 
         // GameEnd, then GameReport (PvP) for the player, applied to the account; UpdateStreak.
-        void End(Link link, Match m, Fighter winner)
+        void Report(Link link, Fighter me, Fighter winner)
         {
-            m.Over = true;
             link.Send(Packet(UserMessage.GameEnd));
-            Account a = m.Sides[0].Account;
-            Fighter me = m.Sides[0];
+            Account a = me.Account;
             bool win = winner == me;
             short streak = (short)(win ? Math.Max((short)0, a.Streak) + 1 : a.Streak > 0 ? -a.Streak : 0);
             int hits = me.Hits.Sum(), bonus = 10 * (me.Rare - 3);
