@@ -25,11 +25,24 @@ public static class Commands
                     go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
                 });
             case "type":
+                // Into a UIInput; on a UIPopupList, chooses the item with that text.
                 string[] parts = rest.Split(' ', 2);
+                string text = parts.Length > 1 ? parts[1] : "";
+                GameObject typed = Find(parts[0]);
+                UIPopupList popup = typed == null ? null : typed.GetComponent<UIPopupList>();
+                if (popup != null && !popup.items.Contains(text))
+                {
+                    return "no item " + text + " in " + parts[0];
+                }
                 return Touch(parts[0], go =>
                 {
+                    if (popup != null)
+                    {
+                        popup.value = text;
+                        return;
+                    }
                     go.SendMessage("OnSelect", true, SendMessageOptions.DontRequireReceiver);
-                    go.GetComponent<UIInput>().value = parts.Length > 1 ? parts[1] : "";
+                    go.GetComponent<UIInput>().value = text;
                     go.SendMessage("OnSelect", false, SendMessageOptions.DontRequireReceiver);
                 });
             case "key":
@@ -125,8 +138,8 @@ public static class Commands
         return null;
     }
 
-    // Every active label's path and text, one per line; "look PATH": only those at or under PATH,
-    // with its active sprites as "[spriteName]" (icons, ticks and locks).
+    // Every active label's path and text (a popup list's: its chosen item), one per line; "look PATH":
+    // only those at or under PATH, with its active sprites as "[spriteName]" (icons, ticks and locks).
     static string Look(string under)
     {
         List<string> lines = new List<string>();
@@ -134,6 +147,7 @@ public static class Commands
         {
             UILabel label = go.GetComponent<UILabel>();
             UISprite sprite = go.GetComponent<UISprite>();
+            UIPopupList popup = go.GetComponent<UIPopupList>();
             string path = go.activeInHierarchy ? PathOf(go) : null;
             if (path == null || (under != "" && path != under && !path.StartsWith(under + "/")))
             {
@@ -142,6 +156,10 @@ public static class Commands
             if (label != null && label.enabled)
             {
                 lines.Add(path + ": " + label.text);
+            }
+            if (popup != null)
+            {
+                lines.Add(path + ": " + popup.value);
             }
             if (sprite != null && sprite.enabled && under != "")
             {

@@ -54,7 +54,11 @@ public class ContactManager : MonoBehaviour
 
     public void Clear()
     {
-        mContacts.Clear();
+        // One by one, so that the leaderboard's friend request count drops with the Requestee entries.
+        while (mContacts.Count > 0)
+        {
+            RemoveContact(mContacts[0].mDetails.mAccountID);
+        }
     }
 
     public void AddContact(Defines.ContactStatus status, DataStructure.AccountGeneralInfo details)

@@ -42,6 +42,7 @@ public class Flow : SingletonMonoBehavior<Flow>{
 		if (proxyMgr != null){
 			proxyMgr.Close();
 		}
+		LocalUser.Instance.Clear();
 
 		// Closes the forward connection first, so nothing else arrives before the player confirms.
 		MessageBox.ShowLayout1("帐号在另一位置登录，你已经被踢下线。", OnConfirmKicked, null);

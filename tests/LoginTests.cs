@@ -85,11 +85,13 @@ public class LoginTests
     }
 
     [Fact]
-    public void ASecondLogInElsewhereKicksThePlayerBackToTheLoginScreen()
+    public void ASecondLogInElsewhereKicksThePlayerBackToTheLoginScreenAndTheNextLogInShowsEachRequestOnce()
     {
         using (Play play = new Play())
         {
+            uint pal = Link.Create(play, "Pal"), fan = Link.Create(play, "Fan");
             Link.Create(play, "Hero");
+            play.Server.Change("hero", a => { a.Contacts[pal] = Defines.ContactStatus.Requester; a.Contacts[fan] = Defines.ContactStatus.Requestee; });
             play.LogIn("hero");
             Assert.True(play.Until(() => In("Lobby")));
             using (Link.Enter(play, UserMessage.AccountLogin, "hero", "pw"))
@@ -98,6 +100,13 @@ public class LoginTests
                 play.Run(OK);
                 Assert.True(play.Until(() => In("StarterLevel")));
             }
+            play.Lobby("hero");
+            play.Run("click UIRoot/Leaderboard/ToggleFriends");
+            Assert.True(play.Until(() => play.Shows("UIRoot/Leaderboard/ButtonAddFriends/NewFriendRequest", "1")));
+            play.Run("click UIRoot/Leaderboard/ButtonAddFriends");
+            Assert.True(play.Until(() => play.Look().Any(line => line.EndsWith("Request(Clone)/Name: Pal"))));
+            Assert.Single(play.Look(), line => line.Contains("/Request(Clone)") && line.EndsWith("/Name: Pal"));
+            Assert.Single(play.Look(), line => line.Contains("/Request(Clone)") && line.EndsWith("/Name: Fan"));
         }
     }
 
@@ -119,26 +128,22 @@ public class LoginTests
     }
 
     [Fact]
-    public void ThePopupListOffersTheKnownLanguagesAndChoosingOneSwitchesTheLanguage()
+    public void ThePopupListOffersTheLanguageOfTheTextsAndChoosingItSetsTheLanguage()
     {
-        Localization.knownLanguages = new[] { "Chinese", "English" };
-        Localization.language = "Chinese";
         try
         {
             using (Play play = new Play())
             {
                 Assert.True(play.Until(() => In("StarterLevel")));
-                play.Run("look");
-                UIPopupList list = Commands.Find("UIRoot/Language").GetComponent<UIPopupList>();
-                Assert.Equal(Localization.knownLanguages, list.items);
-                Assert.Equal("Chinese", list.value);
-                list.value = "English";
-                Assert.Equal("English", Localization.language);
+                Assert.True(play.Shows("UIRoot/Language", ""));
+                Assert.Equal("no item English in UIRoot/Language", play.Run("type UIRoot/Language English"));
+                Assert.Equal("", play.Run("type UIRoot/Language Chinese"));
+                Assert.True(play.Shows("UIRoot/Language", "Chinese"));
+                Assert.Equal("Chinese", Localization.language);
             }
         }
         finally
         {
-            Localization.knownLanguages = null;
             Localization.language = null;
         }
     }

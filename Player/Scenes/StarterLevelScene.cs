@@ -44,7 +44,10 @@ public static class StarterLevelScene
             global::Build.Add<UISprite>(c.mTips, name);
         }
 
-        global::Build.Child(root, "Language", typeof(UIPopupList), typeof(LanguageSelection));
+        // The popup's items as the scene holds them: the language of the game's texts (its own strings are
+        // Chinese; TextData is one table, whatever the language). Nothing fills Localization.knownLanguages,
+        // so LanguageSelection keeps them.
+        global::Build.Child(root, "Language", typeof(UIPopupList), typeof(LanguageSelection)).GetComponent<UIPopupList>().items.Add("Chinese");
     }
 
     // An input with its child "Label" and a UIEventListener for its select handler.
