@@ -1,5 +1,5 @@
 // The "StarterLevel" scene: the login screen (Login, LoginController and its inspector fields,
-// LanguageSelection) under a UIRoot, with the controls' event wiring (notes/scenes.md §2).
+// LanguageSelection) under a UIRoot, with the controls' event wiring.
 using UnityEngine;
 
 public static class StarterLevelScene
