@@ -59,8 +59,7 @@ public static class Boot
             }
             foreach (MethodInfo method in type.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static))
             {
-                Prefab prefab = method.GetCustomAttribute<Prefab>();
-                if (prefab != null)
+                foreach (Prefab prefab in method.GetCustomAttributes<Prefab>())
                 {
                     Engine.RegisterPrefab(prefab.Path, (Func<GameObject>)method.CreateDelegate(typeof(Func<GameObject>)));
                 }
@@ -135,8 +134,8 @@ public static class Boot
     }
 }
 
-// Marks a static method that builds the Resources prefab at Path.
-[AttributeUsage(AttributeTargets.Method)]
+// Marks a static method that builds the Resources prefab at Path (one method can build several).
+[AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
 public class Prefab : Attribute
 {
     public string Path;

@@ -159,6 +159,12 @@ public static class Commands
         {
             return "no active object " + path;
         }
+        Collider collider = go.GetComponent<Collider>();
+        if (collider != null && !collider.enabled)
+        {
+            // A real touch goes through colliders only.
+            return "collider disabled: " + path;
+        }
         foreach (GameObject o in Engine.AllObjects)
         {
             UICamera camera = o.GetComponent<UICamera>();

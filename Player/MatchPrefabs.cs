@@ -1,7 +1,8 @@
 // The Resources prefabs the PvP match, the hunt's scores and the result path instantiate
 // (notes/scenes.md §10): the drop (its collider on a child in layer "Drop"), the score rating and
 // score text, the flying score and coin pickups, the level-up fireworks, the screen overlays of an
-// injury (a tween on the root, played once); and the match scenes' art
+// injury (a tween on the root, played once), the effects on an enemy and the screen overlays of the
+// arrows and items (a sprite animation on the root, played once); and the match scenes' art
 // (bundle assets Scene<SceneData res>), whose root carries SceneVisual.
 using UnityEngine;
 
@@ -60,6 +61,32 @@ public static class MatchPrefabs
 
     [Prefab("Objects/Game/Screen/HeadInjury")]
     static GameObject HeadInjury() { return Build.Child(null, "HeadInjury", typeof(UISprite), typeof(TweenAlpha)); }
+
+    [Prefab("Objects/Game/Effect/Stun")]
+    [Prefab("Objects/Game/Effect/HeadShot")]
+    [Prefab("Objects/Game/Effect/MountStun")]
+    [Prefab("Objects/Game/Effect/Injury")]
+    [Prefab("Objects/Game/Effect/Hit")]
+    [Prefab("Objects/Game/Effect/ItemMirror")]
+    [Prefab("Objects/Game/Effect/HitIce")]
+    [Prefab("Objects/Game/Effect/DebuffIce")]
+    [Prefab("Objects/Game/Effect/HitFire")]
+    [Prefab("Objects/Game/Effect/DebuffFire")]
+    [Prefab("Objects/Game/Effect/HitPoison")]
+    [Prefab("Objects/Game/Effect/DebuffPoison")]
+    [Prefab("Objects/Game/Effect/ItemHealth")]
+    [Prefab("Objects/Game/Effect/ItemShip")]
+    [Prefab("Objects/Game/Effect/ItemShower")]
+    [Prefab("Objects/Game/Screen/ScreenIce")]
+    [Prefab("Objects/Game/Screen/ScreenPoison")]
+    [Prefab("Objects/Game/Screen/ScreenFire")]
+    [Prefab("Objects/Game/Screen/ScreenShower")]
+    static GameObject SpriteAnimation()
+    {
+        GameObject root = Build.Child(null, "SpriteAnimation", typeof(UISprite), typeof(UISpriteAnimation));
+        root.GetComponent<UISpriteAnimation>().loop = false;
+        return root;
+    }
 
     [Prefab("SceneForest")]
     static GameObject Forest() { return Build.Child(null, "SceneForest", typeof(SceneVisual)); }

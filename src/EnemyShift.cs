@@ -151,6 +151,10 @@ public class EnemyShift : MonoBehaviour
 
 	public void Dodge ()
 	{
+		// Start has not run while the spawner keeps this disabled (the monster still entering).
+		if (mOwner == null) {
+			mOwner = transform.parent.GetComponent<EnemyObject> ();
+		}
 		Transform owner = mOwner.transform;
 
 		mNextDodgeTime = Time.time + DodgeCoolDown;

@@ -38,14 +38,21 @@ public class HuntBossTests
             Open(play, "ButtonHunt", "HuntFight");
             play.Run("click UIRoot/HuntFight/LevelsRoot/HuntOverview(Clone)/ButtonChallenge");
             Assert.True(play.Until(Play.InMatch));
+            // The arrow shower starts on its cool-down, when its button can't be touched.
+            Assert.True(play.Until(() => play.Active("UIRoot/Game/CombatItemBar")));
+            Assert.Equal("collider disabled: UIRoot/Game/CombatItemBar", play.Run("click UIRoot/Game/CombatItemBar"));
             Assert.True(play.Until(() => play.Active("UIRoot/Game/Nut(Clone)")));
             Assert.Equal("", play.Run("press UIRoot/Game/Nut(Clone)"));
+            System.Collections.Generic.List<EnemyObject> shown = new System.Collections.Generic.List<EnemyObject>();
             for (int i = 0; i < 8 && Score() == ""; ++i)
             {
+                shown.AddRange(Game.Instance.GetEnemies().Values.Select(e => e.GetOnlyObject()));
                 play.Shoot();
                 play.Until(() => Score() != "", 1);
             }
             Assert.NotEqual("", Score());
+            // The monster shot dead leaves the screen (the others stay longer than the hunt).
+            Assert.True(play.Until(() => shown.Any(enemy => enemy == null)));
             GameServer.Account hero = play.Account("hero");
             short score = hero.Pve.Score;
             string coin = hero.Pve.Coin.ToString();

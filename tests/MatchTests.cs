@@ -86,8 +86,9 @@ public class MatchTests
             Assert.True(play.Until(() => bot.GetLife() < 590));
             Assert.InRange(590 - (int)bot.GetLife(), me.MinAttack / 2, me.MaxAttack * 2);
             Assert.True(play.Until(() => play.Shows("UIRoot/Game/ChargeBar/ArrowBar/ArrowFrame/Amount", "2")));
-            // Armed again within its cooldown: the server lets it fly plain and keeps its uses.
-            play.Shoot(true);
+            // Within its cooldown the arrow can't be armed (its frame's collider is off); a plain shot keeps its uses.
+            Assert.Equal("collider disabled: UIRoot/Game/ChargeBar/ArrowBar/ArrowFrame", play.Run("hold UIRoot/Game/ChargeBar/ArrowBar/ArrowFrame"));
+            play.Shoot();
             Assert.True(play.Until(() => me.Shots == 2));
             Assert.Equal(1, me.Used[201]);
             // The poison's Dot ticks land on the bot, not on the shooter.
