@@ -73,37 +73,37 @@ namespace GameServer
         {
             Account a = link.Account, rival = a.Rival;
             a.Rival = null;
-            Match m = new Match { Assigned = DateTime.UtcNow };
-            m.Sides[0] = Player(0, a);
-            string[] character = Table("CharacterData").FirstOrDefault(row => U16(row[0]) != a.Character) ?? Table("CharacterData").First();
-            string[] weapon = Table("WeaponData").First(row => row[5] != "0");
-            m.Sides[1] = Side(1, null, character[4], a.Level, U16(character[0]), 1, U16(Table("MountData").First()[0]), 1, U16(weapon[0]), a.Mastery, 0, 0, 0, 0);
-            List<string[]> scenes = Table("SceneData").Where(row => row[0] != "3").ToList();
-            m.Scene = U16(scenes[mRandom.Next(scenes.Count)][0]);
-            if (rival?.Link != null && rival.Match != null && rival.Match.Sides[1] == null)
+            Match m = a.Match = rival?.Link != null && rival.Match != null && rival.Match.Sides[1] == null ? rival.Match : new Match();
+            m.Assigned = DateTime.UtcNow;
+            if (m.Sides[0] != null)
             {
-                m = rival.Match;
-                m.Assigned = DateTime.UtcNow;
                 m.Sides[1] = Player(1, a);
             }
-            else if (rival?.Link != null && rival.Rival == a)
+            else
             {
-                m.Sides[1] = null;
+                m.Sides[0] = Player(0, a);
+                List<string[]> scenes = Table("SceneData").Where(row => row[0] != "3").ToList();
+                m.Scene = U16(scenes[mRandom.Next(scenes.Count)][0]);
+                if (rival?.Link == null || rival.Rival != a)
+                {
+                    string[] character = Table("CharacterData").FirstOrDefault(row => U16(row[0]) != a.Character) ?? Table("CharacterData").First();
+                    string[] weapon = Table("WeaponData").First(row => row[5] != "0");
+                    m.Sides[1] = Side(1, null, character[4], a.Level, U16(character[0]), 1, U16(Table("MountData").First()[0]), 1, U16(weapon[0]), a.Mastery, 0, 0, 0, 0);
+                }
             }
-            a.Match = m;
-            NetPacket packet = Packet(UserMessage.GameAssigned);
-            packet.Push((short)Game.GameType.GT_Normal);
-            packet.Push(m.Scene);
-            packet.Push((ushort)2);
-            foreach (Fighter f in m.Sides.Where(f => f != null))
-            {
-                packet.Push(f.Id);
-                packet.Push((ushort)0);
-                PushFighter(packet, f);
-            }
-            packet.Push((ushort)0);
             if (m.Sides[1] != null)
             {
+                NetPacket packet = Packet(UserMessage.GameAssigned);
+                packet.Push((short)Game.GameType.GT_Normal);
+                packet.Push(m.Scene);
+                packet.Push((ushort)2);
+                foreach (Fighter f in m.Sides)
+                {
+                    packet.Push(f.Id);
+                    packet.Push((ushort)0);
+                    PushFighter(packet, f);
+                }
+                packet.Push((ushort)0);
                 Send(m, packet);
             }
             if (mMatchTimer == null)
