@@ -88,12 +88,12 @@ public class GameChargeBar : MonoBehaviour
             }
             else
             {
+                mAmountText.gameObject.SetActive(true);
                 mAmountText.text = mAmount.ToString();
             }
 
             Color color = Color.white;
-            // A shake arrow gets a colour but no aim sound, so mArrowOnSoundName keeps its
-            // previous value.
+            // A shake arrow gets a colour but no aim sound.
             if (skill.mSubTypes == (Byte)SkillDataManager.SubType.IceArrow)
             {
                 color = ColorIceArrow;
@@ -112,6 +112,7 @@ public class GameChargeBar : MonoBehaviour
             else if (skill.mSubTypes == (Byte)SkillDataManager.SubType.ShakeArrow)
             {
                 color = ColorShakeArrow;
+                mArrowOnSoundName = String.Empty;
             }
 
             mArrowFrame.color = color;

@@ -26,9 +26,9 @@ public class GameClock : MonoBehaviour
                 TimeString.enabled = true;
             }
             if (TimeString.enabled) {
-                // Seconds are rounded up with +0.9, so 59.2 shows as 0:60 and 59.05 as 0:59; the
-                // minutes part does not get the same offset.
-                TimeString.text = (int)(mTimer / 60) + ":" + ((int)((mTimer + 0.9) % 60)).ToString("D2");
+                // Minutes and seconds are both rounded up with +0.9, so 59.2 shows as 1:00 and 59.05
+                // as 0:59.
+                TimeString.text = (int)((mTimer + 0.9) / 60) + ":" + ((int)((mTimer + 0.9) % 60)).ToString("D2");
             }
             // The timer is not stopped at zero and keeps going negative.
             mTimer -= Time.deltaTime;

@@ -90,6 +90,7 @@ public class GameHuntBar : MonoBehaviour
             yield return StateMachine.InnerState.OnUpdate;
         }
         // Shows the exact target at the end, because the frame steps can stop short of it.
+        mCurrentScore = (Int16)end;
         Score.text = end.ToString();
     }
 
@@ -127,6 +128,7 @@ public class GameHuntBar : MonoBehaviour
             time += Time.deltaTime;
             yield return StateMachine.InnerState.OnUpdate;
         }
+        mCurrentCoin = (UInt32)end;
         Coin.text = end.ToString();
     }
 

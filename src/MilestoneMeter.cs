@@ -66,7 +66,7 @@ public class MilestoneMeter : MonoBehaviour
     public Vector3 GetScorePosition(short score)
     {
         Vector3 position = base.transform.localPosition + ProgressBar.transform.localPosition
-            + new Vector3((float)(-500 + 1000 * score / mFullStarScore), 0f, 0f);
+            + new Vector3(mTotaWidth * score / mFullStarScore - mTotaWidth * 0.5f, 0f, 0f);
         return position;
     }
 
@@ -93,18 +93,19 @@ public class MilestoneMeter : MonoBehaviour
     private void SetCurrentScore(short score)
     {
         // Past the full-star score the bar stays full and the stars are squeezed in proportion to
-        // the new score, so the score itself becomes the right-hand end.
+        // the new score, so the score itself becomes the right-hand end; below it the stars stand
+        // at their milestones.
         if (score < mFullStarScore) {
             ProgressBar.value = (float)score / mFullStarScore;
             ScoreText.text = score.ToString() + " / " + mFullStarScore.ToString();
         } else {
             ProgressBar.value = 1f;
-            for (int i = 0; i < mStars.Count; ++i) {
-                Vector3 localPosition = mStars[i].transform.localPosition;
-                localPosition.x = (float)mMilestones[i] / score * mTotaWidth - mTotaWidth * 0.5f;
-                mStars[i].transform.localPosition = localPosition;
-            }
             ScoreText.text = score.ToString() + " / " + score.ToString();
+        }
+        for (int i = 0; i < mStars.Count; ++i) {
+            Vector3 localPosition = mStars[i].transform.localPosition;
+            localPosition.x = (float)mMilestones[i] / Mathf.Max(score, mFullStarScore) * mTotaWidth - mTotaWidth * 0.5f;
+            mStars[i].transform.localPosition = localPosition;
         }
         for (int i = 0; i < mStars.Count; ++i) {
             // The first child of each star is shown once its milestone has been reached.

@@ -173,9 +173,9 @@ public class Result : MonoBehaviour {
       PortraitRight.SetOpponentInfo(mPVPResult.mWin > 0);
       PVPInfo.SetInfo(mPVPResult);
       LootInfo.SetPVPLoot(mPVPResult);      
-      // For PVP this decides the final visibility: shown when mReserved is positive or the streak
-      // is negative.
-      ButtonResumeStreak.gameObject.SetActive(mPVPResult.mReserved > 0 || mPVPResult.mStreak < 0);
+      // For PVP this decides the final visibility: shown when the streak is negative, the only
+      // streak OnButtonResumeStreak restores.
+      ButtonResumeStreak.gameObject.SetActive(mPVPResult.mStreak < 0);
       // Info and loot panels are filled here but kept hidden, so the reveal states can fade them
       // in.
       PVPInfo.gameObject.SetActive(false);

@@ -6,9 +6,9 @@ public class ResultHuntRecord : MonoBehaviour {
   public UILabel SingleScore;
   public UILabel TotalScore;
   /// <summary>
-  /// Keeps 100 when the monster kind has no data, because SetRecord then leaves it unchanged.
+  /// Stays 0 when the monster kind has no data, because SetRecord then leaves it unchanged.
   /// </summary>
-  private int mScore = 100;
+  private int mScore = 0;
 
   public void SetRecord(DataStructure.HuntRecord record) {
     DataStructure.MonsterData mdata = MonsterDataManager.GetData(record.mMonsterKind);

@@ -57,8 +57,7 @@ public class ResultTitleHunt : MonoBehaviour
         while(time < AnimLength)
         {
             float current = begin + (time / AnimLength) * (end - begin);
-            // The short cast wraps above 32767, which would show a wrong score mid-count.
-            mCurrentScore = (short)(current);
+            mCurrentScore = (int)(current);
             CheckStarGet(mCurrentScore, result);
             TocalScore.text = mCurrentScore.ToString();
             time += Time.deltaTime;

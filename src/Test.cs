@@ -15,8 +15,7 @@ public class Test : MonoBehaviour
 	{
 		if (Input.GetKeyDown(KeyCode.T))
 		{
-			// Add throws when the key exists, so a second press of T throws.
-			mDictionary.Add(5,5);
+			mDictionary[5] = 5;
 		}
         if (Input.GetKeyDown(KeyCode.G))
         {

@@ -187,6 +187,18 @@ public class MatchTests
         }
     }
 
+    // 59.2 seconds left reads a whole minute, not 0:00.
+    [Fact]
+    public void TheClockRoundsUpToTheWholeMinute()
+    {
+        using (Play play = new Play("bot=0", "clock=60"))
+        {
+            ToMatch(play);
+            Assert.True(play.Until(() => play.Shows("UIRoot/Game/Clock/Time", "1:00")));
+            Assert.True(play.Until(() => play.Shows("UIRoot/Game/Clock/Time", "0:59")));
+        }
+    }
+
     [Fact]
     public void TheAxesPanTheCamera()
     {
