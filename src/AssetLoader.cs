@@ -184,6 +184,7 @@ public class AssetLoader : MonoBehaviour
 					if (bundleInterface.mWWW.error != null)
 					{
 						OnScreenLogger.Instance.LogMessage(bundleInterface.mWWW.error, Color.white);
+						bundleInterface.mError = true;
 					}
 					// This runs even after a download error, so mBundle may be null at this point.
 					bundleInterface.mBundle = bundleInterface.mWWW.assetBundle;
@@ -259,7 +260,7 @@ public class AssetLoader : MonoBehaviour
 
 		// The ToString check skips callbacks whose target is a destroyed Unity object, which
 		// prints as "null" even though the reference is not null.
-		if (callback != null && callback.Target != null && callback.Target.ToString() != "null")
+		if (callback != null && (callback.Target == null || callback.Target.ToString() != "null"))
 		{
 			callback(userData);
 		}

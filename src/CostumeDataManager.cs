@@ -26,6 +26,7 @@ public class CostumeDataManager : DataManager {
 		mDataList.Clear();
 		TextAsset ta = AssetLoader.Load("CostumeData", "CostumeData") as TextAsset;
 		SerializeData(ta.text);
+		RaiseLoaded();
 	}
 
 	private void SerializeData(string text) {

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 /// <summary>
 /// Holds mount rows keyed by kind; duplicate kinds are replaced with a warning.
 /// </summary>
@@ -20,6 +21,7 @@ public class MountDataManager : DataManager {
 		mDataList.Clear();
 		TextAsset ta = AssetLoader.Load("MountData", "MountData") as TextAsset;
 		SerializeData(ta.text);
+		RaiseLoaded();
 	}
 
 	private void SerializeData(string text) {
@@ -50,12 +52,11 @@ public class MountDataManager : DataManager {
 					ptr.mInitialLevel = ushort.Parse(array[idx++]);
 					ptr.mSpaceNumber     = ushort.Parse(array[idx++]);
 					ptr.mSpaceDistance     = ushort.Parse(array[idx++]);
-					// float.Parse follows the current culture, so a decimal separator other than
-					// the one in the data makes these columns fail.
-					ptr.mShiftSpeed     = float.Parse(array[idx++]);
-					ptr.mShiftStopTime     = float.Parse(array[idx++]);
-					ptr.mDodgeCoolDown     = float.Parse(array[idx++]);
-					ptr.mDodge     = float.Parse(array[idx++]);
+					// The invariant culture reads the data's '.' decimals whatever the device's locale.
+					ptr.mShiftSpeed     = float.Parse(array[idx++], CultureInfo.InvariantCulture);
+					ptr.mShiftStopTime     = float.Parse(array[idx++], CultureInfo.InvariantCulture);
+					ptr.mDodgeCoolDown     = float.Parse(array[idx++], CultureInfo.InvariantCulture);
+					ptr.mDodge     = float.Parse(array[idx++], CultureInfo.InvariantCulture);
 					// Ten attribute triples follow the 14 fixed columns, giving 14 + 10 * 3 = 44
 					// fields per row.
 					for (int i = 0; i < 10; ++i) {

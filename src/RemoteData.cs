@@ -38,6 +38,7 @@ public class RemoteData : SingletonMonoBehavior<RemoteData>
 	public event VoidHandler OnDataReady;
 
 	private float mProgression;
+	private bool mDownloadFailed;
 
 	void Start()
 	{
@@ -176,7 +177,7 @@ public class RemoteData : SingletonMonoBehavior<RemoteData>
             {
                 Debug.Log(item.mFilename);
             }
-			mDataList.Add(item.mFilename, item);
+			mDataList[item.mFilename] = item;
 		}
 		
 		mStateMachine.PushState(StateCheckMD5());
@@ -272,6 +273,7 @@ public class RemoteData : SingletonMonoBehavior<RemoteData>
 	{
 		int numDownloaded = 0;
 		int numDownloading = 0;
+		mDownloadFailed = false;
 		WWW[] downloaders = new WWW[mUpdates.Count];
 		bool[] processed = new bool[mUpdates.Count];
 		for( int i=0; i<mUpdates.Count; ++i ) processed[i] = false;
@@ -294,6 +296,7 @@ public class RemoteData : SingletonMonoBehavior<RemoteData>
 					if( downloaders[index].error != null )
 					{
 						SingletonMonoBehavior<OnScreenLogger>.Instance.LogMessage(downloaders[index].error, Color.white);
+						mDownloadFailed = true;
 					}
 					else
 					{
@@ -345,8 +348,16 @@ public class RemoteData : SingletonMonoBehavior<RemoteData>
 	{
 		mLoginServer.Close();
 		
-		RaiseDataReady();
+		// A failed download is not taken as ready: as for a lost connection, the player is asked
+		// to retry, and the retry runs the version and hash check again.
+		if( mDownloadFailed ) MessageBox.ShowLayout1("无法连接上服务器, 重试？", OnConfirmRetryDownload, null);
+		else RaiseDataReady();
 		
 		yield return StateMachine.InnerState.OnExit;
+	}
+	void OnConfirmRetryDownload(object data)
+	{
+		MessageBox.Hide();
+		Reset();
 	}
 }

@@ -18,6 +18,7 @@ public class SkillLevelUpDataManager : DataManager
 		mDataList.Clear();
 		TextAsset ta = AssetLoader.Load("SkillLevelUpData", "SkillLevelUpData") as TextAsset;
 		SerializeData(ta.text);
+		RaiseLoaded();
 	}
 	
 	void SerializeData(string text)

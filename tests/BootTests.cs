@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -8,7 +9,7 @@ using UnityEngine;
 using Xunit;
 
 // Issue 3, the start: boot and data update, out-of-date build, retry, skipping the wait, quitting;
-// then a stale local file.
+// then a stale local file, a failed download, a bundle that fails to load, the locale.
 public class BootTests
 {
     const string OK = "click MessageBox(Clone)/Frame/ButtonOK";
@@ -23,6 +24,18 @@ public class BootTests
     static string[] FirstRow(string table)
     {
         return File.ReadLines(Path.Combine(Play.Root, "data", table + ".unity3d")).First(l => l.Length > 0).Split(' ', '\t');
+    }
+
+    // A copy of data/ for a server whose files a test changes.
+    static string DataCopy()
+    {
+        string copy = Path.Combine(Path.GetTempPath(), "data_" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(copy);
+        foreach (string file in Directory.GetFiles(Path.Combine(Play.Root, "data")))
+        {
+            File.Copy(file, Path.Combine(copy, Path.GetFileName(file)));
+        }
+        return copy;
     }
 
     static Dictionary<string, DateTime> WriteTimes(string dir)
@@ -129,6 +142,79 @@ public class BootTests
             Assert.True(play.Until(Loaded));
             Assert.Equal(File.ReadAllBytes(Path.Combine(Play.Root, "data", "TextData.unity3d")), File.ReadAllBytes(local));
             Assert.Equal(text[1], TextDataManager.GetData(ushort.Parse(text[0])));
+        }
+    }
+
+    [Fact]
+    public void AFailedDownloadOffersARetryWhoseOKFetchesTheFileAndGoesOn()
+    {
+        string data = DataCopy();
+        try
+        {
+            using (Play play = new Play("data=" + data))
+            {
+                // The host lists SaleData, then loses it before the game fetches it.
+                Assert.True(play.Until(() => RemoteData.Instance != null && RemoteData.Instance.GetProgression() > 0f));
+                string sale = Path.Combine(data, "SaleData.unity3d");
+                byte[] bytes = File.ReadAllBytes(sale);
+                File.Delete(sale);
+                Assert.True(play.Until(() => play.Shows(Content, "无法连接上服务器, 重试？")));
+                Assert.False(Loaded());
+                File.WriteAllBytes(sale, bytes);
+                play.Run(OK);
+                Assert.True(play.Until(Loaded));
+                Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(play.DataPath, "SaleData.unity3d")));
+            }
+        }
+        finally
+        {
+            Directory.Delete(data, true);
+        }
+    }
+
+    [Fact]
+    public void ABundleThatFailsToLoadLeavesTheRestOfItsBatchLoaded()
+    {
+        using (Play play = new Play())
+        {
+            Assert.True(play.Until(Loaded));
+            File.Delete(Path.Combine(play.DataPath, "MountHorse.unity3d"));
+            bool prepared = false;
+            AssetLoader.ReserveBundle("MountHorse");
+            AssetLoader.ReserveAsset("MountHorseIdle", typeof(GameObject));
+            AssetLoader.ReserveBundle("MountTiger");
+            AssetLoader.ReserveAsset("MountTigerIdle", typeof(GameObject));
+            AssetLoader.Prepare(false, o => prepared = true);
+            Assert.True(play.Until(() => prepared));
+            Assert.Null(AssetLoader.Load("MountHorse", "MountHorseIdle"));
+            Assert.NotNull(AssetLoader.Load("MountTiger", "MountTigerIdle"));
+        }
+    }
+
+    [Fact]
+    public void MountDecimalsReadTheSameWhereTheLocaleWritesAComma()
+    {
+        string data = DataCopy();
+        string mount = Path.Combine(data, "MountData.unity3d");
+        string[] lines = File.ReadAllLines(mount);
+        string[] row = lines[0].Split(' ');
+        row[10] = "2.5";
+        lines[0] = string.Join(" ", row);
+        File.WriteAllLines(mount, lines);
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            using (Play play = new Play("data=" + data))
+            {
+                Assert.True(play.Until(Loaded));
+                Assert.Equal(2.5f, MountDataManager.GetData(ushort.Parse(row[0])).mShiftSpeed);
+            }
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+            Directory.Delete(data, true);
         }
     }
 }

@@ -54,4 +54,20 @@ public class DataManagerTests
         second.Begin();
         Assert.Equal(new[] { "first", "second" }, Loaded);
     }
+
+    [Fact]
+    public void TheCostumeMountAndSkillLevelUpTablesLetTheirDependentsLoad()
+    {
+        using (Play play = new Play())
+        {
+            Assert.True(play.Until(() => Commands.Find("Persistent/Data") != null));
+            GameObject data = Commands.Find("Persistent/Data");
+            Second second = data.AddComponent<Second>();
+            second.Dependencies = new List<DataManager> { data.GetComponent<CostumeDataManager>(), data.GetComponent<MountDataManager>(), data.GetComponent<SkillLevelUpDataManager>() };
+            Loaded.Clear();
+            second.Begin();
+            Assert.True(play.Until(() => Boot.Scene == "StarterLevel"));
+            Assert.Equal(new[] { "second" }, Loaded);
+        }
+    }
 }
