@@ -10,6 +10,7 @@ public class HttpPeer
   /// </summary>
   public void Request(string url)
   {
+    if (mRequest != null) mRequest.Dispose();
     mRequest = new WWW(url);
   }
 
@@ -24,12 +25,14 @@ public class HttpPeer
     if (!string.IsNullOrEmpty(mRequest.error))
     {
       OnError(mRequest.error);
+      mRequest.Dispose();
       mRequest = null;
       return;
     }
     
     string data = Encoding.UTF8.GetString(mRequest.bytes);
     OnResponse(data);
+    mRequest.Dispose();
     mRequest = null;
   }
 

@@ -153,6 +153,7 @@ public class NetPeer
     {
       mSocket.Close();
       mSocket = null;
+      mBuffer.Clear();
     }
   }
 

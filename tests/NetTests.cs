@@ -92,4 +92,29 @@ public class NetTests
         }
         listener.Stop();
     }
+
+    [Fact]
+    public void AReconnectLeavesTheBadBytesOfTheLostConnectionBehind()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var peer = new RecordingPeer();
+        Assert.True(peer.Connect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port));
+        using (var server = listener.AcceptSocket())
+        {
+            server.Send(new byte[] { 1, 0, 9, 9 });
+            Pump(peer, () => peer.Disconnected);
+        }
+        peer.Disconnected = false;
+        Assert.True(peer.Connect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port));
+        using (var server = listener.AcceptSocket())
+        {
+            byte[] packet = Packet(1, 100);
+            server.Send(packet);
+            Pump(peer, () => peer.Received.Count > 0 || peer.Disconnected);
+            Assert.Equal(new[] { packet }, peer.Received);
+            Assert.False(peer.Disconnected);
+        }
+        listener.Stop();
+    }
 }
