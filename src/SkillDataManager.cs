@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.IO;
+using System.Globalization;
 using System.Collections.Generic;
 using DataStructure;
 
@@ -60,7 +61,7 @@ public class SkillDataManager : DataManager
                 data.mType = ushort.Parse(section[idx++]);
 				data.mSubTypes = ushort.Parse(section[idx++]);
 				data.mMaxAmount = ushort.Parse(section[idx++]);
-				data.mCoolDown = float.Parse(section[idx++]);
+				data.mCoolDown = float.Parse(section[idx++], CultureInfo.InvariantCulture);
 				for(int i=0; i<4; ++i )
 				{
 					data.mCustomData[i] = ushort.Parse(section[idx++]);

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.IO;
+using System.Globalization;
 using System.Collections.Generic;
 using DataStructure;
 
@@ -43,10 +44,10 @@ public class WeaponDataManager : DataManager
 				data.mRequestLevel = ushort.Parse(section[idx++]);
 				data.mDamageMin = uint.Parse(section[idx++]);
 				data.mDamageMax = uint.Parse(section[idx++]);
-				data.mAimTime = float.Parse(section[idx++]);
-				data.mSteadyTime = float.Parse(section[idx++]);
-				data.mReloadTime = float.Parse(section[idx++]);
-				data.mSmooth = float.Parse(section[idx++]);
+				data.mAimTime = float.Parse(section[idx++], CultureInfo.InvariantCulture);
+				data.mSteadyTime = float.Parse(section[idx++], CultureInfo.InvariantCulture);
+				data.mReloadTime = float.Parse(section[idx++], CultureInfo.InvariantCulture);
+				data.mSmooth = float.Parse(section[idx++], CultureInfo.InvariantCulture);
 				for(int i=0; i<10; ++i )
 				{
 					data.mAttributes[i] = new AttributeInfo();
