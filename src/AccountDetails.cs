@@ -376,6 +376,7 @@ public class AccountDetails : MonoBehaviour
     // mAccountInfo is read only after the instance check, but it is still assumed to be non-null
     // whenever an instance exists.
     if(mInstance && mAccountInfo.mAccountID == contactID){
+      mOnline = online;
       if(online){
         mInstance.ButtonChallenge.isEnabled = true;
         mInstance.ButtonChallenge.GetComponent<UISprite>().color = Color.white;

@@ -81,9 +81,9 @@ public class BossOverview : MonoBehaviour
 				// example, type 2 and sub kind 5 give 0x00020005. This assumes the sub kind fits
 				// in 16 bits.
 				UInt32 calcKey = ((UInt32)(saleData.mType) << 16) | saleData.mSubKind;
-				// Duplicate type and sub kind pairs take one slot only. Sales has 3 slots, so a
-				// fourth distinct pair would overflow the array.
-				if (saleList.ContainsKey(calcKey) == false)
+				// Duplicate type and sub kind pairs take one slot only. Sales has 3 slots, so pairs
+				// beyond the third are not shown.
+				if (saleList.ContainsKey(calcKey) == false && saleIndex < Sales.Length)
 				{
 					saleList.Add(calcKey, calcKey);
 					Sales[saleIndex].mSalePairKind = calcKey;

@@ -124,9 +124,7 @@ public class ItemDetailPanel : MonoBehaviour
             position.y = y;
             UpgradeBackground.transform.localPosition = position;
 
-            // Uses AttributeHeight although the rows were placed with UpgradeAttributeHeight; the
-            // two must match for the background to fit the rows.
-            UpgradeBackground.height = mNumUpgradeAttributes * AttributeHeight + 20;
+            UpgradeBackground.height = mNumUpgradeAttributes * UpgradeAttributeHeight + 20;
             y -= (UpgradeBackground.height + 20);
         }
 

@@ -20,7 +20,8 @@ public class LevelIntro : MonoBehaviour {
 	{
 		mPlayTween = GetComponent<UIPlayTween> ();
 		// The same handler serves both intro and outro, so listeners cannot tell them apart.
-		mPlayTween.onFinished.Add (new EventDelegate (RaiseOnFinished));
+		if (mPlayTween!=null)
+			mPlayTween.onFinished.Add (new EventDelegate (RaiseOnFinished));
 	}
 	
 	// Update is called once per frame

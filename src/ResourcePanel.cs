@@ -20,7 +20,9 @@ public class ResourcePanel : MonoBehaviour
 	private float mCoinTweeningRate = 10000;
 	private float mIngotTweeningRate = 100;
 
-	private static bool mDirty;
+	// Counts value changes; each panel refreshes until it has shown the latest count.
+	private static int mChanges;
+	private int mShownChanges;
 
 	public UILabel Stamina;
 	public UILabel StaminaCountdown;
@@ -36,7 +38,7 @@ public class ResourcePanel : MonoBehaviour
 
 	private void Update()
 	{
-		if (mDirty)
+		if (mShownChanges != mChanges)
 		{
 			Refresh();
 		}
@@ -149,7 +151,7 @@ public class ResourcePanel : MonoBehaviour
 		if (BossStamina != null)
 			BossStamina.text = mBossStamina + "/" + 20;
 
-		mDirty = false;
+		mShownChanges = mChanges;
 	}
 
 	private bool TweenNumber(UILabel label, long to, float rate, ref double tempNumber)
@@ -174,43 +176,43 @@ public class ResourcePanel : MonoBehaviour
 
 	public static void SetDirty()
 	{
-		mDirty = true;
+		++mChanges;
 	}
 
 	public static void SetStamina(int stamina)
 	{
 		mStamina = stamina;
-		mDirty = true;
+		++mChanges;
 	}
 
 	public static void SetCoin(ulong coin)
 	{
 		mCoin = coin;
-		mDirty = true;
+		++mChanges;
 	}
 
 	public static void SetIngot(ulong ingot)
 	{
 		mIngot = ingot;
-		mDirty = true;
+		++mChanges;
 	}
 
 	public static void SetExp(uint exp, ushort level)
 	{
 		mExp = exp;
 		mLevel = level;
-		mDirty = true;
+		++mChanges;
 	}
 
 	public static void SetHuntPoint(ushort huntPoint)
 	{
 		mHuntPoint = huntPoint;
-		mDirty = true;
+		++mChanges;
 	}
 
 	public static void SetBossStamina(ushort bossStamina)
 	{
 		mBossStamina = bossStamina;
-		mDirty = true;
+		++mChanges;
 	}
 }

@@ -109,7 +109,7 @@ public class Store : MonoBehaviour
                 if (mDefaultCategory == Category.Costume)
                 {
                     Costume item = LocalUser.Instance.GetInventory().GetItem(Item.ItemType.IT_COSTUME, mJumpedKind) as Costume;
-                    bool owned = (item != null) ? true : false;
+                    bool owned = (item != null) && !GameUtility.HasExpired(item.GetInstance().mExpiredTime);
                     bool equipped = false;
 
                     // data.mType selects the costume slot: 0 character, 1 mount, 2 weapon. The

@@ -177,9 +177,10 @@ public class StoreItem : MonoBehaviour {
     RefreshOwnership(mOwned, mEquipped);
 
     Level.gameObject.SetActive(false);
-    // Only the first marker is hidden here; for an owned auto-obtainable tile the loop below sets
-    // all three.
-    Asteroid[0].gameObject.SetActive(false);
+    // Every marker is hidden here; for an owned auto-obtainable tile the loop below sets all three.
+    foreach (GameObject asteroid in Asteroid) {
+      asteroid.SetActive(false);
+    }
 
     if (mOwned) {
       if (mAutoObtainable) {

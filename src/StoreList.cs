@@ -44,7 +44,7 @@ public class StoreList : MonoBehaviour {
       ArrowLeft.gameObject.SetActive(false);
     }
 
-    if (r <= mListBackground.width) {
+    if (r < mListBackground.width) {
       ArrowRight.gameObject.SetActive(true);
     } else {
       ArrowRight.gameObject.SetActive(false);

@@ -51,8 +51,9 @@ public class UIButtonRumble : UIWidgetContainer
 	void OnDisable ()
 	{
 		mRumbling = false;
-		if (style == Style.Rotation) transform.localRotation = Quaternion.identity;
-		else transform.localScale = Vector3.one;
+		Transform target = (tweenTarget != null) ? tweenTarget.transform : transform;
+		if (style == Style.Rotation) target.localRotation = Quaternion.identity;
+		else target.localScale = Vector3.one;
 	}
 
 	void OnClick ()
@@ -113,6 +114,7 @@ public class UIButtonRumble : UIWidgetContainer
 	public void SetRumbling (float defaultValue, float speed)
 	{
 		mDefaultValue = defaultValue;
+		mThreshold = (style == Style.Rotation) ? 3f : 0.01f;
 		mSpeed = speed;
 		mRumbling = true;
 		mTimer = 0f;

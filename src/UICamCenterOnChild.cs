@@ -119,7 +119,8 @@ public class UICamCenterOnChild : MonoBehaviour
 			} else if (mDraggableCamera.scale.x == 0) {
 				totalDrag = totalDelta.y;
 			} else {
-				totalDrag = totalDelta.magnitude;
+				// On both axes the drag's length counts, signed by its larger component.
+				totalDrag = totalDelta.magnitude * Mathf.Sign(totalDelta.x + totalDelta.y);
 			}
 
 			// A positive drag goes to the previous child and a negative one to the next. At either

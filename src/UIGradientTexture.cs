@@ -27,10 +27,10 @@ public class UIGradientTexture : UITexture
         uvs.Add(new Vector2(uvRect.xMax, uvRect.yMax));
         uvs.Add(new Vector2(uvRect.xMax, uvRect.yMin));
 
-        // Colours follow the vertex order above: y edge, w edge, w edge, y edge.
-        cols.Add((Color32)mGradientTop);
-        cols.Add((Color32)mGradientBottom);
+        // Colours follow the vertex order above: y edge (bottom), w edge (top), w edge, y edge.
         cols.Add((Color32)mGradientBottom);
         cols.Add((Color32)mGradientTop);
+        cols.Add((Color32)mGradientTop);
+        cols.Add((Color32)mGradientBottom);
     }
 }

@@ -260,12 +260,14 @@ public class UpgradePanel : MonoBehaviour
 		int	index = 1;
 		foreach(DataStructure.CharacterAvatarData avatar in avatars)
 		{
-			// ignore avatars whose max level is already passed
+			// ignore avatars whose max level is already passed; the icon suffix still counts them
 			if(currentLevel > avatar.mMaxLevel)
+			{
+				++index;
 				continue;
+			}
 			
-			// The icon suffix counts only the avatars that are shown, starting at 1, so skipping
-			// one shifts the numbers of the ones after it.
+			// The icon suffix is the avatar's place in the list, starting at 1.
 			string icon = "Icon_Char_" + cData.mResourceName + "_" + index;
 			
 			UnlockableDisplay	unlocakble = GrabUnlockable();
@@ -500,8 +502,7 @@ public class UpgradePanel : MonoBehaviour
 		else
 		{
 			ServerProxyManager forwardProxyManager = SingletonMonoBehavior<NetworkManager>.Instance.GetServerProxyManager(NetDefines.ServerType.Forward);
-			// Unlike the hero handler, this dereferences the proxy without a null check.
-			if(forwardProxyManager.Connected)
+			if(forwardProxyManager != null && forwardProxyManager.Connected)
 			{
 				NetPacket	packet = new NetPacket();
 				
@@ -527,7 +528,7 @@ public class UpgradePanel : MonoBehaviour
 		else
 		{
 			ServerProxyManager forwardProxyManager = SingletonMonoBehavior<NetworkManager>.Instance.GetServerProxyManager(NetDefines.ServerType.Forward);
-			if(forwardProxyManager.Connected)
+			if(forwardProxyManager != null && forwardProxyManager.Connected)
 			{
 				NetPacket	packet = new NetPacket();
 				
@@ -559,7 +560,9 @@ public class UpgradePanel : MonoBehaviour
 		// account.
 		SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mCharacterLevel = level;
 		
-		mStateMachine.PushState(StateCharacterLevelUp());
+		// Another tab shown by now refreshes the hero tab only when it is chosen again.
+		if(ToggleCharacter.value)
+			mStateMachine.PushState(StateCharacterLevelUp());
 	}
 	
 	private void OnMsgMasteryLevelUp(BinaryReader br)

@@ -33,12 +33,16 @@ public class WindowDropIn : MonoBehaviour {
 
 	public void DropIn(DropInCallback callback)
 	{
-		mAltitute = Top;
-		Vector3 p = transform.localPosition;
-		p.y = mAltitute;
-		transform.localPosition = p;
+		// Queued behind any running drop, so calls run one after another; a queued drop starts
+		// from Top when its turn comes.
+		if (mStatemachine.Idle())
+		{
+			mAltitute = Top;
+			Vector3 p = transform.localPosition;
+			p.y = mAltitute;
+			transform.localPosition = p;
+		}
 
-		// Queued behind any running drop, so calls run one after another.
 		mStatemachine.PushState(StateDropIn(callback));
 	}
 
@@ -51,6 +55,7 @@ public class WindowDropIn : MonoBehaviour {
 	{
 		int numBouncing = 0;
 		bool animating = true;
+		mAltitute = Top;
 		mSpeed = InitialSpeed;
 		bool firstTime = true;
 		while (animating)

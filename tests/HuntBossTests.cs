@@ -101,6 +101,23 @@ public class HuntBossTests
         }
     }
 
+    // A boss with four reward pairs in the sale data: its card shows three and still opens the squad.
+    [Fact]
+    public void ABossCardWithMoreRewardsThanSlotsStillWorks()
+    {
+        using (Play play = new Play())
+        {
+            play.Hero();
+            SaleDataManager.GetDataList()[60] = new DataStructure.SaleData { mKind = 60, mType = 4, mSubKind = 1, mBossKind = 1 };
+            SaleDataManager.GetDataList()[61] = new DataStructure.SaleData { mKind = 61, mType = 1, mSubKind = 12, mBossKind = 1 };
+            play.Run("click UIRoot/Lobby/Buttons/ButtonBossFight");
+            string card = "UIRoot/BossFight/BossList/ViewRoot/BossOverview(Clone)/";
+            Assert.True(play.Until(() => play.Look(card + "Sale3").Contains(card + "Sale3/Icon: [Icon_Char_ArcherGold]")));
+            play.Run("click " + card + "ButtonChallenge");
+            Assert.True(play.Until(() => play.Active("UIRoot/BossFight/Squad/ButtonStart")));
+        }
+    }
+
     // A monster's Died carries the hunt's coin and score totals; the hunt bar takes them and the
     // flying score shows the difference from the last totals.
     [Fact]

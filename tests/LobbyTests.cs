@@ -271,6 +271,21 @@ public class LobbyTests
         }
     }
 
+    // A second resource panel beside the lobby's: a change shows on both.
+    [Fact]
+    public void AChangeShowsOnEveryResourcePanelOnScreen()
+    {
+        using (Play play = new Play())
+        {
+            Link.Create(play, "Hero");
+            play.Lobby("hero");
+            GameObject copy = (GameObject)UnityEngine.Object.Instantiate(Commands.Find("UIRoot/ResourcePanel"));
+            GameUtility.SetParent(copy.transform, Commands.Find("UIRoot").transform);
+            LocalUser.Instance.ModifyCoin(234);
+            Assert.True(play.Until(() => play.Shows(Panel + "Coin", "1234") && play.Shows("UIRoot/ResourcePanel(Clone)/Coin", "1234")));
+        }
+    }
+
     [Fact]
     public void TheRewardButtonIsEnabledOnlyWhileARewardIsDueAndTheServerPaysItOnce()
     {

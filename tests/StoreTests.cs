@@ -329,6 +329,24 @@ public class StoreTests
     }
 
     [Fact]
+    public void TheHeroTabKeepsEachAvatarsIconPastALevelBandAndALevelUpAnsweredOnAnotherTabLeavesThatTab()
+    {
+        using (Play play = new Play())
+        {
+            Enter(play, Store.Category.Character, a => { a.Coin = 10000; a.Level = 8; a.CharacterLevel = 21; });
+            Show(play, S + "Menu/Upgrade");
+            Assert.True(Sees(play, U + "Scroll/Unlocks/Unlockable(Clone)/Icon", "[Icon_Char_Archer_2]") && Sees(play, U + "Scroll/Unlocks/Unlockable(Clone)#2/Icon", "[Icon_Char_Archer_3]"));
+
+            // The mastery tab is chosen before the next frame, so before the reply.
+            Commands.Run("click " + U + "Upgrade");
+            Commands.Run("click " + U + "Mastery");
+            Assert.True(play.Until(() => Info().mCharacterLevel == 22));
+            Assert.False(play.Until(() => play.Look(U + "Name").Contains(U + "Name: 英雄等级"), 3));
+            Assert.True(Sees(play, U + "Name", "射术") && Sees(play, U + "Price", "600"));
+        }
+    }
+
+    [Fact]
     public void LevelUpsStopAtTheRankLimitAtTheTopLevelAndOnShortCoins()
     {
         using (Play play = new Play())
