@@ -68,7 +68,8 @@ public class LoginController : MonoBehaviour {
 		mTips.SetActive(false);
 		passwordValidateFlag = false;
 
-		//*** password saving temporary
+		// The memorized account name. The password is not kept (a login removes a copy that an
+		// earlier build kept).
 		string str = PlayerPrefs.GetString ("account");
 		if (str != null)
 			InputFieldLoginAccount.value = str;
@@ -174,7 +175,7 @@ public class LoginController : MonoBehaviour {
 	public void OnButtonCreate()
     {
         OnPasswordConfirmed(null, false);
-        if (passwordValidateFlag)
+        if (passwordValidateFlag && mPW != PasswordValidated.PW_WrongChar)
         {
             mLoginServer.Open();
             if (mLoginServer.Connected)
@@ -221,9 +222,9 @@ public class LoginController : MonoBehaviour {
     {
 		if (mMemorizeAccount)
 		{
-			//*** password saving temporary
+			// Only the account name is kept; a password kept by an earlier build is removed.
 			PlayerPrefs.SetString ("account", InputFieldLoginAccount.value);
-			PlayerPrefs.SetString ("password", InputFieldLoginPassword.value);
+			PlayerPrefs.DeleteKey("password");
 		}
 		else
 		{
@@ -355,6 +356,8 @@ public class LoginController : MonoBehaviour {
 			{
 				//#error wrong letter in password
 				mPW = PasswordValidated.PW_WrongChar;
+				ErrorPassword.SetActive(true);
+				return;
 			}
 			else 
 			{

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -70,9 +71,12 @@ public class LoginTests
             play.Boot();
             Assert.True(play.Until(() => In("StarterLevel")));
             Assert.True(play.Shows(Login + "InputAccount/Label", "keeper"));
-            Assert.True(play.Shows(Login + "InputPassword/Label", "secret"));
+            // The password is never kept: its field starts empty and the preferences don't hold it.
+            Assert.True(play.Shows(Login + "InputPassword/Label", ""));
+            Assert.DoesNotContain("secret", File.ReadAllText(Path.Combine(play.DataPath, "PlayerPrefs.txt")));
             Assert.True(Commands.Find(Login + "ToggleMemorizeAccount").GetComponent<UIToggle>().value);
             play.Run("click " + Login + "ToggleMemorizeAccount");
+            play.Run("type " + Login + "InputPassword secret");
             play.Run("click " + Login + "ButtonLogin");
             Assert.True(play.Until(() => In("CharacterSelect")));
 
@@ -170,13 +174,20 @@ public class LoginTests
     }
 
     [Fact]
-    public void AMismatchedConfirmationSendsNothingAndATakenNameIsShown()
+    public void AWrongCharacterOrAMismatchedConfirmationSendsNothingAndATakenNameIsShown()
     {
         using (Play play = new Play())
         {
             Link.Enter(play, UserMessage.AccountCreate, "taken", "pw").Dispose();
             Assert.True(play.Until(() => In("StarterLevel")));
             play.Run("type " + Create + "InputAccount taken");
+            // A character that is neither letter nor digit is an error, not a strong password.
+            play.Run("type " + Create + "InputPassword abc!23");
+            Assert.True(play.Active(Create + "ErrorPassword") && !play.Active(Create + "TickPassword"));
+            play.Run("type " + Create + "InputConfirmed abc!23");
+            play.Run("click " + Create + "ButtonCreate");
+            Assert.False(NetworkManager.Instance.GetServerProxyManager(NetDefines.ServerType.Login).enabled);
+
             play.Run("type " + Create + "InputPassword abc123");
             play.Run("type " + Create + "InputConfirmed abc124");
             play.Run("click " + Create + "ButtonCreate");
