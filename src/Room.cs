@@ -507,10 +507,14 @@ public class Room : MonoBehaviour
         }
         mLoadObjects.Clear();
         LocalUser.GameRoom.ClearRoom();
+        mPlayerReadys.Clear();
 
         mRemoteRoot.gameObject.SetActive(false);
         mWaitting.gameObject.SetActive(true);
         mButtonStart.gameObject.SetActive(false);
+        mButtonStart.isEnabled = true;
+        mLocalReady.gameObject.SetActive(false);
+        mRemoteReady.gameObject.SetActive(false);
         mTimeLeft.gameObject.SetActive(false);
 
         ServerProxyManager proxyManager = NetworkManager.Instance.GetServerProxyManager(NetDefines.ServerType.Forward);

@@ -338,6 +338,28 @@ public class FriendsTests
     }
 
     [Fact]
+    public void WhenTheRoomEndsAfterTheHeroReadiedHisMarkGoesAndHeReadiesInTheNextMatch()
+    {
+        using (Play play = new Play("room=3"))
+        {
+            uint hero = Link.Create(play, "Hero");
+            using (Link pal = Link.Player(play, "Pal"))
+            {
+                Accepted(play, pal, hero);
+                pal.Send(UserMessage.QueueUp);
+                Assert.True(play.Until(() => play.Shows(Room + "PanelRoom/RemoteName", "Pal")));
+                Do(play, "click " + Room + "PanelRoom/Ready");
+                Assert.True(play.Until(() => play.Active(Room + "LocalPlayer/Ready")));
+                // Pal never readies: the room ends and the hero, queued up again, gets the bot.
+                Assert.True(play.Until(() => play.Shows(Room + "PanelRoom/RemoteName", "Huntress")));
+                Assert.False(play.Active(Room + "LocalPlayer/Ready"));
+                Do(play, "click " + Room + "PanelRoom/Ready");
+                Assert.True(play.Until(Play.InMatch));
+            }
+        }
+    }
+
+    [Fact]
     public void WhenTheChallengerLeavesBeforeQueueingUpTheOtherGetsTheBot()
     {
         using (Play play = new Play())
