@@ -30,6 +30,7 @@ public class GameRoom : MonoBehaviour
     {
         mMembers.Clear();
         mMonsters.Clear();
+        mPotentialSpawns.Clear();
     }
 
     /// <summary>
@@ -101,8 +102,8 @@ public class GameRoom : MonoBehaviour
     }
 
     /// <summary>
-    /// Members and monsters are cleared on each read, but potential spawns are not, so repeated
-    /// reads keep appending to that list.
+    /// Members, monsters and potential spawns are cleared on each read, so each read holds only its
+    /// own room.
     /// </summary>
     public void Read(BinaryReader br)
     {

@@ -65,6 +65,12 @@ public class HuntBossTests
             Assert.Equal(hero.HuntPoint, SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mHuntPoint);
             play.Run("click " + Result + "Buttons/ButtonContinue");
             Assert.True(play.Until(() => Boot.Scene == "HuntFight"));
+            // The next hunt (level 1 cools down) holds only its own kinds that may spawn.
+            string next = "UIRoot/HuntFight/LevelsRoot/HuntOverview(Clone)#2/ButtonChallenge";
+            Assert.True(play.Until(() => play.Active(next)));
+            play.Run("click " + next);
+            Assert.True(play.Until(Play.InMatch));
+            Assert.Equal(play.Account("hero").Pve.Kinds, LocalUser.GameRoom.GetPotentialSpawns());
         }
     }
 
