@@ -170,7 +170,7 @@ public class CameraController : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Tween starts from the current size; a zero length snaps on the next frame.
+	/// Tween starts from the current size; a zero length snaps at the next Update.
 	/// </summary>
 	public void SetCameraSize( float size, float length ) {
 		mTweenTime = Time.time;
@@ -221,7 +221,7 @@ public class CameraController : MonoBehaviour {
 	protected void UpdateTweenSize() {
 		// mTweenTime of zero means no tween is running.
 		if( mTweenTime != 0 ) {
-			if( (Time.time - mTweenTime) > mTweenLength ) {
+			if( (Time.time - mTweenTime) >= mTweenLength ) {
 				SetCameraSize( mTweenEndSize );
 				mTweenTime = 0;
 				// The callback runs once, after the final size is set.
@@ -295,7 +295,7 @@ public class CameraController : MonoBehaviour {
 	private float BounceLogic(float val) {
 		if(val < 0.363636f) //0.363636 = (1/ 2.75)
 		{
-			val = (7.5685f * val * val);
+			val = (7.5625f * val * val);
 		}
 		else if(val < 0.727272f)        //0.727272 = (2 / 2.75)
 		{

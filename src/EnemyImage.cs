@@ -144,7 +144,7 @@ public class EnemyImage : MonoBehaviour
 	/// </summary>
 	public void InjuryFace (bool value)
 	{
-		if (mHumanoid) {
+		if (mHumanoid && mFaceAttack != null) {
 			mFaceAttack.gameObject.SetActive (!value);
 			mFaceInjury.gameObject.SetActive (value);
 			mHead.localPosition = value ? Defines.InjuryHeadPosition : Vector3.zero;

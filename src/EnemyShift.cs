@@ -123,9 +123,10 @@ public class EnemyShift : MonoBehaviour
 			mShiftIndex = GetShiftIndexByPosition (owner.gameObject.transform.localPosition.x - mOffset);
 		}
 
-		// Edge lanes can only move inward; inner lanes step one lane left or right at random.
+		// Edge lanes can only move inward (a single lane stays put); inner lanes step one lane left or
+		// right at random.
 		if (mShiftIndex == 0) {
-			mShiftIndex = 1;
+			mShiftIndex = Mathf.Min (1, SpaceNumber - 1);
 		} else if (mShiftIndex == SpaceNumber - 1) {
 			mShiftIndex -= 1;
 		} else {

@@ -13,6 +13,7 @@ public class FlingedLionBoar : MonoBehaviour
     // Update is called once per frame
     void Update()
     { 
+        mStateMachine.Update();
     }
 
     public void Initialize(Vector3 startPosition)

@@ -221,7 +221,11 @@ public class Game : SingletonMonoBehavior<Game>
 			serverProxyManager.Unsubscribe(UserMessage.Drop);
 			serverProxyManager.Unsubscribe(UserMessage.Pick);
 			serverProxyManager.Unsubscribe(UserMessage.Spell);
+			serverProxyManager.Unsubscribe(UserMessage.Slice);
+			serverProxyManager.Unsubscribe(UserMessage.Wipe);
 			serverProxyManager.Unsubscribe(UserMessage.Spawn);
+			serverProxyManager.Unsubscribe(UserMessage.Despawn);
+			serverProxyManager.Unsubscribe(UserMessage.Dot);
 			serverProxyManager.Unsubscribe(UserMessage.Died);
 			serverProxyManager.Unsubscribe(UserMessage.GameEnd);
 			serverProxyManager.Unsubscribe(UserMessage.GameReport);

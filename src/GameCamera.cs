@@ -184,12 +184,16 @@ public class GameCamera : MonoBehaviour
     public void SetWave(bool value)
     {
         // Only a real change resets the wave index and clock, so repeated calls keep the current
-        // wave going.
+        // wave going; stopping it drops its shake.
         if (mWave != value)
         {
             mWave = value;
             mWaveIndex = 0;
             mStateTime = Time.time;
+            if (!value)
+            {
+                mCameraShake = Vector2.zero;
+            }
         }
     }
 
@@ -366,7 +370,7 @@ public class GameCamera : MonoBehaviour
         // A new random target within radius 50 is picked every 0.1 s; the shake moves toward it at
         // up to 500 units/s.
         int index = (int)((Time.time - mStateTime) / ShakePeriod);
-        if (index > mWaveIndex)
+        if (index != mWaveIndex)
         {
             mWavePoint = Random.insideUnitSphere * ShakeIntensity;
             mWaveIndex = index;
@@ -379,7 +383,7 @@ public class GameCamera : MonoBehaviour
     {
         if (val < 0.363636f)
         {
-            val = 7.5685f * val * val;
+            val = 7.5625f * val * val;
         }
         else if (val < 0.727272f)
         {

@@ -25,9 +25,10 @@ public class GameDialogue : MonoBehaviour
         // Starts off to the left of the screen and slides into place over 0.3 s.
         Background.transform.localPosition = new Vector3(-1530, -430, 0);
         TweenPosition.Begin(Background.gameObject, 0.3f, new Vector3(-350, -310, 0));
+        // A new Show drops an earlier call's pending hide; a timed call pushes its own.
+        mStateMachine.Clear();
         if (length > 0)
         {
-            // Each timed call pushes its own hide state.
             mStateMachine.PushState(StateShow(length));
         }
     }

@@ -554,7 +554,7 @@ public class GameEnemy :MonoBehaviour
     }
 
     /// <summary>
-    /// With a collider, removes the first object that does not own it. Without one, every object
+    /// With a collider, removes every object that does not own it. Without one, every object
     /// after index 0 is removed.
     /// </summary>
     public void ClearMirror( Collider except = null )
@@ -566,13 +566,12 @@ public class GameEnemy :MonoBehaviour
 
         if( except != null )
         {
-            for( int i = 0; i < mObjects.Count; ++i )
+            for( int i = mObjects.Count - 1; i >= 0; --i )
             {
                 if( mObjects[ i ].HasCollision( except ) == -1 )
                 {
                     mObjects[ i ].Disappear();
                     mObjects.RemoveAt( i );
-                    break;
                 }
             }
         }

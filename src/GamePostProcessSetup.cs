@@ -75,6 +75,7 @@ public class GamePostProcessSetup : MonoBehaviour
 		if (this.mRenderTexture != null)
 		{
 			this.mRenderTexture.Release();
+			Destroy(this.mRenderTexture);
 		}
 	}
 

@@ -133,7 +133,7 @@ public class GestureManager : SingletonMonoBehavior<GestureManager>
 			mGestures.AddLast(newImp);
 			mUnassignedGestures.Add(newImp);
 			mMouseDown = true;
-		} else if (Input.GetMouseButtonUp(0)) {
+		} else if (Input.GetMouseButtonUp(0) && firstNode != null) {
 			firstNode.Value.RaiseGestureRelease();
 			mUnassignedGestures.Remove(firstNode.Value);
 			mGestures.Remove(firstNode);
@@ -141,6 +141,7 @@ public class GestureManager : SingletonMonoBehavior<GestureManager>
 		} else if (mMouseDown) {
 			firstNode.Value.mDeltaPosition = new Vector2(Input.mousePosition.x - firstNode.Value.mPosition.x, Input.mousePosition.y - firstNode.Value.mPosition.y);
 			firstNode.Value.mPosition = Input.mousePosition;
+			firstNode.Value.mOffset += firstNode.Value.mDeltaPosition;
 			// Covers a release that was missed, for example when focus was lost, by dropping all
 			// gestures without raising release events.
 			if (!Input.GetMouseButton(0)){

@@ -378,6 +378,7 @@ public class Guide : SingletonMonoBehavior<Guide>
 			mWeaponBar.SetArrow( arrow );
 			NGUITools.PlaySound(Resources.Load("Sounds/wav/aiming") as AudioClip);
 			this.mAimed = true;
+			this.mAimFull = false;
 		}
 	}
 	/// <summary>
@@ -540,7 +541,7 @@ public class Guide : SingletonMonoBehavior<Guide>
 		while( mEnemy.IsAlive() )
 			yield return StateMachine.InnerState.OnUpdate;
 		
-		mCameraLock = false;
+		mCameraLock = true;
 		// Freezes the game on the kill; GuideOver uses real-time delays because scaled time is
 		// stopped here.
 		Time.timeScale = 0f;

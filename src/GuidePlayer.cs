@@ -102,9 +102,9 @@ public class GuidePlayer : MonoBehaviour
         var enemy = c.transform.parent.parent.GetComponent<EnemyObject>();
         var index = enemy.HasCollision(c.collider);
 
-        // -100 serves as the "no hit" result of HasCollision; when several colliders hit, the last
-        // one examined decides the layer and point.
-        if(index > -100)
+        // -100 lies below every result of HasCollision; when several colliders hit, the highest
+        // layer decides the layer and point.
+        if(index > maxLayer)
         {
           maxLayer = index;
 

@@ -48,7 +48,7 @@ public class PanRotation : MonoBehaviour {
 			{
 				child.localPosition -= delta;
 			}
+			mPivot = position;
 		}
-		mPivot = position;
 	}
 }

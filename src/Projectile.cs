@@ -97,6 +97,13 @@ public class Projectile : MonoBehaviour
         Vector3 startPos = startPosition;
         transform.localPosition = startPos;
 
+        // Initializing again (the F key) starts over: the earlier hint and queued states go.
+        if (mHintInstance != null)
+        {
+            Destroy(mHintInstance);
+        }
+        mStateMachine.Clear();
+
         // The hint is parented to the game root and removed in StateDestroying. Game.Instance is
         // checked so a projectile can run without a game.
         if (HitHint != null && Game.Instance != null)

@@ -260,7 +260,7 @@ public class SmartParticles : MonoBehaviour {
 		}
 	}
 	private void AdvanceTrace (Particle p, float timeslice) {
-		if (mTracingGesture!=null){
+		if (mTracingGesture!=null && timeslice > 0f){
 			Vector2 finalPos = mTracingGesture.Position;
             // Touch position in pixels is centred and scaled into mesh units.
             finalPos.x -= Screen.width * 0.5f;

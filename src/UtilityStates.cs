@@ -38,9 +38,9 @@ public class UtilityStates
 		Vector3 direction = to - from;
 
 		float distance = direction.magnitude;
-		// When from equals to, the distance is zero and this divide yields NaN, but the final
-		// assignment still lands on the target.
-		direction /= distance;
+		// When from equals to, the distance is zero and the direction stays zero.
+		if (distance > 0f)
+			direction /= distance;
 
 		float time = 0;
         while (time < transitionTime) 

@@ -116,6 +116,9 @@ public class GuideTests
             Pan(play, "1", x => x <= -.99f);
             Boards(play, 50415, 50416, 50417);
             Pan(play, "-1", x => x > -.03f);
+            // After the full shots before it, a half-drawn one is weak and leaves the enemy alive.
+            Shoot(play, 1.5f);
+            Assert.False(play.Until(() => !Guide.Instance.GetEnemy().IsAlive(), 1f));
             Shoot(play, 4.5f);
             Assert.True(play.Until(() => !Guide.Instance.GetEnemy().IsAlive()));
             Boards(play, 50418, 50419);

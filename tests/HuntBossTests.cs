@@ -101,6 +101,24 @@ public class HuntBossTests
         }
     }
 
+    // A lion (which the stand-in's levels don't spawn, so it is added to this hunt's spawns) flings
+    // a boar that lands on the screen and flashes the injury again and again.
+    [Fact]
+    public void ALionsBoarOnTheScreenRepeatsTheInjury()
+    {
+        using (Play play = new Play("hunt=60", "spawn=0.2", "stay=60", "spell=1"))
+        {
+            Open(play, "ButtonHunt", "HuntFight");
+            play.Run("click UIRoot/HuntFight/LevelsRoot/HuntOverview(Clone)/ButtonChallenge");
+            Assert.True(play.Until(() => LocalUser.GameRoom.GetPotentialSpawns().Count > 0));
+            LocalUser.GameRoom.AddPotentialSpawn(108);
+            play.Server.Change("hero", a => a.Pve.Kinds.Insert(0, 108));
+            Assert.True(play.Until(Play.InMatch));
+            Assert.True(play.Until(() => play.Active("UIRoot/Game/LionBoar(Clone)")));
+            Assert.True(play.Until(() => play.Active("UIRoot/Game/Effects/HeadInjury(Clone)")));
+        }
+    }
+
     // A monster's Died carries the hunt's coin and score totals; the hunt bar takes them and the
     // flying score shows the difference from the last totals.
     [Fact]

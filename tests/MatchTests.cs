@@ -74,6 +74,34 @@ public class MatchTests
         }
     }
 
+    // A mount with a single lane: once in, the bot shifts about it, and its moves throw nothing.
+    [Fact]
+    public void ABotOnAOneLaneMountStillShifts()
+    {
+        using (Play play = new Play("bot=0"))
+        {
+            ToRoom(play);
+            MountDataManager.GetData(11).mSpaceNumber = 1;
+            Assert.True(play.Until(() => play.Shows(Room + "PanelRoom/RemoteName", "Huntress")));
+            play.Run("click " + Room + "PanelRoom/Ready");
+            Assert.True(play.Until(Play.InMatch));
+            GameEnemy bot = Game.Instance.GetEnemy(1);
+            Assert.True(play.Until(() => bot.GetState() == GameEnemy.EnemyState.ES_RIDING && bot.GetOnlyObject().transform.localPosition.x == 0f));
+            System.IO.StringWriter errors = new System.IO.StringWriter();
+            System.IO.TextWriter before = Console.Error;
+            Console.SetError(errors);
+            try
+            {
+                Assert.True(play.Until(() => bot.GetOnlyObject().transform.localPosition.x != 0f));
+            }
+            finally
+            {
+                Console.SetError(before);
+            }
+            Assert.DoesNotContain("EnemyShift", errors.ToString());
+        }
+    }
+
     [Fact]
     public void AShotAtTheBotIsAnsweredWithItsDamageAndTheSpecialArrowsUsesAndAKillWins()
     {
@@ -193,6 +221,11 @@ public class MatchTests
         using (Play play = new Play("bot=0"))
         {
             ToMatch(play);
+            // Let go after a steady aim, the camera drops the aim's wave shake and rests on its offset.
+            play.Shoot();
+            play.Look();
+            Vector3 at = Game.Instance.Camera.transform.localPosition;
+            Assert.Equal((0f, -42f), (at.x, at.y));
             play.Run("axis Horizontal -1");
             Assert.True(play.Until(() => Game.Instance.Camera.GetOffsetPercent().x >= .99f));
             play.Run("axis Horizontal 1");
