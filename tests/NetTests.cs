@@ -75,8 +75,9 @@ public class NetTests
         listener.Stop();
     }
 
+    // A length below the header disconnects; a reconnect leaves the bad bytes behind.
     [Fact]
-    public void LengthBelowTheHeaderDisconnects()
+    public void LengthBelowTheHeaderDisconnectsAndAReconnectStartsClean()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
@@ -89,21 +90,6 @@ public class NetTests
             Assert.True(peer.Disconnected);
             Assert.Null(peer.GetSocket());
             Assert.Empty(peer.Received);
-        }
-        listener.Stop();
-    }
-
-    [Fact]
-    public void AReconnectLeavesTheBadBytesOfTheLostConnectionBehind()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var peer = new RecordingPeer();
-        Assert.True(peer.Connect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port));
-        using (var server = listener.AcceptSocket())
-        {
-            server.Send(new byte[] { 1, 0, 9, 9 });
-            Pump(peer, () => peer.Disconnected);
         }
         peer.Disconnected = false;
         Assert.True(peer.Connect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port));
