@@ -103,7 +103,7 @@ public class Leaderboard : MonoBehaviour
 
             // The text ID is counted down from 50316 by rank, so rank 1 reads ID 50315 and rank 3
             // reads 50313.
-            DistrictRank.text = TextDataManager.GetData((ushort)(50316 - rank)) + "战区";
+            DistrictRank.text = TextDataManager.GetData((ushort)(Defines.TextKind.TEXT_DISTRICT_RANK_0 - rank)) + "战区";
             DistrictIcon.spriteName = "District_" + rank;
         }
         else
@@ -176,10 +176,10 @@ public class Leaderboard : MonoBehaviour
 
         foreach (DataStructure.AccountGeneralInfo info in mPlayers)
         {
-            GameObject obj = Object.Instantiate(PlayerAtom) as GameObject;
-            GameUtility.SetParent(obj.transform, RootWidget.transform);
+            GameObject card = Object.Instantiate(PlayerAtom) as GameObject;
+            GameUtility.SetParent(card.transform, RootWidget.transform);
 
-            PlayerOnDisplay instance = obj.GetComponent<PlayerOnDisplay>();
+            PlayerOnDisplay instance = card.GetComponent<PlayerOnDisplay>();
             instance.Initialize(info, mOnDisplay);
 
             // If an account ID appears twice, both cards are created but only the first is tracked

@@ -285,7 +285,7 @@ public class LocalUser : SingletonMonoBehavior<LocalUser>
     {
         // The sum is computed in int and then truncated to ushort. Stamina below zero wraps, for
         // example 2 + (-3) gives 65535.
-        int stamina = (int)(mAccount.mPlayerInfo.mStamina + diff);
+        int stamina = mAccount.mPlayerInfo.mStamina + diff;
         mAccount.mPlayerInfo.mStamina = (ushort)stamina;
         ResourcePanel.SetStamina(mAccount.mPlayerInfo.mStamina);
     }
@@ -303,7 +303,7 @@ public class LocalUser : SingletonMonoBehavior<LocalUser>
         if (mForwardServer != null)
         {
             NetPacket outPkt = new NetPacket();
-            outPkt.Push((ushort)37);
+            outPkt.Push((ushort)UserMessage.StaminaVerify);
             outPkt.UpdateHeader();
             mForwardServer.Send(outPkt);
         }
@@ -399,38 +399,38 @@ public class LocalUser : SingletonMonoBehavior<LocalUser>
     {
         mInventory.ClearItems();
 
-        uint diskSize = br.ReadUInt32();
-        for (uint i = 0; i < diskSize; ++i)
+        uint characterSize = br.ReadUInt32();
+        for (uint i = 0; i < characterSize; ++i)
         {
             Character character = new Character();
             character.GetInstance().Read(br);
             mInventory.StoreItem(character);
         }
-        uint fungusSize = br.ReadUInt32();
-        for (uint i = 0; i < fungusSize; ++i)
+        uint mountSize = br.ReadUInt32();
+        for (uint i = 0; i < mountSize; ++i)
         {
             Mount mount = new Mount();
             mount.GetInstance().Read(br);
             mInventory.StoreItem(mount);
         }
-        uint pistibulumSize = br.ReadUInt32();
-        for (uint i = 0; i < pistibulumSize; ++i)
+        uint weaponSize = br.ReadUInt32();
+        for (uint i = 0; i < weaponSize; ++i)
         {
             Weapon weapon = new Weapon();
             weapon.GetInstance().Read(br);
             mInventory.StoreItem(weapon);
         }
 
-        uint petDiskSize = br.ReadUInt32();
-        for(int i=0;i<petDiskSize;++i)
+        uint petSize = br.ReadUInt32();
+        for(int i=0;i<petSize;++i)
         {
             Pet pet = new Pet();
             pet.GetInstance().Read(br);
             mInventory.StoreItem(pet);
         }
 
-        uint costumeDiskSize = br.ReadUInt32();
-        for (int i = 0; i < costumeDiskSize; ++i)
+        uint costumeSize = br.ReadUInt32();
+        for (int i = 0; i < costumeSize; ++i)
         {
             Costume costume = new Costume();
             costume.GetInstance().Read(br);
@@ -484,8 +484,8 @@ public class LocalUser : SingletonMonoBehavior<LocalUser>
 
     private void OnMsgModifyHuntPoint(BinaryReader br)
     {
-        short hp = br.ReadInt16();
-        ModifyHuntPoint(hp);
+        short diff = br.ReadInt16();
+        ModifyHuntPoint(diff);
     }
 
     private void OnMsgModifyBossStamina(BinaryReader br)
@@ -535,7 +535,7 @@ public class LocalUser : SingletonMonoBehavior<LocalUser>
         else
         {
             NetPacket outPkt = new NetPacket();
-            outPkt.Push((ushort)76);
+            outPkt.Push((ushort)UserMessage.ContactChallengeReply);
             outPkt.Push((ushort)ErrorCode.ContactChallengeBusy);
             outPkt.Push(accountID);
 

@@ -122,7 +122,7 @@ public class LoginController : MonoBehaviour {
             else
             {
                 ErrorPasswordConfirmed.SetActive(true);
-                ErrorPasswordConfirmed.transform.Find("Label").GetComponent<UILabel>().text = TextDataManager.GetData(50014);
+                ErrorPasswordConfirmed.transform.Find("Label").GetComponent<UILabel>().text = TextDataManager.GetData((ushort)Defines.TextKind.TEXT_UI_LOGIN_PASSWORD_CONFLICT);
             }
 		}
 	}
@@ -260,26 +260,26 @@ public class LoginController : MonoBehaviour {
     {
         mLoginServer.Close();
         ushort errorCode = br.ReadUInt16();
-        if (errorCode == 5)
+        if (errorCode == (ushort)ErrorCode.AccountNotExist)
         {
             ErrorLoginName.SetActive(true);
-            ErrorLoginName.transform.Find("Label").GetComponent<UILabel>().text = TextDataManager.GetData(50007);
+            ErrorLoginName.transform.Find("Label").GetComponent<UILabel>().text = TextDataManager.GetData((ushort)Defines.TextKind.TEXT_UI_LOGIN_ACCOUNT_NOT_EXIST);
             ButtonLogin.isEnabled = true;
             return;
         }
 
-        if (errorCode == 7)
+        if (errorCode == (ushort)ErrorCode.LoginAccountWrongPassword)
         {
             ErrorLoginPassword.SetActive(true);
-            ErrorLoginPassword.transform.Find("Label").GetComponent<UILabel>().text = TextDataManager.GetData(50008);
+            ErrorLoginPassword.transform.Find("Label").GetComponent<UILabel>().text = TextDataManager.GetData((ushort)Defines.TextKind.TEXT_UI_LOGIN_WRONG_PASSWORD);
             ButtonLogin.isEnabled = true;
             return;
         }
 
-        if (errorCode == 3)
+        if (errorCode == (ushort)ErrorCode.CreateAccountExistedAccount)
         {
             ErrorName.SetActive(true);
-            ErrorName.transform.Find("Label").GetComponent<UILabel>().text = TextDataManager.GetData(50015);
+            ErrorName.transform.Find("Label").GetComponent<UILabel>().text = TextDataManager.GetData((ushort)Defines.TextKind.TEXT_UI_LOGIN_ACCOUNT_ALREADY_EXIST);
             TickName.SetActive(false);
         }
 
@@ -343,7 +343,7 @@ public class LoginController : MonoBehaviour {
 			mPW = PasswordValidated.PW_TooShort;
 			
 			ErrorPassword.SetActive(true);
-			ErrorPassword.transform.Find("Label").GetComponent<UILabel>().text = TextDataManager.GetData(50010);
+			ErrorPassword.transform.Find("Label").GetComponent<UILabel>().text = TextDataManager.GetData((ushort)Defines.TextKind.TEXT_UI_LOGIN_PASSWORD_TOO_SHORT);
 
 			return;
 		}	
@@ -399,7 +399,7 @@ public class LoginController : MonoBehaviour {
 		switch(mPW)
 		{
 		case PasswordValidated.PW_Weak:
-			mTips.transform.Find ("Label").GetComponent<UILabel>().text = TextDataManager.GetData(50011);
+			mTips.transform.Find ("Label").GetComponent<UILabel>().text = TextDataManager.GetData((ushort)Defines.TextKind.TEXT_UI_LOGIN_PASSWORD_WEAK);
 			mTips.transform.Find ("Label").GetComponent<UILabel>().color = Defines.OrangeColor;
 			mTips.transform.Find ("One").GetComponent<UISprite>().color = Defines.OrangeColor;
 			mTips.transform.Find ("Two").gameObject.SetActive(false);
@@ -408,7 +408,7 @@ public class LoginController : MonoBehaviour {
 			TickPassword.SetActive(true);
 			break;
 		case PasswordValidated.PW_Medium:
-			mTips.transform.Find ("Label").GetComponent<UILabel>().text = TextDataManager.GetData(50012);
+			mTips.transform.Find ("Label").GetComponent<UILabel>().text = TextDataManager.GetData((ushort)Defines.TextKind.TEXT_UI_LOGIN_PASSWORD_MEDIUM);
 			mTips.transform.Find ("Label").GetComponent<UILabel>().color = Defines.YellowColor;
 			mTips.transform.Find ("One").GetComponent<UISprite>().color = Defines.YellowColor;
 			mTips.transform.Find ("Two").gameObject.SetActive(true);
@@ -418,7 +418,7 @@ public class LoginController : MonoBehaviour {
 			TickPassword.SetActive(true);
 			break;
 		case PasswordValidated.PW_Strong:
-			mTips.transform.Find ("Label").GetComponent<UILabel>().text = TextDataManager.GetData(50013);
+			mTips.transform.Find ("Label").GetComponent<UILabel>().text = TextDataManager.GetData((ushort)Defines.TextKind.TEXT_UI_LOGIN_PASSWORD_STRONG);
 			mTips.transform.Find ("Label").GetComponent<UILabel>().color = Defines.GreenColor;			
 			mTips.transform.Find ("One").GetComponent<UISprite>().color = Defines.GreenColor;			
 			mTips.transform.Find ("Two").gameObject.SetActive(true);
