@@ -387,10 +387,10 @@ public class AssetLoader : MonoBehaviour
 
 	private static AssetBundleInterface GetBundle(string name)
 	{
-		AssetBundleInterface newBundle = null;
-		mBundles.TryGetValue(name, out newBundle);
+		AssetBundleInterface bundle = null;
+		mBundles.TryGetValue(name, out bundle);
 		
-		return newBundle;
+		return bundle;
 	}
 
 	/// <summary>

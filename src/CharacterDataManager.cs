@@ -63,7 +63,7 @@ public class CharacterDataManager : DataManager {
 					ptr.mBaseLife     = uint.Parse(array[idx++]);
 					// Ten attribute triples follow the fixed columns, so a row needs 8 + 10 * 3 =
 					// 38 fields.
-					for (int i = 0; i < 10; ++i) {
+					for (int i = 0; i < Defines.MaxAttributeCount; ++i) {
 						ptr.mAttributes[i] = new DataStructure.AttributeInfo();
 						ptr.mAttributes[i].mKind    = ushort.Parse(array[idx++]);
 						ptr.mAttributes[i].mBase    = uint.Parse(array[idx++]);

@@ -22,11 +22,11 @@ public abstract class DataManager : MonoBehaviour {
 			// Dependencies already loaded count down at once; the rest count down when their
 			// DataLoaded event fires.
 			mDependencyCount = Dependencies.Count;
-			foreach(DataManager i in Dependencies) {
-				if(i.mLoaded) {
+			foreach(DataManager dependency in Dependencies) {
+				if(dependency.mLoaded) {
 					OnDependedDataLoaded();
 				} else {
-				    i.DataLoaded += OnDependedDataLoaded;
+				    dependency.DataLoaded += OnDependedDataLoaded;
 				}
 			}
 		} else {

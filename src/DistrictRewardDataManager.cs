@@ -80,9 +80,9 @@ public class DistrictRewardDataManager : DataManager {
 	public static RewardData GetData(ushort rank) {
 		// Linear search; with duplicate ranks the first row in file order is returned, and null
 		// when none matches.
-		foreach(RewardData i in mDataList) {
-			if(i.mRank == rank) {
-				return i;
+		foreach(RewardData reward in mDataList) {
+			if(reward.mRank == rank) {
+				return reward;
 			}
 		}
 		return null;

@@ -127,7 +127,7 @@ public class GameUtility
 	public static void CalcBasicsAttributes(ushort characterKind, ushort mountKind, ushort weaponKind, ushort costumeCharacter, ushort costumeMount, ushort costumeWeapon, ushort petKind, out int minAttack, out int maxAttack, out int hp)
 	{
 		DataStructure.CharacterData cData = CharacterDataManager.GetData(characterKind);
-		DataStructure.MountData mData = MountDataManager.GetData(mountKind);
+		DataStructure.MountData mountData = MountDataManager.GetData(mountKind);
 		DataStructure.WeaponData wData = WeaponDataManager.GetData(weaponKind);
 		DataStructure.CostumeData ccData = CostumeDataManager.GetData(costumeCharacter);
 		DataStructure.CostumeData ccMountData = CostumeDataManager.GetData(costumeMount);
@@ -145,7 +145,7 @@ public class GameUtility
 		if(cData != null)
 		{
 			int level = SingletonMonoBehavior<LocalUser>.Instance.GetCharacterLevel(characterKind);
-			for(int i = 0; i < (int)Defines.MaxAttributeCount; ++i)
+			for(int i = 0; i < Defines.MaxAttributeCount; ++i)
 			{
 				// Stats grow linearly from level 1, e.g. base 50, growth 5, level 10 gives 50 + 9
 				// * 5 = 95.
@@ -155,15 +155,15 @@ public class GameUtility
 			// The character's base life is added on top of any life granted by its attributes.
 			hp += (int)cData.mBaseLife;
 		}
-		if(mData != null)
+		if(mountData != null)
 		{
 			Mount mount = inventory.GetItem(Item.ItemType.IT_MOUNT, mountKind) as Mount;
 			// A mount that is not in the inventory is rated at level 1, so only base values count.
 			int level = (mount == null) ? 1 : mount.GetInstance().mLevel;
-			for(int i = 0; i < (int)Defines.MaxAttributeCount; ++i)
+			for(int i = 0; i < Defines.MaxAttributeCount; ++i)
 			{
-				uint attrValue = mData.mAttributes[i].mBase + (uint)(level - 1) * mData.mAttributes[i].mGrowth;
-				CalcAttrubuteStats(mData.mAttributes[i].mKind, attrValue, ref hp, ref hpPct, ref minAttack, ref maxAttack, ref attack, ref attackPct);
+				uint attrValue = mountData.mAttributes[i].mBase + (uint)(level - 1) * mountData.mAttributes[i].mGrowth;
+				CalcAttrubuteStats(mountData.mAttributes[i].mKind, attrValue, ref hp, ref hpPct, ref minAttack, ref maxAttack, ref attack, ref attackPct);
 			}
 		}
 		if(wData != null)
@@ -176,7 +176,7 @@ public class GameUtility
 				// Example: mastery 12, required 10 gives grade 2, i.e. base + 2 * growth.
 				weaponGrade = Mathf.Clamp(SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mMastery - wData.mRequestLevel, 0, 3);
 			}
-			for(int i = 0; i < (int)Defines.MaxAttributeCount; ++i)
+			for(int i = 0; i < Defines.MaxAttributeCount; ++i)
 			{
 				uint attrValue = wData.mAttributes[i].mBase + (uint)weaponGrade * wData.mAttributes[i].mGrowth;
 				CalcAttrubuteStats(wData.mAttributes[i].mKind, attrValue, ref hp, ref hpPct, ref minAttack, ref maxAttack, ref attack, ref attackPct);
@@ -284,7 +284,7 @@ public class GameUtility
 	public static void CharacterAssetLoad(ushort character, ushort characterLevel, ushort costumeCharacter, Defines.AvatarAnim anim = Defines.AvatarAnim.Idle)
 	{
 		string bundleName, assetName;
-		if(costumeCharacter != (ushort)Defines.InvalidIDUInt16)
+		if(costumeCharacter != Defines.InvalidIDUInt16)
 		{
 			DataStructure.CostumeData costumeData = CostumeDataManager.GetData(costumeCharacter);
 			//Load Bundle
@@ -312,7 +312,7 @@ public class GameUtility
 				AssetLoader.ReserveAsset(assetName, typeof(GameObject));
 			}
 		}
-		else if(character != (ushort)Defines.InvalidIDUInt16)
+		else if(character != Defines.InvalidIDUInt16)
 		{
 			DataStructure.CharacterData charData = CharacterDataManager.GetData(character);
 			DataStructure.CharacterAvatarData charAvatarData = CharacterDataManager.GetAvatarData(character, characterLevel);
@@ -348,7 +348,7 @@ public class GameUtility
 	public static void MountAssetLoad(ushort mount, ushort costumeMount, Defines.AvatarAnim anim = Defines.AvatarAnim.Idle)
 	{
 		string bundleName, assetName;
-		if(costumeMount != (ushort)Defines.InvalidIDUInt16)
+		if(costumeMount != Defines.InvalidIDUInt16)
 		{
 			DataStructure.CostumeData costumeData = CostumeDataManager.GetData(costumeMount);
 			//Load Bundle
@@ -366,7 +366,7 @@ public class GameUtility
 				AssetLoader.ReserveAsset(assetName, typeof(GameObject));
 			}
 		}
-		else if(mount != (ushort)Defines.InvalidIDUInt16)
+		else if(mount != Defines.InvalidIDUInt16)
 		{
 			DataStructure.MountData mountData = MountDataManager.GetData(mount);
 			//Load Bundle
@@ -393,7 +393,7 @@ public class GameUtility
 	public static void WeaponAssetLoad(ushort weapon, ushort costumeWeapon, Defines.AvatarAnim anim = Defines.AvatarAnim.Idle)
 	{
 		string bundleName, assetName;
-		if(costumeWeapon != (ushort)Defines.InvalidIDUInt16)
+		if(costumeWeapon != Defines.InvalidIDUInt16)
 		{
 			DataStructure.CostumeData costumeData = CostumeDataManager.GetData(costumeWeapon);
 			//Load Bundle
@@ -411,7 +411,7 @@ public class GameUtility
 				AssetLoader.ReserveAsset(assetName, typeof(GameObject));
 			}
 		}
-		else if(weapon != (ushort)Defines.InvalidIDUInt16)
+		else if(weapon != Defines.InvalidIDUInt16)
 		{
 			DataStructure.WeaponData weaponData = WeaponDataManager.GetData(weapon);
 			//Load Bundle
@@ -438,7 +438,7 @@ public class GameUtility
 	/// </summary>
 	public static void PetAssetLoad(ushort pet)
 	{
-		if(pet != (ushort)Defines.InvalidIDUInt16)
+		if(pet != Defines.InvalidIDUInt16)
 		{
 			string bundleName, assetName;
 			DataStructure.PetData petData = PetDataManager.GetData(pet);
@@ -456,7 +456,7 @@ public class GameUtility
 	/// </summary>
 	public static void MonsterAssetLoad(ushort monster)
 	{
-		if(monster != (ushort)Defines.InvalidIDUInt16)
+		if(monster != Defines.InvalidIDUInt16)
 		{
 			string bundleName, assetName;
 			DataStructure.MonsterData monsterData = MonsterDataManager.GetData(monster);
@@ -499,7 +499,7 @@ public class GameUtility
 	public static GameObject CharacterAssetInstantiate(ushort character, ushort characterLevel, ushort costumeCharacter, Defines.AvatarAnim anim = Defines.AvatarAnim.Idle, Defines.AvatarPart part = Defines.AvatarPart.Idle)
 	{
 		string bundleName = string.Empty, assetName = string.Empty;
-		if(costumeCharacter != (ushort)Defines.InvalidIDUInt16)
+		if(costumeCharacter != Defines.InvalidIDUInt16)
 		{
 			DataStructure.CostumeData costumeData = CostumeDataManager.GetData(costumeCharacter);
 			bundleName = "Char" + costumeData.mResourceName;
@@ -531,7 +531,7 @@ public class GameUtility
 				}
 			}
 		}
-		else if(character != (ushort)Defines.InvalidIDUInt16)
+		else if(character != Defines.InvalidIDUInt16)
 		{
 			DataStructure.CharacterData charData = CharacterDataManager.GetData(character);
 			DataStructure.CharacterAvatarData charAvatarData = CharacterDataManager.GetAvatarData(character, characterLevel);
@@ -570,8 +570,7 @@ public class GameUtility
 			UnityEngine.Object prefab = AssetLoader.Load(bundleName, assetName);
 			if(prefab != null)
 			{
-				GameObject go = UnityEngine.Object.Instantiate(prefab) as GameObject;
-				return go;
+				return UnityEngine.Object.Instantiate(prefab) as GameObject;
 			}
 		}
 		return null;
@@ -580,7 +579,7 @@ public class GameUtility
 	public static GameObject MountAssetInstantiate(ushort mount, ushort costumeMount, Defines.AvatarAnim anim = Defines.AvatarAnim.Idle)
 	{
 		string bundleName = string.Empty, assetName = string.Empty;
-		if(costumeMount != (ushort)Defines.InvalidIDUInt16)
+		if(costumeMount != Defines.InvalidIDUInt16)
 		{
 			DataStructure.CostumeData costumeData = CostumeDataManager.GetData(costumeMount);
 			bundleName = "Mount" + costumeData.mResourceName;
@@ -593,7 +592,7 @@ public class GameUtility
 				assetName = "Mount" + costumeData.mResourceName + Defines.AvatarAnim.Attack.ToString();
 			}
 		}
-		else if(mount != (ushort)Defines.InvalidIDUInt16)
+		else if(mount != Defines.InvalidIDUInt16)
 		{
 			DataStructure.MountData mountData = MountDataManager.GetData(mount);
 			bundleName = "Mount" + mountData.mResourceName;
@@ -611,8 +610,7 @@ public class GameUtility
 			UnityEngine.Object prefab = AssetLoader.Load(bundleName, assetName);
 			if(prefab != null)
 			{
-				GameObject go = UnityEngine.Object.Instantiate(prefab) as GameObject;
-				return go;
+				return UnityEngine.Object.Instantiate(prefab) as GameObject;
 			}
 		}
 		return null;
@@ -621,7 +619,7 @@ public class GameUtility
 	public static GameObject WeaponAssetInstantiate(ushort weapon, ushort costumeWeapon, Defines.AvatarAnim anim = Defines.AvatarAnim.Idle)
 	{
 		string bundleName = string.Empty, assetName = string.Empty;
-		if(costumeWeapon != (ushort)Defines.InvalidIDUInt16)
+		if(costumeWeapon != Defines.InvalidIDUInt16)
 		{
 			DataStructure.CostumeData costumeData = CostumeDataManager.GetData(costumeWeapon);
 			bundleName = "Weapon" + costumeData.mResourceName;
@@ -634,7 +632,7 @@ public class GameUtility
 				assetName = "Weapon" + costumeData.mResourceName + Defines.AvatarAnim.Attack.ToString();
 			}
 		}
-		else if(weapon != (ushort)Defines.InvalidIDUInt16)
+		else if(weapon != Defines.InvalidIDUInt16)
 		{
 			DataStructure.WeaponData weaponData = WeaponDataManager.GetData(weapon);
 			bundleName = "Weapon" + weaponData.mResourceName;
@@ -652,8 +650,7 @@ public class GameUtility
 			UnityEngine.Object prefab = AssetLoader.Load(bundleName, assetName);
 			if(prefab != null)
 			{
-				GameObject go = UnityEngine.Object.Instantiate(prefab) as GameObject;
-				return go;
+				return UnityEngine.Object.Instantiate(prefab) as GameObject;
 			}
 		}
 		return null;
@@ -661,7 +658,7 @@ public class GameUtility
 	
 	public static GameObject PetAssetInstantiate(ushort pet)
 	{
-		if(pet != (ushort)Defines.InvalidIDUInt16)
+		if(pet != Defines.InvalidIDUInt16)
 		{
 			string bundleName, assetName;
 			DataStructure.PetData petData = PetDataManager.GetData(pet);
@@ -670,8 +667,7 @@ public class GameUtility
 			UnityEngine.Object prefab = AssetLoader.Load(bundleName, assetName);
 			if(prefab != null)
 			{
-				GameObject go = UnityEngine.Object.Instantiate(prefab) as GameObject;
-				return go;
+				return UnityEngine.Object.Instantiate(prefab) as GameObject;
 			}
 		}
 		return null;
@@ -685,7 +681,7 @@ public class GameUtility
 	public static GameObject[] MonsterAssetInstantiate(ushort monster)
 	{
 		List<GameObject> goList = new List<GameObject>();
-		if(monster != (ushort)Defines.InvalidIDUInt16)
+		if(monster != Defines.InvalidIDUInt16)
 		{
 			string bundleName, assetName;
 			DataStructure.MonsterData monsterData = MonsterDataManager.GetData(monster);
@@ -696,8 +692,7 @@ public class GameUtility
 				UnityEngine.Object prefab = AssetLoader.Load(bundleName, assetName);
 				if(prefab != null)
 				{
-					GameObject go = UnityEngine.Object.Instantiate(prefab) as GameObject;
-					goList.Add(go);
+					goList.Add(UnityEngine.Object.Instantiate(prefab) as GameObject);
 				}
 			}
 			if(monsterData.mMountResName != string.Empty)
@@ -707,8 +702,7 @@ public class GameUtility
 				UnityEngine.Object prefab = AssetLoader.Load(bundleName, assetName);
 				if(prefab != null)
 				{
-					GameObject go = UnityEngine.Object.Instantiate(prefab) as GameObject;
-					goList.Add(go);
+					goList.Add(UnityEngine.Object.Instantiate(prefab) as GameObject);
 				}
 			}
 			if(monsterData.mWeaponResName != string.Empty)
@@ -718,8 +712,7 @@ public class GameUtility
 				UnityEngine.Object prefab = AssetLoader.Load(bundleName, assetName);
 				if(prefab != null)
 				{
-					GameObject go = UnityEngine.Object.Instantiate(prefab) as GameObject;
-					goList.Add(go);
+					goList.Add(UnityEngine.Object.Instantiate(prefab) as GameObject);
 				}
 			}
 			//other asset
@@ -730,8 +723,7 @@ public class GameUtility
 				UnityEngine.Object prefab = AssetLoader.Load(bundleName, assetName);
 				if(prefab != null)
 				{
-					GameObject go = UnityEngine.Object.Instantiate(prefab) as GameObject;
-					goList.Add(go);
+					goList.Add(UnityEngine.Object.Instantiate(prefab) as GameObject);
 				}
 			}
 		}

@@ -30,17 +30,17 @@ public class LevelLoader : MonoBehaviour
 	void Update () {
 		// Async loading stops at 0.9 while activation is held back, so progress is scaled to reach
 		// 100%; for example 0.45 shows 50%.
-		float progression0 = mAsync.progress;
+		float progress = mAsync.progress;
 		
 		const float uprBound = 0.9f;
-		progression0 *= 1/uprBound;
+		progress *= 1/uprBound;
 		
-		progression0 = Mathf.Clamp01(progression0);
+		progress = Mathf.Clamp01(progress);
 		
-		progression0 *= 100;
+		progress *= 100;
 		
 		if (Percentage != null){
-			Percentage.text = ((int)progression0).ToString() + "%";
+			Percentage.text = ((int)progress).ToString() + "%";
 		}
 		
 		// Activation is held back until at least MinInterval seconds have passed, so the loading

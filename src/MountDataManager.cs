@@ -59,7 +59,7 @@ public class MountDataManager : DataManager {
 					ptr.mDodge     = float.Parse(array[idx++], CultureInfo.InvariantCulture);
 					// Ten attribute triples follow the 14 fixed columns, giving 14 + 10 * 3 = 44
 					// fields per row.
-					for (int i = 0; i < 10; ++i) {
+					for (int i = 0; i < Defines.MaxAttributeCount; ++i) {
 						ptr.mAttributes[i] = new DataStructure.AttributeInfo();
 						ptr.mAttributes[i].mKind    = ushort.Parse(array[idx++]);
 						ptr.mAttributes[i].mBase    = uint.Parse(array[idx++]);

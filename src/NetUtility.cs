@@ -28,7 +28,7 @@ public class NetUtility
         b[i * 4 + 1] = (byte)((rawValues[i] >> 8) & 0xFF);
         b[i * 4 + 0] = (byte)((rawValues[i] >> 0) & 0xFF);
       }
-      byte[] outOptionValues = BitConverter.GetBytes((int)0);
+      byte[] outOptionValues = BitConverter.GetBytes(0);
       socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, true); // on
       // This throws where the control is unsupported. The catch only logs it, and the plain
       // keep-alive set above stays on.

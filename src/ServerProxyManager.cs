@@ -104,7 +104,7 @@ public class ServerProxyManager : MonoBehaviour
         if (msg >= mMessageHandlers.Length)
             return;
 
-        MessageHandler handler = mMessageHandlers[(int)msg];
+        MessageHandler handler = mMessageHandlers[msg];
 
         if (handler != null)
             handler.Invoke(br);

@@ -103,24 +103,24 @@ public class SkillDataManager : DataManager
     /// <returns></returns>
     public static Dictionary<ushort, SkillData> GetArrowDataList()
     {
-        Dictionary<ushort, SkillData> Arrow = new Dictionary<ushort, SkillData>();
+        Dictionary<ushort, SkillData> arrows = new Dictionary<ushort, SkillData>();
         foreach (KeyValuePair<ushort, SkillData> ite in mDataList)
         {
             if (ite.Value.mType == (int)Type.Arrow)
-                Arrow[ite.Key] = ite.Value;
+                arrows[ite.Key] = ite.Value;
 
         }
-        return Arrow;
+        return arrows;
     }
     public static Dictionary<ushort, SkillData> GetCombatGoodsDataList()
     {
-        Dictionary<ushort, SkillData> Arrow = new Dictionary<ushort, SkillData>();
+        Dictionary<ushort, SkillData> combatItems = new Dictionary<ushort, SkillData>();
         foreach (KeyValuePair<ushort, SkillData> ite in mDataList)
         {
             if (ite.Value.mType == (int)Type.CombatItem)
-                Arrow[ite.Key] = ite.Value;
+                combatItems[ite.Key] = ite.Value;
 
         }
-        return Arrow;
+        return combatItems;
     }
 }

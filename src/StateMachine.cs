@@ -51,11 +51,11 @@ public class StateMachine
             {
                 if(state.MoveNext())
                 {
-                    object obj = state.Current;
+                    object yielded = state.Current;
                     // Yielding Pause stops all stepping until Resume is called.
-                    if( obj is InnerState && (InnerState)(obj) == InnerState.Pause) Pause();
-                    if( obj is IEnumerable )
-                        mExecutingStates.Push((obj as IEnumerable).GetEnumerator());
+                    if( yielded is InnerState && (InnerState)(yielded) == InnerState.Pause) Pause();
+                    if( yielded is IEnumerable )
+                        mExecutingStates.Push((yielded as IEnumerable).GetEnumerator());
                 }
                 else
                 {

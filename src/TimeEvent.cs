@@ -9,7 +9,7 @@ public class TimeEvent : MonoBehaviour
 	public float mDuration;
 	public bool mIgnoreTimeScale = false;
 	bool mStarted;
-	float mFactor;
+	float mElapsed;
 	bool mFinished = false;
 	public List<EventDelegate> onFinished = new List<EventDelegate>();
 
@@ -25,10 +25,10 @@ public class TimeEvent : MonoBehaviour
 		if (!mStarted) { mStarted = true; }
 
 		float delta = mIgnoreTimeScale ? RealTime.deltaTime : Time.deltaTime;
-        mFactor += delta;
+        mElapsed += delta;
 		
 		// Strictly greater, so a zero duration still fires once any time has passed.
-		if (mFactor > mDuration)
+		if (mElapsed > mDuration)
 		{
 			EventDelegate.Execute(onFinished);
 			// Deactivate itself

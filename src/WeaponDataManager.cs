@@ -48,7 +48,7 @@ public class WeaponDataManager : DataManager
 				data.mSteadyTime = float.Parse(section[idx++], CultureInfo.InvariantCulture);
 				data.mReloadTime = float.Parse(section[idx++], CultureInfo.InvariantCulture);
 				data.mSmooth = float.Parse(section[idx++], CultureInfo.InvariantCulture);
-				for(int i=0; i<10; ++i )
+				for(int i=0; i<Defines.MaxAttributeCount; ++i )
 				{
 					data.mAttributes[i] = new AttributeInfo();
 					data.mAttributes[i].mKind = ushort.Parse(section[idx++]);
