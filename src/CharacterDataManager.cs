@@ -42,35 +42,35 @@ public class CharacterDataManager : DataManager {
 	                
 				// Runs of spaces or tabs produce empty fields, which ushort.Parse rejects, so
 				// columns must be separated by exactly one character.
-				string[] array = line.Split(Separator);
+				string[] fields = line.Split(Separator);
 				// Lines with fewer than two fields, such as blank lines, are skipped; a short data
 				// row still throws once an index runs past the end.
-				if(array.Length > 1) {
+				if(fields.Length > 1) {
 					int idx = 0;
-					DataStructure.CharacterData ptr = new DataStructure.CharacterData();
-					ptr.mKind	= ushort.Parse(array[idx++]);
+					DataStructure.CharacterData data = new DataStructure.CharacterData();
+					data.mKind	= ushort.Parse(fields[idx++]);
 					
-					ushort key  = ushort.Parse(array[idx++]);
-					ptr.mName 	= TextDataManager.GetData(key);
+					ushort key  = ushort.Parse(fields[idx++]);
+					data.mName 	= TextDataManager.GetData(key);
 					
-					key  	= ushort.Parse(array[idx++]);
-					ptr.mDesc 	= TextDataManager.GetData(key);
+					key  	= ushort.Parse(fields[idx++]);
+					data.mDesc 	= TextDataManager.GetData(key);
 					
-					ptr.mRare		= ushort.Parse(array[idx++]);
-					ptr.mResourceName  = array[idx++];
-					ptr.mMaxLevel 	= ushort.Parse(array[idx++]);
-					ptr.mInitialLevel = ushort.Parse(array[idx++]);
-					ptr.mBaseLife     = uint.Parse(array[idx++]);
+					data.mRare		= ushort.Parse(fields[idx++]);
+					data.mResourceName  = fields[idx++];
+					data.mMaxLevel 	= ushort.Parse(fields[idx++]);
+					data.mInitialLevel = ushort.Parse(fields[idx++]);
+					data.mBaseLife     = uint.Parse(fields[idx++]);
 					// Ten attribute triples follow the fixed columns, so a row needs 8 + 10 * 3 =
 					// 38 fields.
 					for (int i = 0; i < Defines.MaxAttributeCount; ++i) {
-						ptr.mAttributes[i] = new DataStructure.AttributeInfo();
-						ptr.mAttributes[i].mKind    = ushort.Parse(array[idx++]);
-						ptr.mAttributes[i].mBase    = uint.Parse(array[idx++]);
-						ptr.mAttributes[i].mGrowth    = uint.Parse(array[idx++]);
+						data.mAttributes[i] = new DataStructure.AttributeInfo();
+						data.mAttributes[i].mKind    = ushort.Parse(fields[idx++]);
+						data.mAttributes[i].mBase    = uint.Parse(fields[idx++]);
+						data.mAttributes[i].mGrowth    = uint.Parse(fields[idx++]);
 					}
 					
-					AddData(ptr);
+					AddData(data);
 				}
 				
 	    }
@@ -108,23 +108,23 @@ public class CharacterDataManager : DataManager {
 	                        break;
 	                }
 	                
-				string[] array = line.Split(Separator);
-				if(array.Length > 1) {
+				string[] fields = line.Split(Separator);
+				if(fields.Length > 1) {
 					int idx = 0;
-					DataStructure.CharacterAvatarData ptr = new DataStructure.CharacterAvatarData();
-					ptr.mKind	= ushort.Parse(array[idx++]);
+					DataStructure.CharacterAvatarData data = new DataStructure.CharacterAvatarData();
+					data.mKind	= ushort.Parse(fields[idx++]);
 					
-					ptr.mMinLevel = ushort.Parse(array[idx++]);
+					data.mMinLevel = ushort.Parse(fields[idx++]);
 					
-					ptr.mMaxLevel	= ushort.Parse(array[idx++]);
+					data.mMaxLevel	= ushort.Parse(fields[idx++]);
 					
 					// Five avatar names follow the kind and level range, so a row needs 3 + 5 = 8
 					// fields.
-					for (int i = 0; i < 5; ++i) {
-					 	ptr.mAvatarNames[i] = array[idx++];
+					for (int i = 0; i < (int)Defines.AvatarPart.Count; ++i) {
+					 	data.mAvatarNames[i] = fields[idx++];
 					} 
 					
-					AddAvatarData(ptr);
+					AddAvatarData(data);
 				}
 				
 	    }

@@ -28,17 +28,17 @@ public class CharacterLevelUpDataManager : DataManager {
 	                        break;
 	                }
 	                
-				string[] array = line.Split(Separator);
-				if(array.Length > 1) {
+				string[] fields = line.Split(Separator);
+				if(fields.Length > 1) {
 					int idx = 0;
-					DataStructure.LevelUpData ptr = new DataStructure.LevelUpData();
+					DataStructure.LevelUpData data = new DataStructure.LevelUpData();
 					// Each row is a level and its coin cost; the level is the key, so each level
 					// needs its own row.
-					ptr.mLevel	= ushort.Parse(array[idx++]);
+					data.mLevel	= ushort.Parse(fields[idx++]);
 					// The coin column is parsed as long, so costs beyond the uint range still
 					// load.
-					ptr.mCoin 	= long.Parse(array[idx++]);
-					AddData(ptr);
+					data.mCoin 	= long.Parse(fields[idx++]);
+					AddData(data);
 				}
 				
 	    }

@@ -38,27 +38,27 @@ public class CostumeDataManager : DataManager {
 	                        break;
 	                }
 	                
-				string[] array = line.Split(Separator);
-				if(array.Length > 1) {
+				string[] fields = line.Split(Separator);
+				if(fields.Length > 1) {
 					int idx = 0;
-					DataStructure.CostumeData ptr = new DataStructure.CostumeData();
-					ptr.mKind	= ushort.Parse(array[idx++]);
+					DataStructure.CostumeData data = new DataStructure.CostumeData();
+					data.mKind	= ushort.Parse(fields[idx++]);
 					
-					ushort key  = ushort.Parse(array[idx++]);
-					ptr.mName 	= TextDataManager.GetData(key);
+					ushort key  = ushort.Parse(fields[idx++]);
+					data.mName 	= TextDataManager.GetData(key);
 					
-					key  	= ushort.Parse(array[idx++]);
-					ptr.mDesc 	= TextDataManager.GetData(key);
+					key  	= ushort.Parse(fields[idx++]);
+					data.mDesc 	= TextDataManager.GetData(key);
 					
-					ptr.mResourceName  = array[idx++];
-					ptr.mType  = ushort.Parse(array[idx++]);
+					data.mResourceName  = fields[idx++];
+					data.mType  = ushort.Parse(fields[idx++]);
 					// Each costume row has 5 fixed columns followed by MaxCostumeAttributeNum
 					// pairs of kind and value.
 					for (int i = 0; i < Defines.MaxCostumeAttributeNum; ++i) {
-						ptr.mAttributeKind[i]    = ushort.Parse(array[idx++]);
-						ptr.mAttributeData[i]    = uint.Parse(array[idx++]);
+						data.mAttributeKind[i]    = ushort.Parse(fields[idx++]);
+						data.mAttributeData[i]    = uint.Parse(fields[idx++]);
 					}
-					AddData(ptr);
+					AddData(data);
 				}
 				
 	    }

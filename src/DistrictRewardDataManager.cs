@@ -47,26 +47,26 @@ public class DistrictRewardDataManager : DataManager {
 	                        break;
 	                }
 	                
-				string[] array = line.Split(Separator);
-				if(array.Length > 1) {
+				string[] fields = line.Split(Separator);
+				if(fields.Length > 1) {
 					int idx = 0;
-					RewardData ptr = new RewardData();
-					ptr.mRank	= ushort.Parse(array[idx++]);
-					ptr.mFirstPlaceSpecial	= ushort.Parse(array[idx++]);
-					ptr.mCostume	= ushort.Parse(array[idx++]);
-					ptr.mCostumeOrder	= ushort.Parse(array[idx++]);
+					RewardData data = new RewardData();
+					data.mRank	= ushort.Parse(fields[idx++]);
+					data.mFirstPlaceSpecial	= ushort.Parse(fields[idx++]);
+					data.mCostume	= ushort.Parse(fields[idx++]);
+					data.mCostumeOrder	= ushort.Parse(fields[idx++]);
 					// The span count sets how many triples of lower, higher and coin follow, so a
 					// row needs 5 + 3 * count fields.
-					ptr.mNumSpans = ushort.Parse(array[idx++]);
-					for(int s = 0;s < ptr.mNumSpans; s++) {
-						RewardData.Span sptr = new RewardData.Span();
-						sptr.mLower	= ushort.Parse(array[idx++]);
-						sptr.mHigher = ushort.Parse(array[idx++]);
-						sptr.mCoin = ushort.Parse(array[idx++]);
-						ptr.mSpans.Add(sptr);
+					data.mNumSpans = ushort.Parse(fields[idx++]);
+					for(int s = 0;s < data.mNumSpans; s++) {
+						RewardData.Span span = new RewardData.Span();
+						span.mLower	= ushort.Parse(fields[idx++]);
+						span.mHigher = ushort.Parse(fields[idx++]);
+						span.mCoin = ushort.Parse(fields[idx++]);
+						data.mSpans.Add(span);
 					}
 					
-					mDataList.Add(ptr);
+					mDataList.Add(data);
 				}
 				
 	    }

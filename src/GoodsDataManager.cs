@@ -37,27 +37,27 @@ public class GoodsDataManager : DataManager {
 	                        break;
 	                }
 	                
-				string[] array = line.Split(Separator);
-				if(array.Length > 1) {
+				string[] fields = line.Split(Separator);
+				if(fields.Length > 1) {
 					int idx = 0;
-					DataStructure.GoodsData ptr = new DataStructure.GoodsData();
-					ptr.mKind	= ushort.Parse(array[idx++]);
+					DataStructure.GoodsData data = new DataStructure.GoodsData();
+					data.mKind	= ushort.Parse(fields[idx++]);
 					
-					ushort key  = ushort.Parse(array[idx++]);
-					ptr.mName 	= TextDataManager.GetData(key);
+					ushort key  = ushort.Parse(fields[idx++]);
+					data.mName 	= TextDataManager.GetData(key);
 					
-					key  	= ushort.Parse(array[idx++]);
-					ptr.mDesc 	= TextDataManager.GetData(key);
+					key  	= ushort.Parse(fields[idx++]);
+					data.mDesc 	= TextDataManager.GetData(key);
 					
-					ptr.mResourceName  = array[idx++];
+					data.mResourceName  = fields[idx++];
 					// Four custom values always follow the type column, so a row needs 9 fields.
-					ptr.mTypes  = ushort.Parse(array[idx++]);
-					ptr.mCustomData[0]  = uint.Parse(array[idx++]);
-					ptr.mCustomData[1]  = uint.Parse(array[idx++]);
-					ptr.mCustomData[2]  = uint.Parse(array[idx++]);
-					ptr.mCustomData[3]  = uint.Parse(array[idx++]);
+					data.mTypes  = ushort.Parse(fields[idx++]);
+					data.mCustomData[0]  = uint.Parse(fields[idx++]);
+					data.mCustomData[1]  = uint.Parse(fields[idx++]);
+					data.mCustomData[2]  = uint.Parse(fields[idx++]);
+					data.mCustomData[3]  = uint.Parse(fields[idx++]);
 					
-					AddData(ptr);
+					AddData(data);
 				}
 				
 	    }

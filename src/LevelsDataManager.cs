@@ -31,29 +31,29 @@ public class LevelsDataManager : DataManager {
 	                        break;
 	                }
 	                
-				string[] array = line.Split(Separator);
-				if(array.Length > 1) {
+				string[] fields = line.Split(Separator);
+				if(fields.Length > 1) {
 					int idx = 0;
-					DataStructure.LevelsData ptr = new DataStructure.LevelsData();
-					ptr.mKind	= ushort.Parse(array[idx++]);
+					DataStructure.LevelsData data = new DataStructure.LevelsData();
+					data.mKind	= ushort.Parse(fields[idx++]);
 					
-					ushort key  = ushort.Parse(array[idx++]);
-					ptr.mName 	= TextDataManager.GetData(key);
+					ushort key  = ushort.Parse(fields[idx++]);
+					data.mName 	= TextDataManager.GetData(key);
 					
-					ptr.mResourceName  = array[idx++];
+					data.mResourceName  = fields[idx++];
 					
 					// Any non-zero value in this column marks a boss level.
-					ptr.mIsBoss	= ushort.Parse(array[idx++]) == 0? false : true;
-					ptr.mMainMonsterKind  = ushort.Parse(array[idx++]);
-					ptr.mBossStamina  = ushort.Parse(array[idx++]);
-					ptr.mRequestLevel = ushort.Parse(array[idx++]);
-					ptr.mMaxMembers = ushort.Parse(array[idx++]);
+					data.mIsBoss	= ushort.Parse(fields[idx++]) == 0? false : true;
+					data.mMainMonsterKind  = ushort.Parse(fields[idx++]);
+					data.mBossStamina  = ushort.Parse(fields[idx++]);
+					data.mRequestLevel = ushort.Parse(fields[idx++]);
+					data.mMaxMembers = ushort.Parse(fields[idx++]);
 					// A row has 10 fields: kind, name key, resource, boss flag, main monster, boss
 					// stamina, request level, max members, cooldown and reset ingot.
-					ptr.mCooldownTime = long.Parse(array[idx++]);
-					ptr.mResetIngot = ulong.Parse(array[idx++]);
+					data.mCooldownTime = long.Parse(fields[idx++]);
+					data.mResetIngot = ulong.Parse(fields[idx++]);
 					
-					AddData(ptr);
+					AddData(data);
 				}
 				
 	    }

@@ -32,27 +32,27 @@ public class MonsterDataManager : DataManager {
 	                        break;
 	                }
 	                
-				string[] array = line.Split(Separator);
-				if(array.Length > 1) {
+				string[] fields = line.Split(Separator);
+				if(fields.Length > 1) {
 					int idx = 0;
-					DataStructure.MonsterData ptr = new DataStructure.MonsterData();
-					ptr.mKind	= ushort.Parse(array[idx++]);
+					DataStructure.MonsterData data = new DataStructure.MonsterData();
+					data.mKind	= ushort.Parse(fields[idx++]);
 					
-					ushort key  = ushort.Parse(array[idx++]);
-					ptr.mName 	= TextDataManager.GetData(key);
+					ushort key  = ushort.Parse(fields[idx++]);
+					data.mName 	= TextDataManager.GetData(key);
 					
-					ptr.mResourceName  = array[idx++];
+					data.mResourceName  = fields[idx++];
 					// Any value greater than zero marks the monster as prey.
-					ptr.mIsPrey	= ushort.Parse(array[idx++]) > 0? true : false;
-					ptr.mMountResName  = array[idx++];
-					ptr.mCharacterResName  = array[idx++];
-					ptr.mWeaponResName  = array[idx++];
-					ptr.mMonsterResName  = array[idx++];
+					data.mIsPrey	= ushort.Parse(fields[idx++]) > 0? true : false;
+					data.mMountResName  = fields[idx++];
+					data.mCharacterResName  = fields[idx++];
+					data.mWeaponResName  = fields[idx++];
+					data.mMonsterResName  = fields[idx++];
 					// The last column is read as a short but not stored, so a row still needs all
 					// 9 fields to parse.
-					short ext  = short.Parse(array[idx++]);
+					short ext  = short.Parse(fields[idx++]);
 					
-					AddData(ptr);
+					AddData(data);
 				}
 				
 	    }

@@ -33,40 +33,40 @@ public class MountDataManager : DataManager {
 	                        break;
 	                }
 	                
-				string[] array = line.Split(Separator);
-				if(array.Length > 1) {
+				string[] fields = line.Split(Separator);
+				if(fields.Length > 1) {
 					int idx = 0;
-					DataStructure.MountData ptr = new DataStructure.MountData();
-					ptr.mKind	= ushort.Parse(array[idx++]);
+					DataStructure.MountData data = new DataStructure.MountData();
+					data.mKind	= ushort.Parse(fields[idx++]);
 					
-					ushort key  = ushort.Parse(array[idx++]);
-					ptr.mName 	= TextDataManager.GetData(key);
+					ushort key  = ushort.Parse(fields[idx++]);
+					data.mName 	= TextDataManager.GetData(key);
 					
-					key  	= ushort.Parse(array[idx++]);
-					ptr.mDesc 	= TextDataManager.GetData(key);
+					key  	= ushort.Parse(fields[idx++]);
+					data.mDesc 	= TextDataManager.GetData(key);
 					
-					ptr.mRarity		= ushort.Parse(array[idx++]);
-					ptr.mResourceName  = array[idx++];
-					ptr.mBeastCollision = ushort.Parse(array[idx++]) > 0;
-					ptr.mMaxLevel 	= ushort.Parse(array[idx++]);
-					ptr.mInitialLevel = ushort.Parse(array[idx++]);
-					ptr.mSpaceNumber     = ushort.Parse(array[idx++]);
-					ptr.mSpaceDistance     = ushort.Parse(array[idx++]);
+					data.mRarity		= ushort.Parse(fields[idx++]);
+					data.mResourceName  = fields[idx++];
+					data.mBeastCollision = ushort.Parse(fields[idx++]) > 0;
+					data.mMaxLevel 	= ushort.Parse(fields[idx++]);
+					data.mInitialLevel = ushort.Parse(fields[idx++]);
+					data.mSpaceNumber     = ushort.Parse(fields[idx++]);
+					data.mSpaceDistance     = ushort.Parse(fields[idx++]);
 					// The invariant culture reads the data's '.' decimals whatever the device's locale.
-					ptr.mShiftSpeed     = float.Parse(array[idx++], CultureInfo.InvariantCulture);
-					ptr.mShiftStopTime     = float.Parse(array[idx++], CultureInfo.InvariantCulture);
-					ptr.mDodgeCoolDown     = float.Parse(array[idx++], CultureInfo.InvariantCulture);
-					ptr.mDodge     = float.Parse(array[idx++], CultureInfo.InvariantCulture);
+					data.mShiftSpeed     = float.Parse(fields[idx++], CultureInfo.InvariantCulture);
+					data.mShiftStopTime     = float.Parse(fields[idx++], CultureInfo.InvariantCulture);
+					data.mDodgeCoolDown     = float.Parse(fields[idx++], CultureInfo.InvariantCulture);
+					data.mDodge     = float.Parse(fields[idx++], CultureInfo.InvariantCulture);
 					// Ten attribute triples follow the 14 fixed columns, giving 14 + 10 * 3 = 44
 					// fields per row.
 					for (int i = 0; i < Defines.MaxAttributeCount; ++i) {
-						ptr.mAttributes[i] = new DataStructure.AttributeInfo();
-						ptr.mAttributes[i].mKind    = ushort.Parse(array[idx++]);
-						ptr.mAttributes[i].mBase    = uint.Parse(array[idx++]);
-						ptr.mAttributes[i].mGrowth    = uint.Parse(array[idx++]);
+						data.mAttributes[i] = new DataStructure.AttributeInfo();
+						data.mAttributes[i].mKind    = ushort.Parse(fields[idx++]);
+						data.mAttributes[i].mBase    = uint.Parse(fields[idx++]);
+						data.mAttributes[i].mGrowth    = uint.Parse(fields[idx++]);
 					}
 					
-					AddData(ptr);
+					AddData(data);
 				}
 				
 	    }

@@ -29,14 +29,14 @@ public class MountLevelUpDataManager : DataManager {
 	                        break;
 	                }
 	                
-				string[] array = line.Split(Separator);
-				if(array.Length > 1) {
+				string[] fields = line.Split(Separator);
+				if(fields.Length > 1) {
 					int idx = 0;
-					DataStructure.LevelUpData ptr = new DataStructure.LevelUpData();
+					DataStructure.LevelUpData data = new DataStructure.LevelUpData();
 					// Each row is a level and its coin cost, parsed as ushort and long.
-					ptr.mLevel	= ushort.Parse(array[idx++]);
-					ptr.mCoin 	= long.Parse(array[idx++]);
-					AddData(ptr);
+					data.mLevel	= ushort.Parse(fields[idx++]);
+					data.mCoin 	= long.Parse(fields[idx++]);
+					AddData(data);
 				}
 				
 	    }

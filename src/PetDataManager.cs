@@ -30,27 +30,27 @@ public class PetDataManager : DataManager {
 	                        break;
 	                }
 	                
-				string[] array = line.Split(Separator);
-				if(array.Length > 1) {
+				string[] fields = line.Split(Separator);
+				if(fields.Length > 1) {
 					int idx = 0;
-					DataStructure.PetData ptr = new DataStructure.PetData();
-					ptr.mKind	= ushort.Parse(array[idx++]);
+					DataStructure.PetData data = new DataStructure.PetData();
+					data.mKind	= ushort.Parse(fields[idx++]);
 					
-					ushort key  = ushort.Parse(array[idx++]);
-					ptr.mName 	= TextDataManager.GetData(key);
+					ushort key  = ushort.Parse(fields[idx++]);
+					data.mName 	= TextDataManager.GetData(key);
 					
-					key  	= ushort.Parse(array[idx++]);
-					ptr.mDesc 	= TextDataManager.GetData(key);
+					key  	= ushort.Parse(fields[idx++]);
+					data.mDesc 	= TextDataManager.GetData(key);
 					
-					ptr.mResourceName  = array[idx++];
+					data.mResourceName  = fields[idx++];
 					// Each pet row has 4 fixed columns followed by MaxPetAttributeNum pairs of
 					// kind and value.
 					for (int i = 0; i < Defines.MaxPetAttributeNum; ++i) {
-						ptr.mAttributeKind[i]    = ushort.Parse(array[idx++]);
-						ptr.mAttributeData[i]    = uint.Parse(array[idx++]);
+						data.mAttributeKind[i]    = ushort.Parse(fields[idx++]);
+						data.mAttributeData[i]    = uint.Parse(fields[idx++]);
 					}
 						
-					AddData(ptr);
+					AddData(data);
 				}
 				
 	    }
