@@ -20,7 +20,7 @@ public class Blind :SingletonMonoBehavior<Blind>
     {
         // The overlay starts at three times its size and shrinks to normal over one second.
         gameObject.transform.localScale = new Vector3(3.0f, 3.0f, 0.0f);
-        TweenScale tws = TweenScale.Begin(gameObject, 1.0f, new Vector3(1.0f, 1.0f, 1.0f));
+        TweenScale.Begin(gameObject, 1.0f, new Vector3(1.0f, 1.0f, 1.0f));
         length = FallOffDuration;
     }
 

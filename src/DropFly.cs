@@ -69,11 +69,11 @@ public class DropFly : MonoBehaviour
 
     IEnumerable StateDrop()
     {
-        int c = 0;
+        int landings = 0;
         bool animating = true;
       
-        Vector2 altitute = transform.localPosition;          // focusing point
-        Vector2 endPos = altitute + DropOffset;
+        Vector2 position = transform.localPosition;          // focusing point
+        Vector2 endPos = position + DropOffset;
 
         // Starting speed chosen so that under gravity the drop covers DropOffset in DropDuration;
         // with a zero offset it starts at 800 upward and falls back after 0.8 s.
@@ -95,7 +95,7 @@ public class DropFly : MonoBehaviour
         while( animating )
         {
             float timeslice = Time.deltaTime;
-            altitute = altitute + speed * timeslice + Gravity * timeslice * timeslice * 0.5f;
+            position = position + speed * timeslice + Gravity * timeslice * timeslice * 0.5f;
             speed += Gravity * timeslice;
 
             if( firstTime )
@@ -106,7 +106,7 @@ public class DropFly : MonoBehaviour
 
             // Landing check: at or below the end height while moving down. Each bounce keeps 40%
             // of the speed, and the pickup stops on the landing after NumStutters bounces.
-            if( altitute.y <= endPos.y && speed.y < 0 )
+            if( position.y <= endPos.y && speed.y < 0 )
             {
                 if( firstTime )
                 {
@@ -115,10 +115,10 @@ public class DropFly : MonoBehaviour
                     rotate = endRotate;
                 }
 
-                altitute.y = endPos.y;
+                position.y = endPos.y;
 
-                ++c;
-                if( c > NumStutters )
+                ++landings;
+                if( landings > NumStutters )
                 {
                     animating = false;
                 }
@@ -128,7 +128,7 @@ public class DropFly : MonoBehaviour
                 }
             }
 
-            transform.localPosition = altitute;
+            transform.localPosition = position;
 
             // Scaling X by the cosine of the angle fakes a spin around the vertical axis; -270°
             // gives cos 0, which renders as a thin edge.
@@ -149,14 +149,14 @@ public class DropFly : MonoBehaviour
 
         float time = 0.0f;
 
-        Vector2 altitute = transform.localPosition; // focusing point
+        Vector2 position = transform.localPosition; // focusing point
         Vector2 endPos = TargetPostion;
         // Flight time comes from distance over average speed; 1500 units takes one second. A zero
         // distance divides by zero here.
-        float duration = ( endPos - altitute ).magnitude / FlyAvgSpeed;
+        float duration = ( endPos - position ).magnitude / FlyAvgSpeed;
         // Starting velocity is solved so that the constant acceleration lands exactly on endPos at
         // the end of duration.
-        Vector2 speed = ( endPos - altitute - 0.5f * FlyAcceleration * duration * duration ) / duration;
+        Vector2 speed = ( endPos - position - 0.5f * FlyAcceleration * duration * duration ) / duration;
 
         // scale
         float scale = transform.localScale.x;
@@ -165,14 +165,14 @@ public class DropFly : MonoBehaviour
         
         // rotate
         float rotate = 0.0f;
-        float endRotate = ( endPos.x < altitute.x ) ? -FlyEndlRotate : FlyEndlRotate;
+        float endRotate = ( endPos.x < position.x ) ? -FlyEndlRotate : FlyEndlRotate;
         float rotateSpeed = ( endRotate - rotate ) / duration;
 
         while( animating )
         {
             float timeslice = Time.deltaTime;
             time += timeslice;
-            altitute = altitute + speed * timeslice + FlyAcceleration * timeslice * timeslice * 0.5f;
+            position = position + speed * timeslice + FlyAcceleration * timeslice * timeslice * 0.5f;
             speed += FlyAcceleration * timeslice;
 
             scale += scaleSpeed * timeslice;
@@ -181,13 +181,13 @@ public class DropFly : MonoBehaviour
             if( time >= duration )
             {
                 // Snapping to the final values removes the overshoot left by the frame step.
-                altitute = endPos;
+                position = endPos;
                 scale = endScale;
                 rotate = endRotate;
                 animating = false;
             }
 
-            transform.localPosition = altitute;
+            transform.localPosition = position;
 
             float realScaleX = scale * Mathf.Cos( rotate * Mathf.Deg2Rad );
             transform.localScale = new Vector3( realScaleX, scale, 1.0f );

@@ -14,7 +14,7 @@ public class GamePostProcess : MonoBehaviour
         mMaterial = new Material(Setup.PostProcessShader);
     }
 
-    private void OnRenderImage(RenderTexture res, RenderTexture target)
+    private void OnRenderImage(RenderTexture source, RenderTexture target)
     {
         mMaterial.SetVector("_LightingParams", Setup.Lighting);
         // The incoming source is ignored; the image always comes from Setup.CameraTexture.

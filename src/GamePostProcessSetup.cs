@@ -29,12 +29,12 @@ public class GamePostProcessSetup : MonoBehaviour
 		base.GetComponent<Camera>().targetTexture = this.mRenderTexture;
 		this.mRenderTexture.filterMode = FilterMode.Point;
 		this.mRenderTexture.generateMips = false;
-		GameObject gameObject = new GameObject("_PostProcess", new Type[]
+		GameObject postProcessObject = new GameObject("_PostProcess", new Type[]
 		{
 			typeof(Camera),
 			typeof(GamePostProcess)
 		});
-		this.mPostProcess = gameObject.GetComponent<GamePostProcess>();
+		this.mPostProcess = postProcessObject.GetComponent<GamePostProcess>();
 		this.mPostProcess.Setup = this;
 	}
 
@@ -43,18 +43,18 @@ public class GamePostProcessSetup : MonoBehaviour
 		// Over Transition seconds x eases from 1.3 to 1 while shaded, or from 1 to 1.3 while lit;
 		// for example 0.25 seconds into a 0.5 second transition gives x = 1.15.
 		this.mTimer += Time.deltaTime;
-		float num = 1f;
+		float progress = 1f;
 		if (this.mTimer < this.Transition)
 		{
-			num = this.mTimer / this.Transition;
+			progress = this.mTimer / this.Transition;
 		}
 		if (this.mShaded)
 		{
-			this.mLighting.x = 1.3f * (1f - num) + 1f * num;
+			this.mLighting.x = 1.3f * (1f - progress) + 1f * progress;
 		}
 		else
 		{
-			this.mLighting.x = 1f * (1f - num) + 1.3f * num;
+			this.mLighting.x = 1f * (1f - progress) + 1.3f * progress;
 		}
 		// The timer restarts at each switch between shaded and lit, which starts the next
 		// transition.
