@@ -28,7 +28,7 @@ public class             FloatText : MonoBehaviour
 
         // This is the bonus as a whole number: total minus truncated base. In the example it is
         // 200 - 100 = 100.
-        float fraction = damage - intBaseDamage;
+        float bonus = damage - intBaseDamage;
 
         //新建Float
         GameObject damageText = UnityEngine.Object.Instantiate(mFloatTextAtom.gameObject) as GameObject;
@@ -49,7 +49,7 @@ public class             FloatText : MonoBehaviour
 
             // The count shown is one more than comboCount.
             comboCountLabel.text = (comboCount+1).ToString() + "";
-            comboTextLabel.text = "+" + fraction.ToString();
+            comboTextLabel.text = "+" + bonus.ToString();
         }
     }
 

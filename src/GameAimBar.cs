@@ -59,11 +59,10 @@ public class GameAimBar : MonoBehaviour
 			{
 				mGlow.gameObject.SetActive(true);
 				
-				TweenAlpha[] ds = mGlow.GetComponents<TweenAlpha>();
-				foreach(TweenAlpha d in ds)
+				foreach(TweenAlpha fade in mGlow.GetComponents<TweenAlpha>())
 				{
-					d.ResetToBeginning();
-					d.PlayForward();
+					fade.ResetToBeginning();
+					fade.PlayForward();
 				}
 			}
 		}

@@ -82,8 +82,8 @@ public class MilestoneMeter : MonoBehaviour
             }
             // Moves linearly from the displayed score to the target score over ScoreChangeDuration
             // seconds.
-            int s = scoreBeg + (int)((score - scoreBeg) * t);
-            SetCurrentScore((short)s);
+            int shownScore = scoreBeg + (int)((score - scoreBeg) * t);
+            SetCurrentScore((short)shownScore);
             yield return StateMachine.InnerState.OnUpdate;
         }
         mCurrentScore = score;

@@ -114,10 +114,10 @@ public class ScoreRating : MonoBehaviour
     {
         GameObject go = Instantiate(Resources.Load("Objects/Game/Environment/ScoreRating")) as GameObject;
         
-        ScoreRating dr = go.GetComponent<ScoreRating>();
+        ScoreRating rating = go.GetComponent<ScoreRating>();
 
-        GameUtility.SetParent(dr.transform, parent);
-        dr.Initialize(score);
+        GameUtility.SetParent(rating.transform, parent);
+        rating.Initialize(score);
     }
     #endregion
 }

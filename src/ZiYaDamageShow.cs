@@ -27,7 +27,7 @@ public class ZiYaDamageShow : MonoBehaviour
 			// A zero mArrow means no skill, so no skill lookup is made.
 			if(shootInfo.mArrow != 0)
 			{
-				SkillData skillData = SkillDataManager.GetData((ushort)shootInfo.mArrow);
+				SkillData skillData = SkillDataManager.GetData(shootInfo.mArrow);
 				if(skillData.mSubTypes == (int)SkillDataManager.SubType.ShakeArrow)
 				{
 					isMagic = true;
