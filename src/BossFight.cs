@@ -118,7 +118,7 @@ public class BossFight : MonoBehaviour
 
 		NetPacket packet = new NetPacket();
 		packet.Push((UInt16)(UserMessage.SquadCreate));
-		packet.Push((UInt16)(levelsData.mKind));
+		packet.Push(levelsData.mKind);
 		packet.UpdateHeader();
 		mForwardServer.Send(packet);
 	}
@@ -127,7 +127,7 @@ public class BossFight : MonoBehaviour
 	{
 		NetPacket packet = new NetPacket();
 		packet.Push((UInt16)(UserMessage.SquadJoin));
-		packet.Push((UInt16)(levelsData.mKind));
+		packet.Push(levelsData.mKind);
 		packet.UpdateHeader();
 		mForwardServer.Send(packet);
 	}

@@ -368,12 +368,12 @@ public class Result : MonoBehaviour {
 	/// <summary>
 	/// A single effect instance is created on first use and reused on every later call.
 	/// </summary>
-	public void PlayStarEffect(Transform tans) {
+	public void PlayStarEffect(Transform target) {
     if (mParticleEffect == null) {
       mParticleEffect = Instantiate(ParticleEffectTemplate) as GameObject;
     }
     mParticleEffect.SetActive(true);
-    mParticleEffect.transform.GetChild(0).localPosition = tans.position;
+    mParticleEffect.transform.GetChild(0).localPosition = target.position;
     foreach (ParticleSystem ps in mParticleEffect.transform.Find("PS").GetComponentsInChildren<ParticleSystem>()) {
       ps.Play();
     }

@@ -8,6 +8,6 @@ public class ResultBossDamage : MonoBehaviour {
     Name.text = damage.mName;
     // The percentage uses integer division and truncates: 250 of 1000 shows 25%. A zero total
     // shows 0% and avoids dividing by zero.
-    Damage.text = damage.mDamage.ToString() + " (" + (uint)(totalDamage == 0 ? 0 : (damage.mDamage * 100 / totalDamage)) + "%)";
+    Damage.text = damage.mDamage.ToString() + " (" + (totalDamage == 0 ? 0 : (damage.mDamage * 100 / totalDamage)) + "%)";
   }
 }

@@ -116,7 +116,7 @@ public class ResultLootInfo : MonoBehaviour
 
 			TweenPosition	tp = TweenPosition.Begin (item.gameObject, 
 			                                          0.5f,
-			                                          item.transform.localPosition - new Vector3 (400, 0, 0)) as TweenPosition;
+			                                          item.transform.localPosition - new Vector3 (400, 0, 0));
 			tp.method = UITweener.Method.BounceIn;
 			TweenAlpha.Begin (item.gameObject, 0.5f, 1.0f);
 
@@ -127,10 +127,10 @@ public class ResultLootInfo : MonoBehaviour
 		Total.transform.localPosition += new Vector3 (400, 0, 0);
 		Total.GetComponent<UIRect>().alpha = 0;
 		
-		TweenPosition tp2 = TweenPosition.Begin (Total.gameObject,
+		TweenPosition totalTween = TweenPosition.Begin (Total.gameObject,
 		                                          0.5f,
-		                                          Total.transform.localPosition - new Vector3 (400, 0, 0)) as TweenPosition;
-		tp2.method = UITweener.Method.BounceIn;
+		                                          Total.transform.localPosition - new Vector3 (400, 0, 0));
+		totalTween.method = UITweener.Method.BounceIn;
 		TweenAlpha.Begin (Total.gameObject, 0.5f, 1.0f);
 	}
 

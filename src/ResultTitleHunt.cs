@@ -16,13 +16,13 @@ public class ResultTitleHunt : MonoBehaviour
     private int mCurrentMilestone;
     private float AnimLength = 0.3f;
     private StateMachine mStateMachine = new StateMachine();
-    private StateMachine mStateMachine2 = new StateMachine();
+    private StateMachine mStarStateMachine = new StateMachine();
     private List<int> mMilestoneScores = new List<int>();
     
     void Update()
     {
         mStateMachine.Update();
-        mStateMachine2.Update();
+        mStarStateMachine.Update();
     }
 
     public void SetMilestones(short milestones, short[] milestoneScores)
@@ -80,7 +80,7 @@ public class ResultTitleHunt : MonoBehaviour
         // later frames.
         if (score >= mMilestoneScores[mCurrentMilestone])
         {
-            mStateMachine2.PushState(StateStarGain(mCurrentMilestone, result));
+            mStarStateMachine.PushState(StateStarGain(mCurrentMilestone, result));
             ++mCurrentMilestone;
         }
     }
