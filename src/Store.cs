@@ -115,19 +115,19 @@ public class Store : MonoBehaviour
                     // data.mType selects the costume slot: 0 character, 1 mount, 2 weapon. The
                     // sub-list for that slot is drawn before the detail panel opens over it.
                     DataStructure.CostumeData data = CostumeDataManager.GetData(mJumpedKind);
-                    if (data.mType == 0)
+                    if (data.mType == (int)CostumeDataManager.Type.Character)
                     {
                         // The three arguments exist only to match the title-item callback
                         // signature and are ignored.
                         RefreshCostumeCharacter(false, false, 0);
                         equipped = mJumpedKind == LocalUser.Instance.GetAccount().mPlayerInfo.mCostumeCharacter;
                     }
-                    else if (data.mType == 1)
+                    else if (data.mType == (int)CostumeDataManager.Type.Mount)
                     {
                         RefreshCostumeMount(false, false, 0);
                         equipped = mJumpedKind == LocalUser.Instance.GetAccount().mPlayerInfo.mCostumeMount;
                     }
-                    else if (data.mType == 2)
+                    else if (data.mType == (int)CostumeDataManager.Type.Weapon)
                     {
                         RefreshCostumeWeapon(false, false, 0);
                         equipped = mJumpedKind == LocalUser.Instance.GetAccount().mPlayerInfo.mCostumeWeapon;
@@ -281,7 +281,7 @@ public class Store : MonoBehaviour
         StoreList.Clear();
         StoreList.Resize(false);
 
-        Title.text = TextDataManager.GetData(50303);
+        Title.text = TextDataManager.GetData((ushort)Defines.TextKind.TEXT_UI_STORE_CHARACTER);
 
         var characterDatas = CharacterDataManager.GetDataList();
         foreach (var iter in characterDatas)
@@ -295,7 +295,7 @@ public class Store : MonoBehaviour
 
             // The displayed level is the account level capped at the character's max level.
             // Example: account level 40 with max 30 gives 30.
-            short dcurrentLevel = System.Math.Min((short)iter.Value.mMaxLevel, (short)LocalUser.Instance.GetAccount().mPlayerInfo.mCharacterLevel);
+            short displayedLevel = System.Math.Min((short)iter.Value.mMaxLevel, (short)LocalUser.Instance.GetAccount().mPlayerInfo.mCharacterLevel);
             short avatarLevel = 0;
             var avatarData = CharacterDataManager.GetAvatarDataOfKind(kind);
             if (avatarData != null)
@@ -304,7 +304,7 @@ public class Store : MonoBehaviour
                 // tier maxima 10, 20 and 30 at level 25 give avatarLevel 2.
                 for (int i = 0; i < avatarData.Count; ++i)
                 {
-                    if (dcurrentLevel > avatarData[i].mMaxLevel)
+                    if (displayedLevel > avatarData[i].mMaxLevel)
                     {
                         avatarLevel += 1;
                     }
@@ -314,7 +314,7 @@ public class Store : MonoBehaviour
             // without avatar data always gets "_1".
             string icon = "Icon_Char_" + iter.Value.mResourceName + "_" + (avatarLevel + 1);
             DataStructure.SaleData saleData = SaleDataManager.GetOnlySaleData(SaleDataManager.Type.Character, kind);
-            storeItem.Initialize(icon, hasItems, hasEquipped, saleData, dcurrentLevel, kind, true, OnStoreItemCharacterClicked);
+            storeItem.Initialize(icon, hasItems, hasEquipped, saleData, displayedLevel, kind, true, OnStoreItemCharacterClicked);
             // The last argument is true for even kinds and false for odd ones.
             storeItem.SetCharacterData(iter.Value.mMaxLevel, iter.Value.mRare, (kind % 2) == 0);
         }
@@ -359,7 +359,7 @@ public class Store : MonoBehaviour
         StoreList.Clear();
         StoreList.Resize(false);
 
-        Title.text = TextDataManager.GetData(50302);
+        Title.text = TextDataManager.GetData((ushort)Defines.TextKind.TEXT_UI_STORE_WEAPON);
 
         var weaponDatas = WeaponDataManager.GetDataList();
         foreach (var iter in weaponDatas)
@@ -632,7 +632,7 @@ public class Store : MonoBehaviour
 
     public void RefreshCoin()
     {
-        Title.text = TextDataManager.GetData(50306);
+        Title.text = TextDataManager.GetData((ushort)Defines.TextKind.TEXT_UI_STORE_COIN);
 
         StoreList.Clear();
         AvatarPanel.Hide();
@@ -656,7 +656,7 @@ public class Store : MonoBehaviour
 
     public void RefreshIngot()
     {
-        Title.text = TextDataManager.GetData(50307);
+        Title.text = TextDataManager.GetData((ushort)Defines.TextKind.TEXT_UI_STORE_INGOT);
 
         StoreList.Clear();
         AvatarPanel.Hide();
@@ -729,12 +729,12 @@ public class Store : MonoBehaviour
             ItemDetailPanel.AddAttribute(attributeInfo.mKind, value1, value2);
         }
 
-        int fightingPower = 0;
-        int attack = 0;
-        int defense = 0;
+        int hitPoints = 0;
+        int minAttack = 0;
+        int maxAttack = 0;
         // Only the character slot is filled, so the power shown is for this character alone.
-        GameUtility.CalcBasicsAttributes((ushort)kind, 0, 0, 0, 0, 0, 0, out attack, out defense, out fightingPower);
-        ItemDetailPanel.SetHpAttack(fightingPower, attack, defense);
+        GameUtility.CalcBasicsAttributes(kind, 0, 0, 0, 0, 0, 0, out minAttack, out maxAttack, out hitPoints);
+        ItemDetailPanel.SetHpAttack(hitPoints, minAttack, maxAttack);
         ItemDetailPanel.Show();
         AvatarPanel.SetCharacter(kind, (ushort)level);
     }
@@ -853,11 +853,11 @@ public class Store : MonoBehaviour
             }
         }
 
-        int fightingPower = 0;
-        int attack = 0;
-        int defense = 0;
-        GameUtility.CalcBasicsAttributes((ushort)0, (ushort)kind, 0, 0, 0, 0, 0, out attack, out defense, out fightingPower);
-        ItemDetailPanel.SetHpAttack(fightingPower, attack, defense);
+        int hitPoints = 0;
+        int minAttack = 0;
+        int maxAttack = 0;
+        GameUtility.CalcBasicsAttributes((ushort)0, kind, 0, 0, 0, 0, 0, out minAttack, out maxAttack, out hitPoints);
+        ItemDetailPanel.SetHpAttack(hitPoints, minAttack, maxAttack);
         ItemDetailPanel.Show();
         AvatarPanel.SetMount(kind);
     }
@@ -927,11 +927,11 @@ public class Store : MonoBehaviour
             ItemDetailPanel.AddAttribute(attributeInfo.mKind, value1, value2);
         }
 
-        int fightingPower = 0;
-        int attack = 0;
-        int defense = 0;
-        GameUtility.CalcBasicsAttributes((ushort)0, (ushort)0, (ushort)kind, 0, 0, 0, 0, out attack, out defense, out fightingPower);
-        ItemDetailPanel.SetHpAttack(fightingPower, attack, defense);
+        int hitPoints = 0;
+        int minAttack = 0;
+        int maxAttack = 0;
+        GameUtility.CalcBasicsAttributes((ushort)0, (ushort)0, kind, 0, 0, 0, 0, out minAttack, out maxAttack, out hitPoints);
+        ItemDetailPanel.SetHpAttack(hitPoints, minAttack, maxAttack);
         ItemDetailPanel.Show();
         AvatarPanel.SetWeapon(kind);
     }
@@ -942,15 +942,15 @@ public class Store : MonoBehaviour
         // A nonzero hidden value for the costume's slot means the costume is hidden. It sets the
         // initial state of the hide button.
         ushort hidden = 0;
-        if (costumeData.mType == 0)
+        if (costumeData.mType == (int)CostumeDataManager.Type.Character)
         {
             hidden = LocalUser.Instance.GetAccount().mPlayerInfo.mCostumeCharacterHidden;
         }
-        else if (costumeData.mType == 1)
+        else if (costumeData.mType == (int)CostumeDataManager.Type.Mount)
         {
             hidden = LocalUser.Instance.GetAccount().mPlayerInfo.mCostumeMountHidden;
         }
-        else if (costumeData.mType == 2)
+        else if (costumeData.mType == (int)CostumeDataManager.Type.Weapon)
         {
             hidden = LocalUser.Instance.GetAccount().mPlayerInfo.mCostumeWeaponHidden;
         }
@@ -995,25 +995,25 @@ public class Store : MonoBehaviour
             }
         }
 
-        int fightingPower = 0;
-        int attack = 0;
-        int defense = 0;
-        GameUtility.CalcBasicsAttributes((ushort)0, (ushort)0, (ushort)0, (ushort)kind, 0, 0, 0, out attack, out defense, out fightingPower);
-        ItemDetailPanel.SetHpAttack(fightingPower, attack, defense);
+        int hitPoints = 0;
+        int minAttack = 0;
+        int maxAttack = 0;
+        GameUtility.CalcBasicsAttributes((ushort)0, (ushort)0, (ushort)0, kind, 0, 0, 0, out minAttack, out maxAttack, out hitPoints);
+        ItemDetailPanel.SetHpAttack(hitPoints, minAttack, maxAttack);
         ItemDetailPanel.Show();
 
         // Only unequipped costumes are previewed on the avatar. An equipped one is already shown.
         if (!equipped)
         {
-            if (costumeData.mType == 0)
+            if (costumeData.mType == (int)CostumeDataManager.Type.Character)
             {
                 AvatarPanel.SetCostumeCharacter(kind, false);
             }
-            else if (costumeData.mType == 1)
+            else if (costumeData.mType == (int)CostumeDataManager.Type.Mount)
             {
                 AvatarPanel.SetCostumeMount(kind, false);
             }
-            else if (costumeData.mType == 2)
+            else if (costumeData.mType == (int)CostumeDataManager.Type.Weapon)
             {
                 AvatarPanel.SetCostumeWeapon(kind, false);
             }
@@ -1063,11 +1063,11 @@ public class Store : MonoBehaviour
             }
         }
 
-        int fightingPower = 0;
-        int attack = 0;
-        int defense = 0;
-        GameUtility.CalcBasicsAttributes((ushort)0, (ushort)0, (ushort)0, (ushort)0, (ushort)0, (ushort)0, (ushort)kind, out attack, out defense, out fightingPower);
-        ItemDetailPanel.SetHpAttack(fightingPower, attack, defense);
+        int hitPoints = 0;
+        int minAttack = 0;
+        int maxAttack = 0;
+        GameUtility.CalcBasicsAttributes((ushort)0, (ushort)0, (ushort)0, (ushort)0, (ushort)0, (ushort)0, kind, out minAttack, out maxAttack, out hitPoints);
+        ItemDetailPanel.SetHpAttack(hitPoints, minAttack, maxAttack);
         ItemDetailPanel.Show();
         AvatarPanel.SetPet(kind);
     }
@@ -1247,21 +1247,21 @@ public class Store : MonoBehaviour
 
         // Selecting the costume already in its slot sends kind 0, which takes it off. The equip
         // button therefore toggles.
-        if (data.mType == 0)
+        if (data.mType == (int)CostumeDataManager.Type.Character)
         {
             if (LocalUser.Instance.GetAccount().mPlayerInfo.mCostumeCharacter == kind)
             {
                 kind = 0;
             }
         }
-        else if (data.mType == 1)
+        else if (data.mType == (int)CostumeDataManager.Type.Mount)
         {
             if (LocalUser.Instance.GetAccount().mPlayerInfo.mCostumeMount == kind)
             {
                 kind = 0;
             }
         }
-        else if (data.mType == 2)
+        else if (data.mType == (int)CostumeDataManager.Type.Weapon)
         {
             if (LocalUser.Instance.GetAccount().mPlayerInfo.mCostumeWeapon == kind)
             {
@@ -1289,15 +1289,15 @@ public class Store : MonoBehaviour
     {
         ushort hidden = 0;
         DataStructure.CostumeData costumeData = CostumeDataManager.GetData(kind);
-        if (costumeData.mType == 0)
+        if (costumeData.mType == (int)CostumeDataManager.Type.Character)
         {
             hidden = LocalUser.Instance.GetAccount().mPlayerInfo.mCostumeCharacterHidden;
         }
-        else if(costumeData.mType == 1)
+        else if(costumeData.mType == (int)CostumeDataManager.Type.Mount)
         {
             hidden = LocalUser.Instance.GetAccount().mPlayerInfo.mCostumeMountHidden;
         }
-        else if (costumeData.mType == 2)
+        else if (costumeData.mType == (int)CostumeDataManager.Type.Weapon)
         {
             hidden = LocalUser.Instance.GetAccount().mPlayerInfo.mCostumeWeaponHidden;
         }
@@ -1358,14 +1358,14 @@ public class Store : MonoBehaviour
 
         // Skill type 1 maps to the combat item slot and type 2 to the arrow slot. OnMsgSkillSelect
         // uses the same mapping.
-        if (skillData.mType == 1)
+        if (skillData.mType == (int)SkillDataManager.Type.CombatItem)
         {
             if (LocalUser.Instance.GetAccount().mPlayerInfo.mCombatItem == kind)
             {
                 kind = 0;
             }
         }
-        else if (skillData.mType == 2)
+        else if (skillData.mType == (int)SkillDataManager.Type.Arrow)
         {
             if (LocalUser.Instance.GetAccount().mPlayerInfo.mArrow == kind)
             {
@@ -1415,8 +1415,8 @@ public class Store : MonoBehaviour
     {
         // The old selection is unmarked before the new kind is read and stored. The order matters,
         // because after the write the old kind is lost.
-        ushort oldS = LocalUser.Instance.GetAccount().mPlayerInfo.mCharacter;
-        StoreList.RefreshOwnership(oldS, true, false);
+        ushort old = LocalUser.Instance.GetAccount().mPlayerInfo.mCharacter;
+        StoreList.RefreshOwnership(old, true, false);
         ushort curr = br.ReadUInt16();
         LocalUser.Instance.GetAccount().mPlayerInfo.mCharacter = curr;
         StoreList.RefreshOwnership(curr, true, true);
@@ -1449,7 +1449,7 @@ public class Store : MonoBehaviour
         ushort kind = br.ReadUInt16();
 
         ushort old = 0;
-        if (type == 0)
+        if (type == (int)CostumeDataManager.Type.Character)
         {
             old = LocalUser.Instance.GetAccount().mPlayerInfo.mCostumeCharacter;
             StoreList.RefreshOwnership(old, true, false);
@@ -1465,7 +1465,7 @@ public class Store : MonoBehaviour
                 AvatarPanel.SetCostumeCharacter(kind, false);
             }
         }
-        else if (type == 1)
+        else if (type == (int)CostumeDataManager.Type.Mount)
         {
             old = LocalUser.Instance.GetAccount().mPlayerInfo.mCostumeMount;
             StoreList.RefreshOwnership(old, true, false);
@@ -1480,7 +1480,7 @@ public class Store : MonoBehaviour
                 AvatarPanel.SetCostumeMount(kind, false);
             }
         }
-        else if (type == 2)
+        else if (type == (int)CostumeDataManager.Type.Weapon)
         {
             old = LocalUser.Instance.GetAccount().mPlayerInfo.mCostumeWeapon;
             StoreList.RefreshOwnership(old, true, false);
@@ -1505,17 +1505,17 @@ public class Store : MonoBehaviour
     {
         ushort type = br.ReadUInt16();
         ushort onOff = br.ReadUInt16();
-        if (type == 0)
+        if (type == (int)CostumeDataManager.Type.Character)
         {
             LocalUser.Instance.GetAccount().mPlayerInfo.mCostumeCharacterHidden = onOff;
             AvatarPanel.SetCostumeCharacter(LocalUser.Instance.GetAccount().mPlayerInfo.mCostumeCharacter, onOff == 0 ? false : true);
         }
-        else if (type == 1)
+        else if (type == (int)CostumeDataManager.Type.Mount)
         {
             LocalUser.Instance.GetAccount().mPlayerInfo.mCostumeMountHidden = onOff;
             AvatarPanel.SetCostumeMount(LocalUser.Instance.GetAccount().mPlayerInfo.mCostumeMount, onOff == 0 ? false : true);
         }
-        else if (type == 2)
+        else if (type == (int)CostumeDataManager.Type.Weapon)
         {
             LocalUser.Instance.GetAccount().mPlayerInfo.mCostumeWeaponHidden = onOff;
             AvatarPanel.SetCostumeWeapon(LocalUser.Instance.GetAccount().mPlayerInfo.mCostumeWeapon, onOff == 0 ? false : true);
@@ -1547,13 +1547,13 @@ public class Store : MonoBehaviour
         ushort curr = br.ReadUInt16();
         DataStructure.SkillData skillData = SkillDataManager.GetData(curr);
         ushort old = 0;
-        if (skillType == 1)
+        if (skillType == (int)SkillDataManager.Type.CombatItem)
         {
             old = LocalUser.Instance.GetAccount().mPlayerInfo.mCombatItem;
             StoreList.RefreshOwnership(old, true, false);
             LocalUser.Instance.GetAccount().mPlayerInfo.mCombatItem = curr;
         }
-        else if (skillType == 2)
+        else if (skillType == (int)SkillDataManager.Type.Arrow)
         {
             old = LocalUser.Instance.GetAccount().mPlayerInfo.mArrow;
             StoreList.RefreshOwnership(old, true, false);

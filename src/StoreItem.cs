@@ -225,10 +225,10 @@ public class StoreItem : MonoBehaviour {
           PriceIcon.gameObject.SetActive(false);
           PriceMask.gameObject.SetActive(false);
         } else if (mPrice.mBossTicket != 0) {
-	  ushort score = 0;
-          // A boss kind with no entry leaves score at 0, so the tag reads "cost / 0".
-          LocalUser.Instance.GetBossTicket().TryGetValue(mPrice.mBossKind, out score);
-          PriceTag.text = mPrice.mBossTicket.ToString() + " / " + score.ToString();
+	  ushort bossTicket = 0;
+          // A boss kind with no entry leaves bossTicket at 0, so the tag reads "cost / 0".
+          LocalUser.Instance.GetBossTicket().TryGetValue(mPrice.mBossKind, out bossTicket);
+          PriceTag.text = mPrice.mBossTicket.ToString() + " / " + bossTicket.ToString();
           PriceCurrency.spriteName = "UIPrice_BossTicket";
 	  DataStructure.LevelsData data = LevelsDataManager.GetData(mPrice.mBossKind);
           GameUtility.SetIconSpriteName(PriceIcon, "Icon_Boss_" + data.mResourceName);

@@ -52,8 +52,7 @@ public class StoreList : MonoBehaviour {
   }
 
   public StoreItem AddItem() {
-    StoreItem ret = Grab();
-    return ret;
+    return Grab();
   }
 
   /// <summary>
@@ -115,7 +114,7 @@ public class StoreList : MonoBehaviour {
     UIPanel panel = Scroll.GetComponent<UIPanel>();
     float screenWidth = panel.width;
     float visibleL = panel.clipOffset.x - (screenWidth * 0.5f);
-    float visibleW = visibleL + panel.width;
+    float visibleR = visibleL + panel.width;
     int count = 0;
     foreach (StoreItem item in mActiveItems) {
       // Tiles are laid out alternating by row, so count modulo mNumRows picks the row; only tiles
@@ -123,7 +122,7 @@ public class StoreList : MonoBehaviour {
       if (count % mNumRows == 0) {
         float l = item.transform.localPosition.x - (Grid.cellWidth * 0.5f);
         float r = l + Grid.cellWidth;
-        if (l < visibleW && r > visibleL) {
+        if (l < visibleR && r > visibleL) {
           ClearItem(item, screenWidth);
         }
       }
@@ -138,7 +137,7 @@ public class StoreList : MonoBehaviour {
       if (count % mNumRows == 1) {
         float l = item.transform.localPosition.x - (Grid.cellWidth * 0.5f);
         float r = l + Grid.cellWidth;
-        if (l < visibleW && r > visibleL) {
+        if (l < visibleR && r > visibleL) {
           ClearItem(item, screenWidth);
         }
       }
