@@ -75,7 +75,7 @@ public class CharacterSelectController : MonoBehaviour {
 				{
 					NetPacket packet = new NetPacket();
 			        packet.Push((ushort)UserMessage.InitCharacterSelect);
-			        packet.Push((ushort)Defines.InitialCharacterMaleKind);
+			        packet.Push(Defines.InitialCharacterMaleKind);
 			        packet.Push(mCharacterSelect.GetName());
 			        packet.UpdateHeader();
 			        spManager.Send(packet);
@@ -89,7 +89,7 @@ public class CharacterSelectController : MonoBehaviour {
 				{
 					NetPacket packet = new NetPacket();
 			        packet.Push((ushort)UserMessage.InitCharacterSelect);
-			        packet.Push((ushort)Defines.InitialCharacterFemaleKind);
+			        packet.Push(Defines.InitialCharacterFemaleKind);
 			        packet.Push(mCharacterSelect.GetName());
 			        packet.UpdateHeader();
 			        spManager.Send(packet);

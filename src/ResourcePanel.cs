@@ -45,31 +45,31 @@ public class ResourcePanel : MonoBehaviour
 
 		ushort stamina = SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mStamina;
 		long countdown = 0L;
-		if (stamina < 10)
+		if (stamina < Defines.MaxStamina)
 		{
-			int defeciency = 10 - stamina;
+			int defeciency = Defines.MaxStamina - stamina;
 			long staminaConsumeTime = SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mStaminaConsumeTime;
 			long currentServerTime = SingletonMonoBehavior<NetworkManager>.Instance
 				.GetServerProxyManager(NetDefines.ServerType.Forward).GetServerRealTime();
 			long sinceConsumed = currentServerTime - staminaConsumeTime;
-			long divsor = sinceConsumed / 300L;
-			if (divsor > 0L)
+			long periods = sinceConsumed / Defines.StaminaRegenTime;
+			if (periods > 0L)
 			{
 				//Calculate stamina
-				int addStamina = divsor > 10L ? 10 : (int)divsor;
+				int addStamina = periods > Defines.MaxStamina ? Defines.MaxStamina : (int)periods;
 				if (addStamina >= defeciency)
-					stamina = 10;
+					stamina = Defines.MaxStamina;
 				else
 					stamina += (ushort)addStamina;
 			}
 
 			//Calculate stamina countdown
-			if (stamina != 10)
-				countdown = 300L - sinceConsumed % 300L;
+			if (stamina != Defines.MaxStamina)
+				countdown = Defines.StaminaRegenTime - sinceConsumed % Defines.StaminaRegenTime;
 		}
 		if (StaminaCountdown != null)
 		{
-			if (stamina >= 10)
+			if (stamina >= Defines.MaxStamina)
 				StaminaCountdown.text = string.Empty;
 			else
 				StaminaCountdown.text = ((int)(countdown / 60L)).ToString() + ":" + ((int)(countdown % 60L)).ToString("D2");
@@ -88,8 +88,8 @@ public class ResourcePanel : MonoBehaviour
 
 			if (mStaminaTweening && Stamina != null)
 			{
-				mStaminaTweening = TweenNumber(Stamina, (int)mStamina, 10, ref mTempStamina);
-				Stamina.text += "/" + 10;
+				mStaminaTweening = TweenNumber(Stamina, mStamina, 10, ref mTempStamina);
+				Stamina.text += "/" + Defines.MaxStamina;
 			}
 		}
 	}
@@ -99,7 +99,7 @@ public class ResourcePanel : MonoBehaviour
 		if (!Dynamic || !mInitialized)
 		{
 			if (Stamina != null)
-				Stamina.text = mStamina + "/" + 10;
+				Stamina.text = mStamina + "/" + Defines.MaxStamina;
 			if (Coin != null)
 				Coin.text = mCoin.ToString();
 			if (Ingot != null)
@@ -149,7 +149,7 @@ public class ResourcePanel : MonoBehaviour
 			HuntPoint.text = mHuntPoint.ToString();
 
 		if (BossStamina != null)
-			BossStamina.text = mBossStamina + "/" + 20;
+			BossStamina.text = mBossStamina + "/" + Defines.MaxBossStamina;
 
 		mShownChanges = mChanges;
 	}

@@ -404,11 +404,11 @@ public class Room : MonoBehaviour
             packet.Push((UInt16)UserMessage.SkillSelect);
             if (mRoomItemList.GetItemType() == SkillDataManager.Type.CombatItem)
             {
-                packet.Push((UInt16)1);
+                packet.Push((UInt16)SkillDataManager.Type.CombatItem);
             }
             else
             {
-                packet.Push((UInt16)2);
+                packet.Push((UInt16)SkillDataManager.Type.Arrow);
             }
             packet.Push(kind);
             packet.UpdateHeader();
@@ -442,12 +442,12 @@ public class Room : MonoBehaviour
         UInt16 type = br.ReadUInt16();
         UInt16 kind = br.ReadUInt16();
 
-        if (type == 1)
+        if (type == (int)SkillDataManager.Type.CombatItem)
         {
             LocalUser.Instance.GetAccount().mPlayerInfo.mCombatItem = kind;
             mRoomItemBar.SetCombatItemKind(kind);
         }
-        else if (type == 2)
+        else if (type == (int)SkillDataManager.Type.Arrow)
         {
             LocalUser.Instance.GetAccount().mPlayerInfo.mArrow = kind;
             mRoomItemBar.SetArrowKind(kind);

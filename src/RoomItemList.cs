@@ -102,7 +102,7 @@ public class RoomItemList
         TweenPosition tween = mGrid.GetComponent<TweenPosition>();
         // Starts the grid one row height per entry above its target, so it drops into place. For
         // example, 4 rows of 80 px start 320 px above to.y.
-        tween.from = new Vector3(0f, tween.to.y + ((float)length * mGrid.cellHeight), 0f);
+        tween.from = new Vector3(0f, tween.to.y + (length * mGrid.cellHeight), 0f);
         tween.ResetToBeginning();
         tween.PlayForward();
         tween.method = UITweener.Method.BounceIn;

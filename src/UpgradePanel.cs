@@ -195,12 +195,12 @@ public class UpgradePanel : MonoBehaviour
 		Character	character = (Character)SingletonMonoBehavior<LocalUser>.Instance.GetInventory().GetItem(Item.ItemType.IT_CHARACTER, SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mCharacter);
 		
 		Name.text = "英雄等级";
-		MaxLevel.text = "最大强化等级: " + (SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mLevel * 3) + "(军衔等级 x " + ((short)3.0) + ")";
+		MaxLevel.text = "最大强化等级: " + (SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mLevel * Defines.CharacterLevelPerLevel) + "(军衔等级 x " + Defines.CharacterLevelPerLevel + ")";
 		
 		ushort currentLevel = SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mCharacterLevel;
 		// The maxed-out cap is fixed at 60 and is separate from cData.mMaxLevel. The rank limit
 		// (rank level x 3) is enforced only when the button is clicked.
-		bool maxedOut = currentLevel >= 60;
+		bool maxedOut = currentLevel >= Defines.MaxCharacterLevel;
 		ushort maxLevel = cData.mMaxLevel;
 		
 		ClearAttributes();
@@ -210,7 +210,7 @@ public class UpgradePanel : MonoBehaviour
 		else
 			AddAttribute("LV:", currentLevel, -1);
 		
-		for(int i=0; i<10; ++i)
+		for(int i=0; i<Defines.MaxAttributeCount; ++i)
 		{
 			if(cData.mAttributes[i].mKind != 0)
 			{
@@ -228,7 +228,7 @@ public class UpgradePanel : MonoBehaviour
 				
 				// Attribute kind 1 also adds the character's base life on both sides, so the
 				// difference stays the same.
-				if(cData.mAttributes[i].mKind == 1)
+				if(cData.mAttributes[i].mKind == (int)Defines.AttributeType.AT_HP)
 				{
 					currentAttribute += (int)cData.mBaseLife;
 					nextAttribute += (int)cData.mBaseLife;
@@ -301,10 +301,10 @@ public class UpgradePanel : MonoBehaviour
 		// 장비 이름 및 최대 강화 레벨
 		
 		Name.text = "射术";
-		MaxLevel.text = "最大强化等级: " + (SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mLevel * 3) + "(军衔等级 x " + ((short)3.0) + ")";
+		MaxLevel.text = "最大强化等级: " + (SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mLevel * Defines.MasteryPerLevel) + "(军衔等级 x " + Defines.MasteryPerLevel + ")";
 		
 		ushort currentLevel = SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mMastery;
-		bool maxedOut = currentLevel >= 55;
+		bool maxedOut = currentLevel >= Defines.MaxMasteryLevel;
 		
 		ClearAttributes();
 		
@@ -368,10 +368,10 @@ public class UpgradePanel : MonoBehaviour
 		// 장비 이름 및 최대 강화 레벨
 		
 		Name.text = "技能";
-		MaxLevel.text = "最大强化等级: " + (SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mLevel * 1) + "(军衔等级 x " + ((short)1.0) + ")";
+		MaxLevel.text = "最大强化等级: " + (SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mLevel * Defines.SkillLevelPerLevel) + "(军衔等级 x " + Defines.SkillLevelPerLevel + ")";
 		
 		ushort currentLevel = SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mSkillLevel;
-		bool maxedOut = currentLevel >= 20;
+		bool maxedOut = currentLevel >= Defines.MaxSkillLevel;
 		
 		ClearAttributes();
 		
@@ -464,7 +464,7 @@ public class UpgradePanel : MonoBehaviour
 	{
 		// The rank limit is checked before coins, so a player who is short on both sees the rank
 		// message.
-		if(SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mCharacterLevel >= (SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mLevel * 3))
+		if(SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mCharacterLevel >= (SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mLevel * Defines.CharacterLevelPerLevel))
 		{
 			MessageBox.ShowLayout1("超出等级限制，需要更高的军衔等级。");
 		}
@@ -491,7 +491,7 @@ public class UpgradePanel : MonoBehaviour
 	
 	private void OnButtonUpgradeWeapon()
 	{
-		if(SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mMastery >= (SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mLevel * 3))
+		if(SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mMastery >= (SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mLevel * Defines.MasteryPerLevel))
 		{
 			MessageBox.ShowLayout1("超出等级限制，需要更高的军衔等级。");
 		}
@@ -517,7 +517,7 @@ public class UpgradePanel : MonoBehaviour
 	
 	private void OnButtonUpgradeSkill()
 	{
-		if(SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mSkillLevel >= (SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mLevel * 1))
+		if(SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mSkillLevel >= (SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mLevel * Defines.SkillLevelPerLevel))
 		{
 			MessageBox.ShowLayout1("超出等级限制，需要更高的军衔等级。");
 		}
