@@ -295,7 +295,7 @@ public class AccountDetails : MonoBehaviour
   public void OnButtonFriend()
   {
     // Contacts of every status count toward the 100-entry cap, not only friends.
-    if(LocalUser.ContactMgr.GetContacts().Count >= 100){
+    if(LocalUser.ContactMgr.GetContacts().Count >= Defines.MaxNumContacts){
       MessageBox.ShowLayout1("好友人数达到上限。");
       return;
     }

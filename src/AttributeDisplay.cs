@@ -98,7 +98,7 @@ public class AttributeDisplay : MonoBehaviour
 		yield return UtilityStates.Delay(0.1f);
 		TweenAlpha.Begin(To.gameObject, 0.2f, 0f);
 		// Saved before clearing, because the text is needed after the delay to update From.
-		string temp = To.text;
+		string nextValue = To.text;
 		
 		To.text = string.Empty;
 		
@@ -108,7 +108,7 @@ public class AttributeDisplay : MonoBehaviour
 		
 		yield return UtilityStates.Delay(0.1f);
 		
-		From.text = temp;
+		From.text = nextValue;
 		
 		TweenScale.Begin(From.gameObject, 0.1f, Vector3.one);
 	}

@@ -127,9 +127,9 @@ public class BossOverview : MonoBehaviour
 		GameObject[] monsters = GameUtility.MonsterAssetInstantiate(mLevelsData.mMainMonsterKind);
 
 		// Parent to avatar root
-		foreach (GameObject obj in monsters)
+		foreach (GameObject monster in monsters)
 		{
-			GameUtility.SetParent(obj.transform, AvatarRoot);
+			GameUtility.SetParent(monster.transform, AvatarRoot);
 		}
 	}
 

@@ -15,7 +15,7 @@ public class FriendPanel : MonoBehaviour
   public GameObject FriendRequestItemTemplate;
 
   TweenScale mClosing;
-  string mTempString;
+  string mRequestedName;
 
   float GridHeight = 178f;
   List<FriendRequestItem> mItems = new List<FriendRequestItem>();
@@ -87,7 +87,7 @@ public class FriendPanel : MonoBehaviour
       return;
     }
 
-    if(LocalUser.ContactMgr.GetContacts().Count >= 100){
+    if(LocalUser.ContactMgr.GetContacts().Count >= Defines.MaxNumContacts){
       MessageBox.ShowLayout1("好友人数达到上限。");
       return;
     }
@@ -109,7 +109,7 @@ public class FriendPanel : MonoBehaviour
     forward.Send(np);
 
     // Keeps the name so a "name not found" reply can report it and put it back in the input field.
-    mTempString = InputField.value;
+    mRequestedName = InputField.value;
     InputField.value = string.Empty;
   }
 
@@ -183,13 +183,13 @@ public class FriendPanel : MonoBehaviour
   {
     ErrorCode reason = (ErrorCode)br.ReadUInt16();
 
-    // Only the first reply after a send is used, because mTempString is cleared here; other error
+    // Only the first reply after a send is used, because mRequestedName is cleared here; other error
     // codes are ignored.
-    if(reason == ErrorCode.ContactNameNotExist && mTempString != null){
-      MessageBox.ShowLayout1(mTempString + "不存在。");
-      InputField.value = mTempString;
+    if(reason == ErrorCode.ContactNameNotExist && mRequestedName != null){
+      MessageBox.ShowLayout1(mRequestedName + "不存在。");
+      InputField.value = mRequestedName;
 
-      mTempString = null;
+      mRequestedName = null;
     }
   }
 

@@ -24,7 +24,7 @@ public class LeaderboardExplanation : MonoBehaviour
         {
             mInitialized = true;
 
-            Description.text = TextDataManager.GetData(50500);
+            Description.text = TextDataManager.GetData((ushort)Defines.TextKind.TEXT_DISTRICT_EXPLANATION);
 
             List<DistrictRewardDataManager.RewardData> data = DistrictRewardDataManager.GetDataList();
 
@@ -37,14 +37,14 @@ public class LeaderboardExplanation : MonoBehaviour
             {
                 curPos += width;
 
-                GameObject spin = Instantiate(SpanTemplate.gameObject) as GameObject;
-                GameUtility.SetParent(spin.transform, SpanTemplate.transform.parent);
+                GameObject spanObject = Instantiate(SpanTemplate.gameObject) as GameObject;
+                GameUtility.SetParent(spanObject.transform, SpanTemplate.transform.parent);
 
-                Vector3 vec = spin.transform.localPosition;
-                vec.x = curPos;
-                spin.transform.localPosition = vec;
+                Vector3 position = spanObject.transform.localPosition;
+                position.x = curPos;
+                spanObject.transform.localPosition = position;
 
-                UIWidget span = spin.GetComponent<UIWidget>();
+                UIWidget span = spanObject.GetComponent<UIWidget>();
                 span.width = (int)width;
                 span.transform.FindChild("Title").GetComponent<UILabel>().text = data[0].mSpans[i].mLower.ToString() + " ~ " + data[0].mSpans[i].mHigher.ToString() + "名";
 

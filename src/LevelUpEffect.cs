@@ -58,10 +58,10 @@ public class LevelUpEffect : MonoBehaviour
         GameObject go = Instantiate(FireworkTemplate) as GameObject;
         GameUtility.SetParent(go.transform, transform);
         // The template must have its UISpriteAnimation on its first child.
-        UISpriteAnimation anix = go.transform.GetChild(0).GetComponent<UISpriteAnimation>();
-        mFireworks.Add(anix);
+        UISpriteAnimation firework = go.transform.GetChild(0).GetComponent<UISpriteAnimation>();
+        mFireworks.Add(firework);
 
-        return anix;
+        return firework;
     }
 
     public static LevelUpEffect Show()

@@ -108,15 +108,15 @@ public class AccountList : MonoBehaviour
 
     var rank = LocalUser.District.GetRank();
     // The text ID counts down from 50316 by rank; rank 1 reads entry 50315.
-    DistrictName.text = TextDataManager.GetData((ushort)(50316 - rank)) + "战区";
+    DistrictName.text = TextDataManager.GetData((ushort)(Defines.TextKind.TEXT_DISTRICT_RANK_0 - rank)) + "战区";
     DistrictIcon.spriteName = "District_" + rank;
 
-    var friends = Leaderboard.GetDistrictPlayers();
+    var players = Leaderboard.GetDistrictPlayers();
     int index = 0;
 
     // Every row goes back to the pool first, so the rows shown are the new list's.
     foreach(AccountListItem item in mItems) item.gameObject.SetActive(false);
-    foreach(var account in friends){
+    foreach(var account in players){
       var newOne = Grab();
       newOne.Initialize(account, index + 1);
 
@@ -207,11 +207,11 @@ public class AccountList : MonoBehaviour
       // costume ID is nonzero.
       if(data.mCostume != 0 && index <= data.mCostumeOrder && rewardIndex < Rewards.Length){
         Rewards[rewardIndex].Icon.atlas = Resources.Load("Atlases/IconAtlas", typeof(UIAtlas)) as UIAtlas;
-        var costData = CostumeDataManager.GetData(data.mCostume);
-        if(costData != null){
-          if(costData.mType == 0) GameUtility.SetIconSpriteName(Rewards[rewardIndex].Icon, "Icon_Char_" + costData.mResourceName);
-          else if(costData.mType == 1) GameUtility.SetIconSpriteName(Rewards[rewardIndex].Icon, "Icon_Mount_" + costData.mResourceName);
-          else if(costData.mType == 2) GameUtility.SetIconSpriteName(Rewards[rewardIndex].Icon, "Icon_Weapon_" + costData.mResourceName);
+        var costumeData = CostumeDataManager.GetData(data.mCostume);
+        if(costumeData != null){
+          if(costumeData.mType == (int)CostumeDataManager.Type.Character) GameUtility.SetIconSpriteName(Rewards[rewardIndex].Icon, "Icon_Char_" + costumeData.mResourceName);
+          else if(costumeData.mType == (int)CostumeDataManager.Type.Mount) GameUtility.SetIconSpriteName(Rewards[rewardIndex].Icon, "Icon_Mount_" + costumeData.mResourceName);
+          else if(costumeData.mType == (int)CostumeDataManager.Type.Weapon) GameUtility.SetIconSpriteName(Rewards[rewardIndex].Icon, "Icon_Weapon_" + costumeData.mResourceName);
         }
 
         Rewards[rewardIndex].Text.text = "7天";

@@ -52,7 +52,7 @@ public class SceneVisual : MonoBehaviour
 				for(int i=0;i<Layer.mTexture.transform.childCount;i++)
 				{
 					float ScaleX = Layer.mTexture.transform.localScale.x;
-					float TexWidth = (float)Layer.mTexture.width;
+					float TexWidth = Layer.mTexture.width;
 					
 					Transform CTransform = Layer.mTexture.transform.GetChild(i);
 					

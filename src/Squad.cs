@@ -65,9 +65,9 @@ public class Squad : MonoBehaviour
 		GameObject[] monsters = GameUtility.MonsterAssetInstantiate(levelsData.mMainMonsterKind);
 
 		// Parent to avatar root
-		foreach (GameObject obj in monsters)
+		foreach (GameObject monster in monsters)
 		{
-			GameUtility.SetParent(obj.transform, AvatarRoot);
+			GameUtility.SetParent(monster.transform, AvatarRoot);
 		}
 	}
 
