@@ -103,11 +103,11 @@ public class StoreList : MonoBehaviour {
     }
 
     GameObject go = Instantiate(StoreItemTemplate) as GameObject;
-    StoreItem ret = go.GetComponent<StoreItem>();
+    StoreItem newItem = go.GetComponent<StoreItem>();
     go.SetActive(false);
-    GameUtility.SetParent(ret.transform, Grid.transform);
-    mItems.Add(ret);
-    return ret;
+    GameUtility.SetParent(newItem.transform, Grid.transform);
+    mItems.Add(newItem);
+    return newItem;
   }
 
   private IEnumerable StateClearing() {
