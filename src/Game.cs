@@ -300,7 +300,7 @@ public class Game : SingletonMonoBehavior<Game>
 		
 		NetPacket pack = new NetPacket();
 		
-		pack.Push((ushort)80);
+		pack.Push((ushort)UserMessage.LoadGame);
 		pack.UpdateHeader();
 		
 		ServerProxyManager forwardServer = SingletonMonoBehavior<NetworkManager>.Instance.GetServerProxyManager(NetDefines.ServerType.Forward);
@@ -332,11 +332,11 @@ public class Game : SingletonMonoBehavior<Game>
 	
 	public GameAlly GetAlly(short playerID)
 	{
-		GameAlly enemy = null;
+		GameAlly ally = null;
 		
-		mAllies.TryGetValue(playerID, out enemy);
+		mAllies.TryGetValue(playerID, out ally);
 		
-		return enemy;
+		return ally;
 	}
 	
 	public void Aiming(float percent, bool wave)
@@ -413,7 +413,7 @@ public class Game : SingletonMonoBehavior<Game>
 		{
 			ushort	arrowID = mChargeBar.IsUseArrow() ? LocalUser.Instance.GetAccount().mPlayerInfo.mArrow : (ushort)0;
 			
-			mPlayer.Aim((ushort)arrowID);
+			mPlayer.Aim(arrowID);
 			mWeaponBar.SetArrow(arrowID);
 			
 			NGUITools.PlaySound( Resources.Load("Sounds/wav/aiming") as AudioClip );
@@ -441,9 +441,9 @@ public class Game : SingletonMonoBehavior<Game>
 			// In hunt mode a fully charged shot always fires arrow 1000, and only that arrow gets
 			// a distanceAccProp of 160.
 			if(mType == GameType.GT_Hunt && mAiming == 1f)
-				arrowID = 1000;
+				arrowID = (ushort)Defines.HuntSkill.HS_SPLASH_ARROW;
 			
-			float distanceAccProp = arrowID == 1000 ? 160.0f : 0.0f;
+			float distanceAccProp = arrowID == (ushort)Defines.HuntSkill.HS_SPLASH_ARROW ? 160.0f : 0.0f;
 			
 			mPlayer.Shoot(arrowID, distanceAccProp);
 		}
@@ -461,7 +461,7 @@ public class Game : SingletonMonoBehavior<Game>
 		if(mType != GameType.GT_Hunt)
 			mPlayer.RequestUseItem(LocalUser.Instance.GetAccount().mPlayerInfo.mCombatItem);
 		else
-			mPlayer.RequestUseItem(1001);
+			mPlayer.RequestUseItem((ushort)Defines.HuntSkill.HS_ARROW_SHOWER);
 		
 		mCombatItemBar.UseItem();
 	}
@@ -772,7 +772,7 @@ public class Game : SingletonMonoBehavior<Game>
 				mDrops[dropID].Kill();
 			
 			// Only drop kind 0 heals. Other kinds are only removed.
-			if(dropKind == 0)
+			if(dropKind == (ushort)Defines.GameDrop.GD_HEALTH)
 			{
 				mPlayer.PickHealth(magnet);
 			}
@@ -1085,10 +1085,10 @@ public class Game : SingletonMonoBehavior<Game>
 			Vector2 offset = Vector2.zero;
 			
 			// Tilt of ±0.4 g saturates the horizontal offset at ±1686.
-			offset.x = Mathf.Clamp(-Input.acceleration.x / 0.4f, -1.0f, 1.0f) * 3372.0f * 0.5f;
+			offset.x = Mathf.Clamp(-Input.acceleration.x / Defines.HorAccelerationRange, -1.0f, 1.0f) * 3372.0f * 0.5f;
 			// Vertical tilt is centered at -0.75 and saturates within ±0.1 of it, giving up to
 			// ±341. For example, y = -0.8 gives -0.5 × 341 = -170.5.
-			offset.y = Mathf.Clamp((Input.acceleration.y - -0.75f) / 0.1f, -1.0f, 1.0f) * 682.0f * 0.5f;
+			offset.y = Mathf.Clamp((Input.acceleration.y - Defines.VerAccelerationCenter) / Defines.VerAccelerationRange, -1.0f, 1.0f) * 682.0f * 0.5f;
 			
 			mCamera.SetOffset(offset, false);
 		}

@@ -13,7 +13,7 @@ public class GamePlayer : MonoBehaviour
 	/// One slot per StateMachineType before SMT_COUNT; only the buff machine exists, which is why
 	/// the loops run to 1.
 	/// </summary>
-	private StateMachine[] mStateMachines = new StateMachine[1];
+	private StateMachine[] mStateMachines = new StateMachine[(int)StateMachineType.SMT_COUNT];
 	public enum PlayerState
 	{
 		PS_NONE,
@@ -53,7 +53,7 @@ public class GamePlayer : MonoBehaviour
 
 	private void Start()
 	{
-		for (int i = 0; i < 1; i++)
+		for (int i = 0; i < (int)StateMachineType.SMT_COUNT; i++)
 		{
 			this.mStateMachines[i] = new StateMachine();
 		}
@@ -61,32 +61,32 @@ public class GamePlayer : MonoBehaviour
 
 	public void Initialize()
 	{
-		DataStructure.CharacterData data = CharacterDataManager.GetData(SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mCharacter);
-		DataStructure.MountData data2 = MountDataManager.GetData(SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mMount);
-		DataStructure.WeaponData data3 = WeaponDataManager.GetData(SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mWeapon);
+		DataStructure.CharacterData character = CharacterDataManager.GetData(SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mCharacter);
+		DataStructure.MountData mount = MountDataManager.GetData(SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mMount);
+		DataStructure.WeaponData weapon = WeaponDataManager.GetData(SingletonMonoBehavior<LocalUser>.Instance.GetAccount().mPlayerInfo.mWeapon);
 		// Even character kinds are treated as female; this picks the death and body/head hit
 		// sounds below.
-		this.mIsFemale = (data.mKind % 2 == 0);
-		this.mSteadyTime = data3.mSteadyTime;
+		this.mIsFemale = (character.mKind % 2 == 0);
+		this.mSteadyTime = weapon.mSteadyTime;
 		this.mPlayerBase = base.gameObject.AddComponent<PlayerBase>();
 		// Hit sounds are added in layer order 0 to 3, so the list index matches the layer number.
 		this.mPlayerBase.mAudioDie = ((!this.mIsFemale) ? Resources.Load("Sounds/wav/male_die") : Resources.Load("Sounds/wav/female_die")) as AudioClip;
-		LayerSound layerSound = new LayerSound();
-		layerSound.mLayer = 0;
-		layerSound.mAudio = Resources.Load((!data2.mBeastCollision) ? "Sounds/wav/horse_hit_head" : "Sounds/wav/horse_hit_head") as AudioClip;
-		LayerSound layerSound2 = new LayerSound();
-		layerSound2.mLayer = 1;
-		layerSound2.mAudio = Resources.Load((!data2.mBeastCollision) ? "Sounds/wav/horse_hit_head" : "Sounds/wav/horse_hit_head") as AudioClip;
-		LayerSound layerSound3 = new LayerSound();
-		layerSound3.mLayer = 2;
-		layerSound3.mAudio = ((!this.mIsFemale) ? Resources.Load("Sounds/wav/male_hit_body") : Resources.Load("Sounds/wav/female_hit_body")) as AudioClip;
-		LayerSound layerSound4 = new LayerSound();
-		layerSound4.mLayer = 3;
-		layerSound4.mAudio = ((!this.mIsFemale) ? Resources.Load("Sounds/wav/male_hit_head") : Resources.Load("Sounds/wav/female_hit_head")) as AudioClip;
-		this.mPlayerBase.mAudioHits.Add(layerSound);
-		this.mPlayerBase.mAudioHits.Add(layerSound2);
-		this.mPlayerBase.mAudioHits.Add(layerSound3);
-		this.mPlayerBase.mAudioHits.Add(layerSound4);
+		LayerSound hitMountBody = new LayerSound();
+		hitMountBody.mLayer = (int)Defines.PlayerLayer.MOUNT_BODY;
+		hitMountBody.mAudio = Resources.Load((!mount.mBeastCollision) ? "Sounds/wav/horse_hit_head" : "Sounds/wav/horse_hit_head") as AudioClip;
+		LayerSound hitMountHead = new LayerSound();
+		hitMountHead.mLayer = (int)Defines.PlayerLayer.MOUNT_HEAD;
+		hitMountHead.mAudio = Resources.Load((!mount.mBeastCollision) ? "Sounds/wav/horse_hit_head" : "Sounds/wav/horse_hit_head") as AudioClip;
+		LayerSound hitBody = new LayerSound();
+		hitBody.mLayer = (int)Defines.PlayerLayer.CHARACTER_BODY;
+		hitBody.mAudio = ((!this.mIsFemale) ? Resources.Load("Sounds/wav/male_hit_body") : Resources.Load("Sounds/wav/female_hit_body")) as AudioClip;
+		LayerSound hitHead = new LayerSound();
+		hitHead.mLayer = (int)Defines.PlayerLayer.CHARACTER_HEAD;
+		hitHead.mAudio = ((!this.mIsFemale) ? Resources.Load("Sounds/wav/male_hit_head") : Resources.Load("Sounds/wav/female_hit_head")) as AudioClip;
+		this.mPlayerBase.mAudioHits.Add(hitMountBody);
+		this.mPlayerBase.mAudioHits.Add(hitMountHead);
+		this.mPlayerBase.mAudioHits.Add(hitBody);
+		this.mPlayerBase.mAudioHits.Add(hitHead);
 	}
 
 	public void SetStats(uint maxLife, float aimLength, float reloadLength)
@@ -149,7 +149,7 @@ public class GamePlayer : MonoBehaviour
 		{
 			this.UpdateReload();
 		}
-		for (int i = 0; i < 1; i++)
+		for (int i = 0; i < (int)StateMachineType.SMT_COUNT; i++)
 		{
 			this.mStateMachines[i].Update();
 		}
@@ -158,7 +158,7 @@ public class GamePlayer : MonoBehaviour
 	private void UpdateAim()
 	{
 		// An aim held longer than 12 seconds is released through the game as if the player let go.
-		if (Time.time - this.mStateTime > 12f)
+		if (Time.time - this.mStateTime > Defines.AUTO_SHOOT_TIME)
 		{
 			SingletonMonoBehavior<Game>.Instance.OnChargeRelease();
 			return;
@@ -191,7 +191,7 @@ public class GamePlayer : MonoBehaviour
 	private void RequestAim(ushort arrowKind)
 	{
 		NetPacket netPacket = new NetPacket();
-		netPacket.Push((ushort)81);
+		netPacket.Push((ushort)UserMessage.Aim);
 		netPacket.Push(arrowKind);
 		netPacket.UpdateHeader();
 		ServerProxyManager serverProxyManager = SingletonMonoBehavior<NetworkManager>.Instance.GetServerProxyManager(NetDefines.ServerType.Forward);
@@ -212,22 +212,21 @@ public class GamePlayer : MonoBehaviour
 		short hitPlayer = -1;
 		short part = -1;
 		Vector2 point = Vector2.zero;
-		List<short> list = new List<short>();
+		List<short> splashPlayers = new List<short>();
 		Collider[] overlapColliders = SingletonMonoBehavior<Game>.Instance.Camera.GetOverlapColliders(radius);
 		if (overlapColliders.Length > 0)
 		{
 			if (radius > 0f)
 			{
-				Collider[] array = overlapColliders;
-				for (int i = 0; i < array.Length; i++)
+				for (int i = 0; i < overlapColliders.Length; i++)
 				{
-					Collider collider = array[i];
+					Collider collider = overlapColliders[i];
 					// Each collider is assumed to sit two levels under its EnemyObject.
-					EnemyObject component = collider.transform.parent.parent.GetComponent<EnemyObject>();
-					GameEnemy target = component.Target;
-					if (!list.Contains((short)target.GetID()))
+					EnemyObject enemyObject = collider.transform.parent.parent.GetComponent<EnemyObject>();
+					GameEnemy target = enemyObject.Target;
+					if (!splashPlayers.Contains((short)target.GetID()))
 					{
-						list.Add((short)target.GetID());
+						splashPlayers.Add((short)target.GetID());
 					}
 				}
 			}
@@ -236,39 +235,38 @@ public class GamePlayer : MonoBehaviour
 				// Picks the collider on the highest panel depth; on equal depth the higher part
 				// value from HasCollision wins. The -100 seeds let any real depth win the first
 				// comparison.
-				int num = -100;
-				short num2 = -100;
-				Collider[] array2 = overlapColliders;
-				for (int j = 0; j < array2.Length; j++)
+				int bestDepth = -100;
+				short bestPart = -100;
+				for (int j = 0; j < overlapColliders.Length; j++)
 				{
-					Collider collider2 = array2[j];
-					EnemyObject component2 = collider2.transform.parent.parent.GetComponent<EnemyObject>();
-					GameEnemy target2 = component2.Target;
-					int depth = component2.GetComponent<UIPanel>().depth;
-					short num3 = component2.HasCollision(collider2.collider);
-					if (depth > num || (depth == num && num3 > num2))
+					Collider collider = overlapColliders[j];
+					EnemyObject enemyObject = collider.transform.parent.parent.GetComponent<EnemyObject>();
+					GameEnemy target = enemyObject.Target;
+					int depth = enemyObject.GetComponent<UIPanel>().depth;
+					short hitPart = enemyObject.HasCollision(collider.collider);
+					if (depth > bestDepth || (depth == bestDepth && hitPart > bestPart))
 					{
-						num = depth;
-						num2 = num3;
-						hitPlayer = (short)target2.GetID();
-						part = num3;
+						bestDepth = depth;
+						bestPart = hitPart;
+						hitPlayer = (short)target.GetID();
+						part = hitPart;
 						// The hit point is sent negated, relative to the camera's world-to-screen
 						// offset.
-						point = -(SingletonMonoBehavior<Game>.Instance.Camera.GetWorldToScreen() + component2.gameObject.transform.localPosition);
-						this.mHitObject = collider2.collider;
+						point = -(SingletonMonoBehavior<Game>.Instance.Camera.GetWorldToScreen() + enemyObject.gameObject.transform.localPosition);
+						this.mHitObject = collider.collider;
 					}
 				}
 			}
 		}
 		// Sent even when nothing was hit: hitPlayer stays -1 and the splash list is empty.
-		this.RequestShoot(hitPlayer, part, point, list, arrowKind);
+		this.RequestShoot(hitPlayer, part, point, splashPlayers, arrowKind);
 		SingletonMonoBehavior<Game>.Instance.Effect.PlaySpeedLine();
 	}
 
 	private void RequestShoot(short hitPlayer, short part, Vector2 point, List<short> splashPlayers, ushort arrowKind)
 	{
 		NetPacket netPacket = new NetPacket();
-		netPacket.Push((ushort)82);
+		netPacket.Push((ushort)UserMessage.Shoot);
 		netPacket.Push(arrowKind);
 		netPacket.Push(hitPlayer);
 		// Part and hit point are only written for a direct hit with a valid part; the server has
@@ -303,7 +301,7 @@ public class GamePlayer : MonoBehaviour
 	public void RequestUseItem(ushort skill)
 	{
 		NetPacket netPacket = new NetPacket();
-		netPacket.Push((ushort)83);
+		netPacket.Push((ushort)UserMessage.UseItem);
 		netPacket.Push(skill);
 		netPacket.UpdateHeader();
 		ServerProxyManager serverProxyManager = SingletonMonoBehavior<NetworkManager>.Instance.GetServerProxyManager(NetDefines.ServerType.Forward);
@@ -316,7 +314,7 @@ public class GamePlayer : MonoBehaviour
 	public void UseItem(ushort itemKind)
 	{
 		// Item kind 1001 only plays the arrow-shower effect and does not look up skill data.
-		if (itemKind == 1001)
+		if (itemKind == (ushort)Defines.HuntSkill.HS_ARROW_SHOWER)
 		{
 			SingletonMonoBehavior<Game>.Instance.Effect.PlayArrowShower();
 			return;
@@ -328,7 +326,7 @@ public class GamePlayer : MonoBehaviour
 		}
 		// Subtype 1 heals by mCustomData[0], capped at mMaxLife; subtypes 2 and 4 show a buff icon
 		// for mCustomData[0] seconds.
-		if (data.mSubTypes == 1)
+		if (data.mSubTypes == (ushort)SkillDataManager.SubType.Food)
 		{
 			if (this.mLife + data.mCustomData[0] < this.mMaxLife)
 			{
@@ -341,13 +339,13 @@ public class GamePlayer : MonoBehaviour
 			float percent = (float)this.mLife / (float)this.mMaxLife;
 			SingletonMonoBehavior<Game>.Instance.HealthBar.SetPercent(percent);
 		}
-		else if (data.mSubTypes == 4 || data.mSubTypes == 2)
+		else if (data.mSubTypes == (ushort)SkillDataManager.SubType.Ship || data.mSubTypes == (ushort)SkillDataManager.SubType.Mirror)
 		{
 			SingletonMonoBehavior<Game>.Instance.HealthBar.mBuff.gameObject.SetActive(true);
 			SingletonMonoBehavior<Game>.Instance.HealthBar.mBuff.spriteName = "Icon_" + data.mResourceName;
 			// Each buff is queued on the single buff machine, so a new one starts only after the
 			// one before it has finished.
-			this.mStateMachines[0].PushState(this.Buff((float)data.mCustomData[0]));
+			this.mStateMachines[(int)StateMachineType.SMT_BUFF].PushState(this.Buff((float)data.mCustomData[0]));
 		}
 	}
 
@@ -397,17 +395,17 @@ public class GamePlayer : MonoBehaviour
 	public void ShowDamage(DataStructure.HitInfo hitInfo, DataStructure.GameDamage damage)
 	{
 		// Total damage is base plus extra, and the die sound is chosen when life reaches 0.
-		uint num = damage.mDamage + damage.mExtraDamage;
-		if (this.mLife > num)
+		uint total = damage.mDamage + damage.mExtraDamage;
+		if (this.mLife > total)
 		{
-			this.mLife -= num;
+			this.mLife -= total;
 		}
 		else
 		{
 			this.mLife = 0u;
 		}
 		this.mPlayerBase.PlayHitSound(hitInfo.mHitLayer, this.mLife == 0u);
-		SingletonMonoBehavior<Game>.Instance.FloatText.ShowFloatDamage(num, hitInfo.mCombo);
+		SingletonMonoBehavior<Game>.Instance.FloatText.ShowFloatDamage(total, hitInfo.mCombo);
 		float percent = this.mLife / (float)this.mMaxLife;
 		SingletonMonoBehavior<Game>.Instance.HealthBar.SetPercent(percent);
 	}
