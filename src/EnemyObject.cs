@@ -210,13 +210,13 @@ public class EnemyObject : MonoBehaviour
 		if (arrow != 0) {
 			DataStructure.SkillData skill = SkillDataManager.GetData (arrow);
 
-			if (skill.mSubTypes == 5) {
+			if (skill.mSubTypes == (ushort)SkillDataManager.SubType.IceArrow) {
 				mEffect.EffectIceHit ();
 				mEffect.EffectIceDebuff (length);
-			} else if (skill.mSubTypes == 7) {
+			} else if (skill.mSubTypes == (ushort)SkillDataManager.SubType.FIreArrow) {
 				mEffect.EffectFireHit ();
 				mEffect.EffectFireDebuff (length);
-			} else if (skill.mSubTypes == 6) {
+			} else if (skill.mSubTypes == (ushort)SkillDataManager.SubType.PoisonArrow) {
 				mEffect.EffectPoisonHit ();
 				mEffect.EffectPoisonDebuff (length);
 			}
@@ -231,13 +231,13 @@ public class EnemyObject : MonoBehaviour
 	{
 		DataStructure.SkillData skill = SkillDataManager.GetData (itemKind);
 
-		if (skill.mSubTypes == 1) {
+		if (skill.mSubTypes == (ushort)SkillDataManager.SubType.Food) {
 			mEffect.EffectItemHealth ();
-		} else if (skill.mSubTypes == 4) {
+		} else if (skill.mSubTypes == (ushort)SkillDataManager.SubType.Ship) {
 			mEffect.EffectItemShip (skill.mCustomData [0]);
-		} else if (skill.mSubTypes == 2) {
+		} else if (skill.mSubTypes == (ushort)SkillDataManager.SubType.Mirror) {
 			mEffect.EffectItemMirror (null);
-		} else if (skill.mSubTypes == 3) {
+		} else if (skill.mSubTypes == (ushort)SkillDataManager.SubType.Shower) {
 			mEffect.EffectItemShower (skill.mCustomData [1]);
 		}
 	}
@@ -271,7 +271,7 @@ public class EnemyObject : MonoBehaviour
 			effect.transform.localPosition = mEffect.transform.InverseTransformPoint (Image.GetPosition ());
 		}
 
-		var tweener = TweenAlpha.Begin (Image.gameObject, 0.2f, 0f);
+		TweenAlpha.Begin (Image.gameObject, 0.2f, 0f);
 	}
 
 	public void OnDisappearEnd ()

@@ -84,7 +84,7 @@ public class PlayerDamageShow :MonoBehaviour
             }
 
             // normal effect
-            if( hitInfo.mHitLayer == 3 || hitInfo.mHitLayer == 1 )
+            if( hitInfo.mHitLayer == (int)Defines.PlayerLayer.CHARACTER_HEAD || hitInfo.mHitLayer == (int)Defines.PlayerLayer.MOUNT_HEAD )
             {
                 // Layers 1 and 3 both show the headshot effect; layer 3 (or a shake arrow) adds
                 // the stun, layer 1 adds the mount stun and layer 2 adds the combo effect.
@@ -95,15 +95,15 @@ public class PlayerDamageShow :MonoBehaviour
                 mOwner.Effect.Hit( hitInfo.mPoint );
             }
 
-            if( hitInfo.mHitLayer == 3 || isShake )
+            if( hitInfo.mHitLayer == (int)Defines.PlayerLayer.CHARACTER_HEAD || isShake )
             {
                 mOwner.Effect.Stun( new Vector3( 12.0f, 175.0f, 0.0f ) );
             }
-            else if( hitInfo.mHitLayer == 1 )
+            else if( hitInfo.mHitLayer == (int)Defines.PlayerLayer.MOUNT_HEAD )
             {
                 mOwner.Effect.MountStun( new Vector3( 156.0f, 102.0f, 0.0f ) );
             }
-            else if( hitInfo.mHitLayer == 2 )
+            else if( hitInfo.mHitLayer == (int)Defines.PlayerLayer.CHARACTER_BODY )
             {
                 mOwner.Effect.Combo( hitInfo.mPoint );
             }
@@ -233,15 +233,15 @@ public class GameEnemy :MonoBehaviour
             mPlayerBase.mAudioDie = (mIsFemale)? 
                     Resources.Load( "Sounds/wav/female_die" ) as AudioClip :
                     Resources.Load( "Sounds/wav/male_die" ) as AudioClip;
-            LayerSound hitLauncher = new LayerSound();
-            hitLauncher.mLayer = (int)Defines.PlayerLayer.MOUNT_BODY;
+            LayerSound hitMountBody = new LayerSound();
+            hitMountBody.mLayer = (int)Defines.PlayerLayer.MOUNT_BODY;
             // Both branches load the same clip, so mBeastCollision does not change this sound.
-            hitLauncher.mAudio = (mountData.mBeastCollision == true) ? 
+            hitMountBody.mAudio = (mountData.mBeastCollision == true) ? 
                 Resources.Load( "Sounds/wav/horse_hit_head" ) as AudioClip :
                 Resources.Load( "Sounds/wav/horse_hit_head" ) as AudioClip;
-            LayerSound hitBow = new LayerSound();
-            hitBow.mLayer = (int)Defines.PlayerLayer.MOUNT_HEAD;
-            hitBow.mAudio = (mountData.mBeastCollision == true) ? 
+            LayerSound hitMountHead = new LayerSound();
+            hitMountHead.mLayer = (int)Defines.PlayerLayer.MOUNT_HEAD;
+            hitMountHead.mAudio = (mountData.mBeastCollision == true) ? 
                 Resources.Load( "Sounds/wav/horse_hit_head" ) as AudioClip :
                 Resources.Load( "Sounds/wav/horse_hit_head" ) as AudioClip;
             LayerSound hitBody = new LayerSound();
@@ -254,8 +254,8 @@ public class GameEnemy :MonoBehaviour
             hitHead.mAudio = (mIsFemale == true) ? 
                     Resources.Load( "Sounds/wav/female_hit_head" ) as AudioClip :
                     Resources.Load( "Sounds/wav/male_hit_head" ) as AudioClip;
-            mPlayerBase.mAudioHits.Add( hitLauncher );
-            mPlayerBase.mAudioHits.Add( hitBow );
+            mPlayerBase.mAudioHits.Add( hitMountBody );
+            mPlayerBase.mAudioHits.Add( hitMountHead );
             mPlayerBase.mAudioHits.Add( hitBody );
             mPlayerBase.mAudioHits.Add( hitHead );
 

@@ -132,25 +132,25 @@ public class GameLoader
 		{
 			if (pair.Value.mTeam != mSelfTeam)
 			{
-				GameEnemy gamePlayer = mGame.AddEnemy(pair.Key);
-				EnemyObject gameObject = gamePlayer.GetOnlyObject();
+				GameEnemy enemy = mGame.AddEnemy(pair.Key);
+				EnemyObject enemyObject = enemy.GetOnlyObject();
 
 				// Attack avatar
 				{
 					// Body
 					GameObject body = GameUtility.CharacterAssetInstantiate(pair.Value.mCharacter, pair.Value.mCharacterLevel, pair.Value.mCostumeCharacter, Defines.AvatarAnim.Attack, Defines.AvatarPart.BodyAttack);
 					if (body != null)
-						gameObject.Image.AddBody(body);
+						enemyObject.Image.AddBody(body);
 
 					// Arm
 					GameObject arm = GameUtility.CharacterAssetInstantiate(pair.Value.mCharacter, pair.Value.mCharacterLevel, pair.Value.mCostumeCharacter, Defines.AvatarAnim.Attack, Defines.AvatarPart.ArmAttack);
 					if (arm != null)
-						gameObject.Image.AddArm(arm);
+						enemyObject.Image.AddArm(arm);
 
 					// Helmet
 					GameObject helmet = GameUtility.CharacterAssetInstantiate(pair.Value.mCharacter, pair.Value.mCharacterLevel, pair.Value.mCostumeCharacter, Defines.AvatarAnim.Attack, Defines.AvatarPart.HelmetAttack);
 					if (helmet != null)
-						gameObject.Image.AddHelmet(helmet);
+						enemyObject.Image.AddHelmet(helmet);
 
 					// Face
 					GameObject faceAttack = GameUtility.CharacterAssetInstantiate(pair.Value.mCharacter, pair.Value.mCharacterLevel, pair.Value.mCostumeCharacter, Defines.AvatarAnim.Attack, Defines.AvatarPart.FaceAttack);
@@ -158,17 +158,17 @@ public class GameLoader
 					// A face is added only when both its attack and injury variants exist, because
 					// AddFace takes them as a pair.
 					if (faceAttack != null && faceInjury != null)
-						gameObject.Image.AddFace(faceAttack, faceInjury);
+						enemyObject.Image.AddFace(faceAttack, faceInjury);
 
 					// Mount
 					GameObject mount = GameUtility.MountAssetInstantiate(pair.Value.mMount, pair.Value.mCostumeMount, Defines.AvatarAnim.Attack);
 					if (mount != null)
-						gameObject.Image.AddNormal(mount);
+						enemyObject.Image.AddNormal(mount);
 
 					// Weapon
 					GameObject weaponA = GameUtility.WeaponAssetInstantiate(pair.Value.mWeapon, pair.Value.mCostumeWeapon, Defines.AvatarAnim.Attack);
 					if (weaponA != null)
-						gameObject.Image.AddWeapon(weaponA);
+						enemyObject.Image.AddWeapon(weaponA);
 				}
 			}
 			else if (pair.Value.mAccountID != LocalUser.Instance.GetAccountID())
@@ -180,8 +180,8 @@ public class GameLoader
 		foreach (KeyValuePair<short, ushort> pair in LocalUser.GameRoom.GetMonsters())
 		{
 			GameEnemy monster = mGame.AddEnemy(pair.Key);
-			EnemyObject gameObject = monster.GetOnlyObject();
-			BuildMonsterAvatar(gameObject, pair.Value);
+			EnemyObject enemyObject = monster.GetOnlyObject();
+			BuildMonsterAvatar(enemyObject, pair.Value);
 		}
 
 		// Called last, after every enemy and ally object exists.

@@ -51,13 +51,13 @@ public class GameSign : MonoBehaviour
 
             if (camera != null)
             {
-                GuideEnemy pair = SingletonMonoBehavior<Guide>.Instance.GetEnemy();
+                GuideEnemy enemy = SingletonMonoBehavior<Guide>.Instance.GetEnemy();
 
-                if (pair.IsLeftOut(camera.GetWorldToScreen().x))
+                if (enemy.IsLeftOut(camera.GetWorldToScreen().x))
                 {
                     left = true;
                 }
-                if (pair.IsRightOut(camera.GetWorldToScreen().x))
+                if (enemy.IsRightOut(camera.GetWorldToScreen().x))
                 {
                     right = true;
                 }

@@ -209,7 +209,7 @@ public class ZiYa : MonoBehaviour
 		projectileScript.Initialize(vStartPosition);
 		// Slicing the gourd reports its projectile ID to the server; its damage comes back later
 		// as GS_ZIYA_GOURD_HIT.
-		projectileScript.SetHitCallback((Projectile.VoidDelegate)OnGourdSlice, projectileID);
+		projectileScript.SetHitCallback(OnGourdSlice, projectileID);
 	}
 
 	private void OnTaijiHit(object data)
@@ -353,19 +353,19 @@ public class ZiYa : MonoBehaviour
 		switch(phase)
 		{
 		case 0:
-			mOwner.SetCollisonLayerEnable(new short[]{0});
+			mOwner.SetCollisonLayerEnable(new short[]{(short)Defines.ZiYaLayer.Tent});
 			break;
 		case 1:
-			mOwner.SetCollisonLayerEnable(new short[]{1, 2}); // 對子彈做反應
+			mOwner.SetCollisonLayerEnable(new short[]{(short)Defines.ZiYaLayer.Body, (short)Defines.ZiYaLayer.Head}); // 對子彈做反應
 			break;
 		case 2:
 			mOwner.SetCollisonLayerEnable(new short[]{}); // 轎子被打掉期間，不能對子彈做反應
 			break;
 		case 3:
-			mOwner.SetCollisonLayerEnable(new short[]{1, 2}); // 對子彈做反應
+			mOwner.SetCollisonLayerEnable(new short[]{(short)Defines.ZiYaLayer.Body, (short)Defines.ZiYaLayer.Head}); // 對子彈做反應
 			break;
 		case 4:
-			mOwner.SetCollisonLayerEnable(new short[]{1, 2}); // 對子彈做反應
+			mOwner.SetCollisonLayerEnable(new short[]{(short)Defines.ZiYaLayer.Body, (short)Defines.ZiYaLayer.Head}); // 對子彈做反應
 			break;
 		}
 		
