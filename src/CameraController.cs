@@ -94,7 +94,7 @@ public class CameraController : MonoBehaviour {
 		float dist = Vector2.Distance( mCameraOffset, mDesiredOffset );
 		// Speed grows with the gap: 100 units away moves at 250 units per second, so large jumps
 		// catch up quickly.
-		mCameraOffset = Vector2.MoveTowards( mCameraOffset, mDesiredOffset, (ShakeIntensity + dist * 2.0f) * Time.deltaTime );
+		mCameraOffset = Vector2.MoveTowards( mCameraOffset, mDesiredOffset, (Defines.CameraMoveSpeed + dist * Defines.CameraMoveDistCoff) * Time.deltaTime );
 		Vector2 offset = mCameraOffset + mCameraShake;
 		// Only the lower edge is clamped here, so shake can push the view up past 341 but never
 		// below -341.
@@ -191,18 +191,18 @@ public class CameraController : MonoBehaviour {
 	public bool GetRaycastHit(){
 		Ray ray = mCamera.ScreenPointToRay( new Vector3( Screen.width * 0.5f, Screen.height * 0.5f, 0 ) );
 		// Only colliders on the Enemy layer count.
-		LayerMask mMask = (1 << LayerMask.NameToLayer( "Enemy" ));
+		LayerMask mask = (1 << LayerMask.NameToLayer( "Enemy" ));
 		
 		float depth = mCamera.farClipPlane - mCamera.nearClipPlane;
-		return Physics.Raycast( ray, depth, mMask );
+		return Physics.Raycast( ray, depth, mask );
 	}
 
 	public bool GetRaycastHit( out RaycastHit hitInfo ){
 		Ray ray = mCamera.ScreenPointToRay( new Vector3( Screen.width * 0.5f, Screen.height * 0.5f, 0 ) );
-		LayerMask mMask = (1 << LayerMask.NameToLayer( "Enemy" ));
+		LayerMask mask = (1 << LayerMask.NameToLayer( "Enemy" ));
 		
 		float depth = mCamera.farClipPlane - mCamera.nearClipPlane;
-		RaycastHit[] hits = Physics.RaycastAll( ray, depth, mMask );
+		RaycastHit[] hits = Physics.RaycastAll( ray, depth, mask );
 		if(hits.Length==0){
 			hitInfo = new RaycastHit();
 			return false;

@@ -98,7 +98,7 @@ public class GameCamera : MonoBehaviour
         float distance = Vector2.Distance(mCameraOffset, mDesiredOffset);
         // Follow speed grows with distance: 50 + 2·d units/s. For example, 400 units away moves at
         // 850/s, and it never drops below 50/s.
-        mCameraOffset = Vector2.MoveTowards(mCameraOffset, mDesiredOffset, (ShakeIntensity + distance * 2.0f) * Time.deltaTime);
+        mCameraOffset = Vector2.MoveTowards(mCameraOffset, mDesiredOffset, (Defines.CameraMoveSpeed + distance * Defines.CameraMoveDistCoff) * Time.deltaTime);
         Vector2 offsetWithShake = mCameraOffset;
         offsetWithShake += mCameraShake;
 

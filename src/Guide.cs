@@ -115,7 +115,7 @@ public class Guide : SingletonMonoBehavior<Guide>
                 Vector2 offset = Vector2.zero;
                 // Tilt of 0.4 on the x axis already gives full deflection; the result is clamped
                 // to -1..1, then scaled to at most ±1686 (3372 × 0.5).
-                offset.x = Mathf.Clamp(-Input.acceleration.x / 0.4f, -1f, 1f) * 3372f * 0.5f;
+                offset.x = Mathf.Clamp(-Input.acceleration.x / Defines.HorAccelerationRange, -1f, 1f) * 3372f * 0.5f;
                 mCamera.SetOffset(offset, false);
             }
         }

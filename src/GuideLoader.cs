@@ -33,24 +33,24 @@ public class GuideLoader
         AssetLoader.ReserveBundle(bundle);
         // Asset names are "Char" + resource + avatar part + "1"; LoadGame must rebuild exactly the
         // same names to load them.
-        string part1 = "Char" + GUIDE_CHARACTER_RES + AvatarPart.BodyAttack.ToString() + "1";
-        AssetLoader.ReserveAsset(part1, typeof(GameObject));
+        string asset = "Char" + GUIDE_CHARACTER_RES + AvatarPart.BodyAttack.ToString() + "1";
+        AssetLoader.ReserveAsset(asset, typeof(GameObject));
 
         // load player arm
-        part1 = "Char" + GUIDE_CHARACTER_RES + AvatarPart.ArmAttack.ToString() + "1";
-        AssetLoader.ReserveAsset(part1, typeof(GameObject));
+        asset = "Char" + GUIDE_CHARACTER_RES + AvatarPart.ArmAttack.ToString() + "1";
+        AssetLoader.ReserveAsset(asset, typeof(GameObject));
 
 		// load player helmet
-		part1 = "Char" + GUIDE_CHARACTER_RES + AvatarPart.HelmetAttack.ToString() + "1";
-		AssetLoader.ReserveAsset(part1 , typeof(GameObject));
+		asset = "Char" + GUIDE_CHARACTER_RES + AvatarPart.HelmetAttack.ToString() + "1";
+		AssetLoader.ReserveAsset(asset , typeof(GameObject));
         
         // load player face
-        part1 = "Char" + GUIDE_CHARACTER_RES + AvatarPart.FaceAttack.ToString() + "1";
-        AssetLoader.ReserveAsset(part1, typeof(GameObject));
+        asset = "Char" + GUIDE_CHARACTER_RES + AvatarPart.FaceAttack.ToString() + "1";
+        AssetLoader.ReserveAsset(asset, typeof(GameObject));
         
         // load player injury face
-        part1 = "Char" + GUIDE_CHARACTER_RES + AvatarPart.FaceInjury.ToString() + "1";
-        AssetLoader.ReserveAsset(part1, typeof(GameObject));
+        asset = "Char" + GUIDE_CHARACTER_RES + AvatarPart.FaceInjury.ToString() + "1";
+        AssetLoader.ReserveAsset(asset, typeof(GameObject));
 
 		// load mount
 		GameUtility.MountAssetLoad( GUIDE_MOUNT,0,AvatarAnim.Attack );
@@ -90,29 +90,29 @@ public class GuideLoader
 		
 		// body
 		string bundle = "Char" + GUIDE_CHARACTER_RES;
-		string part1 = "Char" + GUIDE_CHARACTER_RES + AvatarPart.BodyAttack.ToString() + "1";
-		GameObject bodyGO = GameObject.Instantiate( AssetLoader.Load (bundle, part1 )) as GameObject;
+		string asset = "Char" + GUIDE_CHARACTER_RES + AvatarPart.BodyAttack.ToString() + "1";
+		GameObject bodyGO = GameObject.Instantiate( AssetLoader.Load (bundle, asset )) as GameObject;
 		enemyObject.Image.AddBody (bodyGO);
 		// arm
-		part1 = "Char" + GUIDE_CHARACTER_RES + AvatarPart.ArmAttack.ToString() + "1";
-		GameObject armGO = GameObject.Instantiate( AssetLoader.Load (bundle, part1)) as GameObject;
+		asset = "Char" + GUIDE_CHARACTER_RES + AvatarPart.ArmAttack.ToString() + "1";
+		GameObject armGO = GameObject.Instantiate( AssetLoader.Load (bundle, asset)) as GameObject;
 		enemyObject.Image.AddArm(armGO);
 		// helmet
-		part1 = "Char" + GUIDE_CHARACTER_RES + AvatarPart.HelmetAttack.ToString() + "1";
-		UnityEngine.Object temp = AssetLoader.Load (bundle, part1);
+		asset = "Char" + GUIDE_CHARACTER_RES + AvatarPart.HelmetAttack.ToString() + "1";
+		UnityEngine.Object helmetAsset = AssetLoader.Load (bundle, asset);
         // The helmet asset may be missing from the bundle, so it is only instantiated when found.
-        if (temp != null)
+        if (helmetAsset != null)
         {
-            GameObject helmetGO = GameObject.Instantiate(AssetLoader.Load(bundle, part1)) as GameObject;
+            GameObject helmetGO = GameObject.Instantiate(AssetLoader.Load(bundle, asset)) as GameObject;
             enemyObject.Image.AddHelmet(helmetGO);
         }
 		// face
-		part1 = "Char" + GUIDE_CHARACTER_RES + AvatarPart.FaceAttack.ToString() + "1";
-		GameObject faceAttackGO = GameObject.Instantiate( AssetLoader.Load (bundle, part1)) as GameObject;
+		asset = "Char" + GUIDE_CHARACTER_RES + AvatarPart.FaceAttack.ToString() + "1";
+		GameObject faceAttackGO = GameObject.Instantiate( AssetLoader.Load (bundle, asset)) as GameObject;
         // The injury face name is derived from the attack face name, matching the FaceInjury asset
         // reserved earlier.
-        part1 = part1.Replace("Attack", "Injury");
-		GameObject faceInjuryGO = GameObject.Instantiate( AssetLoader.Load (bundle, part1)) as GameObject;
+        asset = asset.Replace("Attack", "Injury");
+		GameObject faceInjuryGO = GameObject.Instantiate( AssetLoader.Load (bundle, asset)) as GameObject;
 		enemyObject.Image.AddFace (faceAttackGO,faceInjuryGO);
 		
 		// equip mount normal animation

@@ -81,49 +81,49 @@ public class GuidePlayer : MonoBehaviour
     // shot.
     SetState(PlayerState.PS_RELOAD);
 
-    DataStructure.ShootInfo info = new DataStructure.ShootInfo();
+    DataStructure.ShootInfo shootInfo = new DataStructure.ShootInfo();
 
-    info.mArrow = arrow;
-    info.mIsHit = false;
+    shootInfo.mArrow = arrow;
+    shootInfo.mIsHit = false;
 
-    DataStructure.HitInfo info1 = new DataStructure.HitInfo();
+    DataStructure.HitInfo hitInfo = new DataStructure.HitInfo();
 
     DataStructure.GameDamage sharedDamage = new DataStructure.GameDamage();
 
-    Collider[] collider = Guide.Instance.Camera.GetOverlapColliders(0.0f);
+    Collider[] colliders = Guide.Instance.Camera.GetOverlapColliders(0.0f);
 
-    if(collider.Length > 0)
+    if(colliders.Length > 0)
     {
       int maxLayer = -100;
-      foreach(Collider c in collider)
+      foreach(Collider c in colliders)
       {
         // Assumes each overlapped collider sits two levels below its EnemyObject; a collider with
         // a shallower parent chain throws here.
         var enemy = c.transform.parent.parent.GetComponent<EnemyObject>();
-        var index = enemy.HasCollision(c.collider);
+        var layer = enemy.HasCollision(c.collider);
 
         // -100 lies below every result of HasCollision; when several colliders hit, the highest
         // layer decides the layer and point.
-        if(index > maxLayer)
+        if(layer > maxLayer)
         {
-          maxLayer = index;
+          maxLayer = layer;
 
-          info.mIsHit = true;
+          shootInfo.mIsHit = true;
 
-          info1.mHitLayer = index;
-          info1.mPoint = -(SingletonMonoBehavior<Game>.Instance.Camera.GetWorldToScreen() + enemy.gameObject.transform.localPosition);
+          hitInfo.mHitLayer = layer;
+          hitInfo.mPoint = -(SingletonMonoBehavior<Game>.Instance.Camera.GetWorldToScreen() + enemy.gameObject.transform.localPosition);
         }
       }
-      if(info.mIsHit)
+      if(shootInfo.mIsHit)
       {
         // A full aim deals 100 damage, any partial aim 20; a miss leaves the damage at its
         // default.
         sharedDamage.mDamage = (uint)(aimFull ? 100 : 20);
-        if(info.mArrow != 0) sharedDamage.mScreenTime = 1.0f;
+        if(shootInfo.mArrow != 0) sharedDamage.mScreenTime = 1.0f;
       }
     }
 
-    mArrowOut = SingletonMonoBehavior<Guide>.Instance.Effect.PlayArrowOut(info, info1, sharedDamage, false);
+    mArrowOut = SingletonMonoBehavior<Guide>.Instance.Effect.PlayArrowOut(shootInfo, hitInfo, sharedDamage, false);
     
     SingletonMonoBehavior<Guide>.Instance.Effect.PlaySpeedLine();
   }
