@@ -45,20 +45,20 @@ public class FlingedArrow : MonoBehaviour
         // Arrows always fly toward the opposite side. An x of exactly 0 counts as the left side.
         float dir = startPosition.x > 0 ? -1 : 1;
 
-        float tareget = dir * (MaxTargetOffsetX * (1 - Mathf.Abs(startPosition.x / limitX))
+        float targetX = dir * (MaxTargetOffsetX * (1 - Mathf.Abs(startPosition.x / limitX))
             + (IsHit ? 0 : MissOffestX));
-        float tareget_y = IsHit ? 0 : MissOffestY;
+        float targetY = IsHit ? 0 : MissOffestY;
 
-        float table_r_y = dir * MaxRotateY * (1 - Mathf.Abs(startPosition.x / limitX));
+        float rotateY = dir * MaxRotateY * (1 - Mathf.Abs(startPosition.x / limitX));
 
         // A negative x scale mirrors the sprite so it points along dir.
         transform.localScale = new Vector3(dir, 1, 1);
-        transform.localRotation = Quaternion.Euler(new Vector3(0, table_r_y, 0));
+        transform.localRotation = Quaternion.Euler(new Vector3(0, rotateY, 0));
 
         // Only x and y of the screen target are overwritten, and the configured depth is kept.
         // This must run before mProjectile.Initialize, which starts the flight toward
         // ScreenTarget.
-        mProjectile.ScreenTarget = new Vector3(tareget, tareget_y, mProjectile.ScreenTarget.z);        
+        mProjectile.ScreenTarget = new Vector3(targetX, targetY, mProjectile.ScreenTarget.z);        
         mProjectile.Initialize(startPosition);
     }
     #endregion

@@ -76,7 +76,7 @@ public class FlingedBee : MonoBehaviour {
         GameObject go = Instantiate(BlindTemplate) as GameObject;
         GameUtility.SetParent(go.transform, Game.Instance.transform);
 
-        Blind sl = go.GetComponent<Blind>();
-        sl.Initialize(SightLimitingDuration);
+        Blind blind = go.GetComponent<Blind>();
+        blind.Initialize(SightLimitingDuration);
     }
 }

@@ -48,7 +48,7 @@ public class GameDrop : MonoBehaviour
 
     IEnumerable StateDrop()
     {
-        int c = 0;
+        int landings = 0;
         bool animating = true;
         mAltitute = StartPos;
         // The start velocity makes constant gravity reach EndPos after Duration (0.3 s): v = (d −
@@ -69,8 +69,8 @@ public class GameDrop : MonoBehaviour
                     firstTime = false;
                 }
                 mAltitute.y = EndPos.y;
-                c++;
-                if (c > NumStutters)
+                landings++;
+                if (landings > NumStutters)
                 {
                     animating = false;
                 }

@@ -90,8 +90,8 @@ public class            Nut : MonoBehaviour
 
         // Z counts down toward ScreenDepth (-900). The nut is tappable only after it passes
         // WipableDepth (-800), close to the screen.
-        float riderDepth = transform.localPosition.z;
-        if (riderDepth < WipableDepth)
+        float nutDepth = transform.localPosition.z;
+        if (nutDepth < WipableDepth)
         {
             mWiped = true;
             // Clearing drops the queued hit and slide states, so a wiped nut never hurts the

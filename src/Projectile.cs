@@ -94,8 +94,7 @@ public class Projectile : MonoBehaviour
         startPosition.x = Mathf.Clamp(startPosition.x, -limitX, limitX);
         startPosition.y = Mathf.Clamp(startPosition.y, -limitY, limitY);
 
-        Vector3 startPos = startPosition;
-        transform.localPosition = startPos;
+        transform.localPosition = startPosition;
 
         // Initializing again (the F key) starts over: the earlier hint and queued states go.
         if (mHintInstance != null)
@@ -156,9 +155,7 @@ public class Projectile : MonoBehaviour
     {
         mState = State.Flying;
 
-        Vector3 targetPosSS = new Vector3(ScreenTarget.x, ScreenTarget.y, ScreenTarget.z);
-
-        yield return Movement.Fling(gameObject, targetPosSS, FlingDuration, Gravity);
+        yield return Movement.Fling(gameObject, ScreenTarget, FlingDuration, Gravity);
 
         if (mCallbackFlyEnd != null)
         {
