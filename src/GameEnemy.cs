@@ -496,20 +496,20 @@ public class GameEnemy :MonoBehaviour
     /// Returns the first object, real or mirror, whose colliders contain collider, along with the
     /// layer it hit; layer is -1 on a miss.
     /// </summary>
-    public bool HasCollision( Collider collider, out EnemyObject geo, out short layer )
+    public bool HasCollision( Collider collider, out EnemyObject hitObject, out short layer )
     {
         foreach( EnemyObject enemyObj in mObjects )
         {
             short retLayer = enemyObj.HasCollision( collider );
             if( retLayer != -1 )
             {
-                geo = enemyObj;
+                hitObject = enemyObj;
                 layer = retLayer;
                 return true;
             }
         }
 
-        geo = null;
+        hitObject = null;
         layer = -1;
         return false;
     }

@@ -319,18 +319,18 @@ public class GamePlayer : MonoBehaviour
 			SingletonMonoBehavior<Game>.Instance.Effect.PlayArrowShower();
 			return;
 		}
-		DataStructure.SkillData data = SkillDataManager.GetData(itemKind);
-		if (data == null)
+		DataStructure.SkillData skillData = SkillDataManager.GetData(itemKind);
+		if (skillData == null)
 		{
 			return;
 		}
 		// Subtype 1 heals by mCustomData[0], capped at mMaxLife; subtypes 2 and 4 show a buff icon
 		// for mCustomData[0] seconds.
-		if (data.mSubTypes == (ushort)SkillDataManager.SubType.Food)
+		if (skillData.mSubTypes == (ushort)SkillDataManager.SubType.Food)
 		{
-			if (this.mLife + data.mCustomData[0] < this.mMaxLife)
+			if (this.mLife + skillData.mCustomData[0] < this.mMaxLife)
 			{
-				this.mLife += data.mCustomData[0];
+				this.mLife += skillData.mCustomData[0];
 			}
 			else
 			{
@@ -339,13 +339,13 @@ public class GamePlayer : MonoBehaviour
 			float percent = (float)this.mLife / (float)this.mMaxLife;
 			SingletonMonoBehavior<Game>.Instance.HealthBar.SetPercent(percent);
 		}
-		else if (data.mSubTypes == (ushort)SkillDataManager.SubType.Ship || data.mSubTypes == (ushort)SkillDataManager.SubType.Mirror)
+		else if (skillData.mSubTypes == (ushort)SkillDataManager.SubType.Ship || skillData.mSubTypes == (ushort)SkillDataManager.SubType.Mirror)
 		{
 			SingletonMonoBehavior<Game>.Instance.HealthBar.mBuff.gameObject.SetActive(true);
-			SingletonMonoBehavior<Game>.Instance.HealthBar.mBuff.spriteName = "Icon_" + data.mResourceName;
+			SingletonMonoBehavior<Game>.Instance.HealthBar.mBuff.spriteName = "Icon_" + skillData.mResourceName;
 			// Each buff is queued on the single buff machine, so a new one starts only after the
 			// one before it has finished.
-			this.mStateMachines[(int)StateMachineType.SMT_BUFF].PushState(this.Buff((float)data.mCustomData[0]));
+			this.mStateMachines[(int)StateMachineType.SMT_BUFF].PushState(this.Buff((float)skillData.mCustomData[0]));
 		}
 	}
 
