@@ -10,8 +10,8 @@ using UnityEngine;
 public class GamePlayer : MonoBehaviour
 {
 	/// <summary>
-	/// One slot per StateMachineType before SMT_COUNT; only the buff machine exists, which is why
-	/// the loops run to 1.
+	/// One slot per StateMachineType before SMT_COUNT; only the buff machine exists, so SMT_COUNT
+	/// is 1.
 	/// </summary>
 	private StateMachine[] mStateMachines = new StateMachine[(int)StateMachineType.SMT_COUNT];
 	public enum PlayerState
